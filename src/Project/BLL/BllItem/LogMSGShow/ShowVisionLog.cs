@@ -1,0 +1,6 @@
+using AutoMachineDAL;
+
+namespace AutoMachineBLL
+{
+    public delegate void ShowVisionLog(string Str);
+}
