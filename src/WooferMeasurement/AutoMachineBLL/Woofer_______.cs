@@ -92,7 +92,7 @@ namespace AutoMachineBLL
             VisionJob v2 = ConfigVision.GetVisionJobByName("woofer音膜球顶同心度");
 
             bool j2 = VisionHandle.Instance.JobExe(v2);//执行JOB
-            string path2 = GetSavePath.GetImagePath(pa, j1);
+            string path2 = GetSavePath.GetImagePath(pa, j2);
             HOperatorSet.DumpWindow(((HWindowControl)v2.hwim).HalconID, "jpg", path2 + "2");
 
             //音膜球顶边缘同心度（CCD2)...采图并识别

@@ -148,7 +148,7 @@ namespace AutoMachineBLL
                     for (int i = 0; i < b.Length; i++)
                     {
                         BadStatisticsData badstatisticsdata = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别);
-                        if (!b[0]) //AC
+                        if (!b[i]) //AC
                         {
                             badstatisticsdataTotal.单班NG数++;
                             badstatisticsdataTotal.单节NG数++;
