@@ -83,6 +83,7 @@ namespace AutoMachine
 
         private void ShowText(Label label, string text)
         {
+            if (label.IsDisposed) return;
             if (label.InvokeRequired) label.BeginInvoke(new Action(() => label.Text = text));
             else label.Text = text;
         }

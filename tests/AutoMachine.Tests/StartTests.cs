@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using AutoMachineBLL;
+using AutoMachineDAL;
+using AutoMachineModel;
+using csIOC0640;
+using Xunit;
+
+namespace AutoMachine.Tests
+{
+    /// <summary>
+    /// 程序启动：主界面显示后窗口进入 UiModel，六个设备初始化并启动，IO 输入线程运行
+    /// </summary>
+    public class StartTests
+    {
+        [Fact]
+        public void FormMain_Shown_BindsWindowsStartsDevicesAndIoThread()
+        {
+            string errorLog = Path.Combine(FolderHelper.AppPath, "Log", DateTime.Now.ToString("yyyy-MM-dd") + "_Error.log");
+            long errorsBefore = File.Exists(errorLog) ? new FileInfo(errorLog).Length : 0;
+            using (var form = new FormMain())
+            {
+                form.Show();
+                Application.DoEvents();
+
+                Assert.Same(form, DeviceManager.Instance.Sender);
+                Assert.True(form.Contains(UiModel.Instance.RunTimeWind4));
+                Assert.True(form.Contains(UiModel.Instance.TxtBox4));
+                Assert.Equal(6, DeviceManager.Instance.DevicesCollection.Count);
+                Assert.True(VisionHandle.VisionRuning);
+                Assert.Equal(errorsBefore, File.Exists(errorLog) ? new FileInfo(errorLog).Length : 0);
+
+                //输入3（上下料复位）由启动的输入线程处理，穴位清零
+                CurrentInfo.Trigger = 2;
+                IOC0640.SetInBit(0, 3, true);
+                for (int i = 0; i < 300 && CurrentInfo.Trigger != 0; i++) Thread.Sleep(10);
+                IOC0640.SetInBit(0, 3, false);
+                Assert.Equal(0, CurrentInfo.Trigger);
+
+                form.Close();
+                Assert.False(VisionHandle.VisionRuning);
+            }
+        }
+    }
+}
