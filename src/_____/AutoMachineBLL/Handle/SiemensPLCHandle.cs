@@ -101,7 +101,7 @@ namespace AutoMachineBLL
             switch (plcItem.ItemName)
             {
                 case "触发视觉":
-                    if (plcItem.ValueNew.ToString() == "true")
+                    if (plcItem.ValueNew.ToString() == "True")
                     {
                         VisionHandle.Instance.VisionTest(ConfigVision.GetVisionJobByName("1"));
                     }
