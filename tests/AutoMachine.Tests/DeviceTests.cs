@@ -13,13 +13,9 @@ using Xunit;
 
 namespace AutoMachine.Tests
 {
-    /// <summary>
-    /// 设备与通讯：IO卡、TCP服务端/客户端、串口接收、西门子PLC、下载卡/激光卡
-    /// </summary>
+    /// <summary>设备与通讯：IO卡、相机、TCP、串口接收、西门子PLC、下载卡/激光卡</summary>
     public class DeviceTests
     {
-        private static bool ioThreadStarted;
-
         private static bool Wait(Func<bool> done, int ms = 3000)
         {
             var end = DateTime.Now.AddMilliseconds(ms);
@@ -48,12 +44,22 @@ namespace AutoMachine.Tests
             return job;
         }
 
-        // 输入2上升沿一次：等输出5的 OK 脉冲结束，再放开输入2
-        private static void Cycle()
+        // IO 输入线程每个进程只能有一个（主界面启动时也会开）：输入3 无人处理时才开
+        private static void EnsureIoThread()
+        {
+            CurrentInfo.Trigger = 1;
+            IOC0640.SetInBit(0, 3, true);
+            if (!Wait(() => CurrentInfo.Trigger == 0, 300)) IOBoardHandle.Instance.IoBoardInPutThread();
+            IOC0640.SetInBit(0, 3, false);
+            Thread.Sleep(150);
+        }
+
+        // 输入2上升沿一次：等结果脉冲（OK 输出5，无产品 输出3）结束，再放开输入2
+        private static void Cycle(ushort pulse = 5)
         {
             IOC0640.SetInBit(0, 2, true);
-            Assert.True(Wait(() => IOC0640.ioc_read_outbit(0, 5) == 0), "输出5未脉冲");
-            Assert.True(Wait(() => IOC0640.ioc_read_outbit(0, 5) == 1));
+            Assert.True(Wait(() => IOC0640.ioc_read_outbit(0, pulse) == 0), "输出" + pulse + "未脉冲");
+            Assert.True(Wait(() => IOC0640.ioc_read_outbit(0, pulse) == 1));
             IOC0640.SetInBit(0, 2, false);
             Thread.Sleep(150);
         }
@@ -71,12 +77,11 @@ namespace AutoMachine.Tests
             {
                 DeviceManager.Instance.DeviceIOBoard.Init();
                 cfg.ConfigMachineID.MachineID = "";   //无流程：结果 0
+                VisionHandle.VisionRuning = true;
+                EnsureIoThread();
                 IOBoardHandle.Instance.DelResetLight = () => resets++;
                 VisionHandle.Instance.DelUpdateUI = (r, t) => out4On = IOC0640.ioc_read_outbit(0, 4) == 0;
                 CurrentInfo.Trigger = 0;
-                VisionHandle.VisionRuning = true;
-                if (!ioThreadStarted) { IOBoardHandle.Instance.IoBoardInPutThread(); ioThreadStarted = true; }
-                Thread.Sleep(150);
 
                 int n = cfg.ConfigSave.StationNumber;
                 for (int k = 1; k <= n + 1; k++)
@@ -97,6 +102,14 @@ namespace AutoMachine.Tests
                 Assert.Equal(1, CurrentInfo.Trigger);
                 Assert.Equal(all, cfg.ConfigSave.SaveModel.AllNumber[0]);
                 IOC0640.SetInBit(0, 4, false);
+                Thread.Sleep(150);
+
+                // 无产品（流程"有无"失败，结果10）
+                VisionTestKit.NewJob("ModuleMesh位置度检测", VisionTestKit.SaveImages(VisionTestKit.NewImage(60, 40, 255)));
+                VisionTestKit.AddTool<CtrlThresholdTool>("二值化", "有无", t => { t.MinGray = 0; t.MaxGray = 128; t.MinArea = 1; });
+                cfg.ConfigMachineID.MachineID = "手动线ModelMesh位置度";
+                Cycle(3);
+                Assert.Equal(2, CurrentInfo.Trigger);
 
                 // 输入3：穴位归零、关报警输出
                 IOBoardHandle.Instance.SetOutPut(1, true);
@@ -112,6 +125,7 @@ namespace AutoMachine.Tests
                 IOBoardHandle.Instance.DelResetLight = oldReset;
                 cfg.ConfigMachineID.MachineID = oldId;
                 CurrentInfo.Trigger = 0;
+                VisionDataHandle.Instance.DeleteVisionJob("ModuleMesh位置度检测");
             }
         }
 
@@ -139,12 +153,11 @@ namespace AutoMachine.Tests
                     stream.Write(data, 0, data.Length);
                     Assert.True(Wait(() => rfid.RFID.List[1].Value == "07"));
                     Assert.Equal("T012", rfid.RFID.List[0].Value);
-
                     ServerHandal.Instance.ServerSend("其它", "NG");   //未配置的服务端：不发送
                     ServerHandal.Instance.ServerSend("RFID", "OK");
                     var buf = new byte[16];
                     stream.ReadTimeout = 3000;
-                    Assert.Equal("OK", Encoding.ASCII.GetString(buf, 0, stream.Read(buf, 0, buf.Length)));
+                    Assert.Equal("OK", Encoding.ASCII.GetString(buf, 0, stream.Read(buf, 0, 16)));
                 }
             }
             finally

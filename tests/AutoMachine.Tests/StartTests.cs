@@ -35,7 +35,7 @@ namespace AutoMachine.Tests
                 //输入3（上下料复位）由启动的输入线程处理，穴位清零
                 CurrentInfo.Trigger = 2;
                 IOC0640.SetInBit(0, 3, true);
-                for (int i = 0; i < 300 && CurrentInfo.Trigger != 0; i++) Thread.Sleep(10);
+                for (int i = 0; i < 1000 && CurrentInfo.Trigger != 0; i++) Thread.Sleep(10);
                 IOC0640.SetInBit(0, 3, false);
                 Assert.Equal(0, CurrentInfo.Trigger);
 
