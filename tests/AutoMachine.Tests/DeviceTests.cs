@@ -49,9 +49,9 @@ namespace AutoMachine.Tests
         {
             CurrentInfo.Trigger = 1;
             IOC0640.SetInBit(0, 3, true);
-            if (!Wait(() => CurrentInfo.Trigger == 0, 300)) IOBoardHandle.Instance.IoBoardInPutThread();
+            if (!Wait(() => CurrentInfo.Trigger == 0, 3000)) IOBoardHandle.Instance.IoBoardInPutThread();
             IOC0640.SetInBit(0, 3, false);
-            Thread.Sleep(150);
+            Wait(() => !IOBoardHandle.Instance.InPut[3]);
         }
 
         // 输入2上升沿一次：等结果脉冲（OK 输出5，无产品 输出3）结束，再放开输入2
@@ -61,7 +61,7 @@ namespace AutoMachine.Tests
             Assert.True(Wait(() => IOC0640.ioc_read_outbit(0, pulse) == 0), "输出" + pulse + "未脉冲");
             Assert.True(Wait(() => IOC0640.ioc_read_outbit(0, pulse) == 1));
             IOC0640.SetInBit(0, 2, false);
-            Thread.Sleep(150);
+            Wait(() => !IOBoardHandle.Instance.InPut[2]);
         }
 
         [Fact]
@@ -97,12 +97,12 @@ namespace AutoMachine.Tests
                 // 输入4有信号（点检）：不计穴位、不计产量
                 double all = cfg.ConfigSave.SaveModel.AllNumber[0];
                 IOC0640.SetInBit(0, 4, true);
-                Thread.Sleep(150);
+                Wait(() => IOBoardHandle.Instance.InPut[4]);
                 Cycle();
                 Assert.Equal(1, CurrentInfo.Trigger);
                 Assert.Equal(all, cfg.ConfigSave.SaveModel.AllNumber[0]);
                 IOC0640.SetInBit(0, 4, false);
-                Thread.Sleep(150);
+                Wait(() => !IOBoardHandle.Instance.InPut[4]);
 
                 // 无产品（流程"有无"失败，结果10）
                 VisionTestKit.NewJob("ModuleMesh位置度检测", VisionTestKit.SaveImages(VisionTestKit.NewImage(60, 40, 255)));
@@ -119,7 +119,7 @@ namespace AutoMachine.Tests
             finally
             {
                 IOC0640.SetInBit(0, 3, false);
-                Thread.Sleep(150);
+                Wait(() => !IOBoardHandle.Instance.InPut[3]);   //输入线程读到后再停
                 VisionHandle.VisionRuning = false;
                 VisionHandle.Instance.DelUpdateUI = oldUi;
                 IOBoardHandle.Instance.DelResetLight = oldReset;

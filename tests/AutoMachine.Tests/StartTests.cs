@@ -32,12 +32,14 @@ namespace AutoMachine.Tests
                 Assert.True(VisionHandle.VisionRuning);
                 Assert.Equal(errorsBefore, File.Exists(errorLog) ? new FileInfo(errorLog).Length : 0);
 
-                //输入3（上下料复位）由启动的输入线程处理，穴位清零
+                //输入3（上下料复位）由启动的输入线程处理，穴位清零（先等线程读完初始输入）
+                Thread.Sleep(300);
                 CurrentInfo.Trigger = 2;
                 IOC0640.SetInBit(0, 3, true);
                 for (int i = 0; i < 1000 && CurrentInfo.Trigger != 0; i++) Thread.Sleep(10);
                 IOC0640.SetInBit(0, 3, false);
                 Assert.Equal(0, CurrentInfo.Trigger);
+                for (int i = 0; i < 300 && IOBoardHandle.Instance.InPut[3]; i++) Thread.Sleep(10);
 
                 form.Close();
                 Assert.False(VisionHandle.VisionRuning);
