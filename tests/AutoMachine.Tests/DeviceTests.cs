@@ -44,14 +44,14 @@ namespace AutoMachine.Tests
             return job;
         }
 
-        // IO 输入线程每个进程只能有一个（主界面启动时也会开）：输入3 无人处理时才开
+        // IO 输入线程每个进程只开一个（主界面启动时也会开，见 StartTests），并等它读完初始输入
         private static void EnsureIoThread()
         {
-            CurrentInfo.Trigger = 1;
-            IOC0640.SetInBit(0, 3, true);
-            if (!Wait(() => CurrentInfo.Trigger == 0, 3000)) IOBoardHandle.Instance.IoBoardInPutThread();
-            IOC0640.SetInBit(0, 3, false);
-            Wait(() => !IOBoardHandle.Instance.InPut[3]);
+            if (StartTests.IoThreadStarted) return;
+            StartTests.IoThreadStarted = true;
+            IOBoardHandle.Instance.InPut[5] = true;
+            IOBoardHandle.Instance.IoBoardInPutThread();
+            Assert.True(Wait(() => !IOBoardHandle.Instance.InPut[5]));
         }
 
         // 输入2上升沿一次：等结果脉冲（OK 输出5，无产品 输出3）结束，再放开输入2

@@ -15,14 +15,20 @@ namespace AutoMachine.Tests
     /// </summary>
     public class StartTests
     {
+        /// <summary>IO 输入线程已开（无法停止，每个进程只开一个）</summary>
+        internal static bool IoThreadStarted;
+
         [Fact]
         public void FormMain_Shown_BindsWindowsStartsDevicesAndIoThread()
         {
             string errorLog = Path.Combine(FolderHelper.AppPath, "Log", DateTime.Now.ToString("yyyy-MM-dd") + "_Error.log");
             long errorsBefore = File.Exists(errorLog) ? new FileInfo(errorLog).Length : 0;
+            ThreadPool.SetMinThreads(32, 32);   //IO 输入线程等无限循环各占一个线程池线程
             using (var form = new FormMain())
             {
+                IOBoardHandle.Instance.InPut[5] = true;   //输入线程读初始输入时清掉
                 form.Show();
+                IoThreadStarted = true;
                 Application.DoEvents();
 
                 Assert.Same(form, DeviceManager.Instance.Sender);
@@ -33,7 +39,7 @@ namespace AutoMachine.Tests
                 Assert.Equal(errorsBefore, File.Exists(errorLog) ? new FileInfo(errorLog).Length : 0);
 
                 //输入3（上下料复位）由启动的输入线程处理，穴位清零（先等线程读完初始输入）
-                Thread.Sleep(300);
+                for (int i = 0; i < 1000 && IOBoardHandle.Instance.InPut[5]; i++) Thread.Sleep(10);
                 CurrentInfo.Trigger = 2;
                 IOC0640.SetInBit(0, 3, true);
                 for (int i = 0; i < 1000 && CurrentInfo.Trigger != 0; i++) Thread.Sleep(10);
