@@ -9,6 +9,14 @@ namespace AutoMachineBLL
     {
         public int OK;
         public int NG;
+
+        /// <summary>项目 item 计一次 OK 或 NG（没有时新建）</summary>
+        public static void Add(Dictionary<string, ItemCount> items, string item, bool ok)
+        {
+            if (!items.TryGetValue(item, out var count))
+                items[item] = count = new ItemCount();
+            if (ok) count.OK++; else count.NG++;
+        }
     }
 
     /// <summary>
@@ -26,9 +34,7 @@ namespace AutoMachineBLL
         {
             if (!Coils.TryGetValue(coil, out var items))
                 Coils[coil] = items = new Dictionary<string, ItemCount>();
-            if (!items.TryGetValue(item, out var count))
-                items[item] = count = new ItemCount();
-            if (ok) count.OK++; else count.NG++;
+            ItemCount.Add(items, item, ok);
         }
     }
 }

@@ -15,9 +15,7 @@ namespace AutoMachineBLL
 
         public void GetItemCount(string item, bool ok)
         {
-            if (!Items.TryGetValue(item, out var count))
-                Items[item] = count = new ItemCount();
-            if (ok) count.OK++; else count.NG++;
+            ItemCount.Add(Items, item, ok);
         }
     }
 }

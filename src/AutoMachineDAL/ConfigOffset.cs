@@ -21,7 +21,16 @@ namespace AutoMachineDAL
 
         /// <summary>按名称取补偿值（由 Offsets 生成）</summary>
         [XmlIgnore]
-        public Dictionary<string, double> Dic { get; set; } = new Dictionary<string, double>();
+        public Dictionary<string, double> Dic
+        {
+            get
+            {
+                var dic = new Dictionary<string, double>();
+                foreach (OffsetItem item in Offsets)
+                    dic[item.Name] = item.Value;
+                return dic;
+            }
+        }
 
         /// <summary>
         /// 默认：Tweeter音圈尺寸同心度读取的补偿项，均为 0
@@ -33,14 +42,11 @@ namespace AutoMachineDAL
         }
 
         /// <summary>
-        /// 从 Config/ConfigOffset.xml 读取并生成 Dic
+        /// 从 Config/ConfigOffset.xml 读取
         /// </summary>
         public static ConfigOffset Load()
         {
-            ConfigOffset config = ConfigManager.Load<ConfigOffset>();
-            foreach (OffsetItem item in config.Offsets)
-                config.Dic[item.Name] = item.Value;
-            return config;
+            return ConfigManager.Load<ConfigOffset>();
         }
 
         public void Save() { ConfigManager.Save(this); }

@@ -348,11 +348,7 @@ namespace HalconDotNet
         public static void ScaleImage(HObject image, out HObject imageScaled, HTuple mult, HTuple add)
         {
             double m = mult.D, a = add.D;
-            imageScaled = new HObject(Images(image).Select(img => new HElement
-            {
-                Kind = HObjKind.Image, Width = img.Width, Height = img.Height, Domain = img.Domain,
-                Channels = img.Channels.Select(ch => ch.Select(g => (byte)Math.Max(0, Math.Min(255, Math.Round(g * m + a)))).ToArray()).ToArray()
-            }));
+            imageScaled = MapImage(image, (ch, w, h) => ch.Select(g => ToByte(g * m + a)).ToArray());
         }
 
         // —— 区域运算 ——
@@ -457,8 +453,14 @@ namespace HalconDotNet
             using (var bmp = new Bitmap(new MemoryStream(File.ReadAllBytes(fileName.S)))) image = HObject.FromBitmap(bmp);
         }
 
-        static readonly Dictionary<long, (string[] files, int next)> grabbers = new Dictionary<long, (string[], int)>();
-        static long nextGrabber = 1;
+        /// <summary>句柄（采集、模板、码模型等）：编号 -> 对象</summary>
+        static readonly Dictionary<long, object> toolHandles = new Dictionary<long, object>();
+        static long nextToolHandle = 1;
+        static HTuple NewHandle(object o) { lock (toolHandles) { toolHandles[nextToolHandle] = o; return new HTuple(nextToolHandle++); } }
+        static T GetHandle<T>(HTuple h) { lock (toolHandles) return (T)toolHandles[h.L]; }
+
+        /// <summary>"File" 相机：图像文件与下一张的位置</summary>
+        class FileGrabber { public string[] Files; public int Next; }
 
         /// <summary>"File" 接口：CameraType（或 Device）为图像文件或文件夹</summary>
         public static void OpenFramegrabber(HTuple name, HTuple horizontalResolution, HTuple verticalResolution, HTuple imageWidth, HTuple imageHeight,
@@ -471,22 +473,22 @@ namespace HalconDotNet
                 ? Directory.GetFiles(path).Where(f => exts.Contains(Path.GetExtension(f).ToLowerInvariant())).OrderBy(f => f, StringComparer.Ordinal).ToArray()
                 : File.Exists(path) ? new[] { path } : throw new IOException("HALCON: 图像源不存在 " + path);
             if (files.Length == 0) throw new IOException("HALCON: 文件夹中没有图像 " + path);
-            lock (grabbers) { acqHandle = nextGrabber; grabbers[nextGrabber++] = (files, 0); }
+            acqHandle = NewHandle(new FileGrabber { Files = files });
         }
 
         public static void GrabImage(out HObject image, HTuple acqHandle)
         {
+            var g = GetHandle<FileGrabber>(acqHandle);
             string file;
-            lock (grabbers)
+            lock (g)
             {
-                var g = grabbers[acqHandle.L];
-                file = g.files[g.next];
-                grabbers[acqHandle.L] = (g.files, (g.next + 1) % g.files.Length);
+                file = g.Files[g.Next];
+                g.Next = (g.Next + 1) % g.Files.Length;
             }
             ReadImage(out image, file);
         }
 
-        public static void CloseFramegrabber(HTuple acqHandle) { lock (grabbers) grabbers.Remove(acqHandle.L); }
+        public static void CloseFramegrabber(HTuple acqHandle) { lock (toolHandles) toolHandles.Remove(acqHandle.L); }
 
         // —— 窗口 ——
         public static void ClearWindow(HTuple windowHandle) { HWindowControl.Find(windowHandle).ClearWindow(); }
