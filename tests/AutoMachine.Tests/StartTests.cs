@@ -38,12 +38,14 @@ namespace AutoMachine.Tests
                 Assert.True(VisionHandle.VisionRuning);
                 Assert.Equal(errorsBefore, File.Exists(errorLog) ? new FileInfo(errorLog).Length : 0);
 
-                //输入3（上下料复位）由启动的输入线程处理，穴位清零（先等线程读完初始输入）
+                //输入3（上下料复位）一个脉冲由启动的输入线程处理，穴位清零（上升、下降沿都清零：
+                //另一个输入线程已在运行时，新线程读初始输入可能正好吃掉上升沿）
                 for (int i = 0; i < 1000 && IOBoardHandle.Instance.InPut[5]; i++) Thread.Sleep(10);
                 CurrentInfo.Trigger = 2;
                 IOC0640.SetInBit(0, 3, true);
-                for (int i = 0; i < 1000 && CurrentInfo.Trigger != 0; i++) Thread.Sleep(10);
+                for (int i = 0; i < 100 && CurrentInfo.Trigger != 0; i++) Thread.Sleep(10);
                 IOC0640.SetInBit(0, 3, false);
+                for (int i = 0; i < 1000 && CurrentInfo.Trigger != 0; i++) Thread.Sleep(10);
                 Assert.Equal(0, CurrentInfo.Trigger);
                 for (int i = 0; i < 300 && IOBoardHandle.Instance.InPut[3]; i++) Thread.Sleep(10);
 
