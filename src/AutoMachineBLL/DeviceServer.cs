@@ -108,7 +108,7 @@ namespace AutoMachineBLL
             {
                 //连接断开
             }
-            lock (clients) clients[name].Remove(client);
+            lock (clients) if (clients.TryGetValue(name, out var list)) list.Remove(client);
             client.Close();
         }
 

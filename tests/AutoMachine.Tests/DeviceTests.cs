@@ -158,6 +158,15 @@ namespace AutoMachine.Tests
                     var buf = new byte[16];
                     stream.ReadTimeout = 3000;
                     Assert.Equal("OK", Encoding.ASCII.GetString(buf, 0, stream.Read(buf, 0, 16)));
+                    Exception unhandled = null;     //对端仍连接时停止并释放：接收线程安静结束
+                    UnhandledExceptionEventHandler onUnhandled = (s, e) => unhandled = (Exception)e.ExceptionObject;
+                    AppDomain.CurrentDomain.UnhandledException += onUnhandled;
+                    dev.Stop();
+                    dev.Release();
+                    Assert.Equal(0, stream.Read(buf, 0, 16));
+                    Wait(() => unhandled != null, 500);
+                    AppDomain.CurrentDomain.UnhandledException -= onUnhandled;
+                    Assert.Null(unhandled);
                 }
             }
             finally
