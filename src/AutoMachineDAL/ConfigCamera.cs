@@ -9,7 +9,5 @@ namespace AutoMachineDAL
     public class ConfigCamera
     {
         public List<CameraItem> CameraItems { get; set; } = new List<CameraItem>();
-
-        public void Save() { ConfigManager.Save(this); }
     }
 }

@@ -9,7 +9,5 @@ namespace AutoMachineDAL
     public class ConfigClient
     {
         public List<ClientItem> ClientItems { get; set; } = new List<ClientItem>();
-
-        public void Save() { ConfigManager.Save(this); }
     }
 }

@@ -27,7 +27,5 @@ namespace AutoMachineDAL
         {
             return Cards.Find(c => c.CardType == cardType);
         }
-
-        public void Save() { ConfigManager.Save(this); }
     }
 }

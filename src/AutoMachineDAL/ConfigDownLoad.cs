@@ -11,7 +11,5 @@ namespace AutoMachineDAL
         public bool IsDirectDownLoad { get; set; }
         /// <summary>参数文件</summary>
         public string DownParamFile { get; set; } = "";
-
-        public void Save() { ConfigManager.Save(this); }
     }
 }

@@ -6,7 +6,5 @@ namespace AutoMachineDAL
     public class ConfigMachineID
     {
         public string MachineID { get; set; } = "";
-
-        public void Save() { ConfigManager.Save(this); }
     }
 }

@@ -48,7 +48,5 @@ namespace AutoMachineDAL
         {
             return ConfigManager.Load<ConfigOffset>();
         }
-
-        public void Save() { ConfigManager.Save(this); }
     }
 }

@@ -20,7 +20,5 @@ namespace AutoMachineDAL
         /// <summary>正在编辑的变量项</summary>
         [XmlIgnore]
         public PlcItem EditItem { get; set; }
-
-        public void Save() { ConfigManager.Save(this); }
     }
 }

@@ -27,7 +27,5 @@ namespace AutoMachineDAL
         {
             RFID.List.Add(new RFIDModel { Name = name, Start = start.ToString(), Stop = stop.ToString() });
         }
-
-        public void Save() { ConfigManager.Save(this); }
     }
 }

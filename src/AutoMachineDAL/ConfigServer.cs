@@ -17,7 +17,5 @@ namespace AutoMachineDAL
         {
             ServerItems.Add(new ServerItem { ServerName = "RFID" });
         }
-
-        public void Save() { ConfigManager.Save(this); }
     }
 }

@@ -72,8 +72,8 @@ namespace AutoMachineModel
             Color color = IsSuccess ? Color.LimeGreen : Color.Red;
             if (hwim1 != null)
             {
-                if (outRegion.Count > 0) hwim1.DispObj(outRegion, color);
-                if (outLine.Count > 0) hwim1.DispObj(outLine, color);
+                if (outRegion.CountObj() > 0) hwim1.DispObj(outRegion, color);
+                if (outLine.CountObj() > 0) hwim1.DispObj(outLine, color);
                 if (outRow.Length > 0 && outColumn.Length > 0)
                 {
                     HOperatorSet.GenCrossContourXld(out HObject cross, outRow, outColumn, 30, 0);
@@ -124,7 +124,7 @@ namespace AutoMachineModel
             var list = temp;
             int i = list == null ? -1 : list.IndexOf(this);
             for (int k = i - 1; k >= 0; k--)
-                if (list[k].outImage != null && list[k].outImage.Count > 0) return list[k].outImage;
+                if (list[k].outImage != null && list[k].outImage.CountObj() > 0) return list[k].outImage;
             return null;
         }
 

@@ -1,6 +1,6 @@
 // 替身(stand-in): JD 激光卡及其驱动 DLL。
-// 一块内存中的卡：Present = 卡是否接上，Model = 所接激光器型号（测试可设）；
-// 配置文件内容保存在 Config 中。返回 1 为成功，其它为错误码。
+// 一块内存中的卡：Present = 卡是否接上，Model = 所接激光器型号（测试可设）。
+// 返回 1 为成功，其它为错误码。
 using System.IO;
 
 namespace AutoMachineDAL
@@ -9,8 +9,6 @@ namespace AutoMachineDAL
     {
         public static bool Present { get; set; } = true;
         public static string Model { get; set; } = "";
-        /// <summary>卡中已写入的配置</summary>
-        public static string Config { get; set; }
 
         private bool opened;
 
@@ -29,9 +27,7 @@ namespace AutoMachineDAL
         public int ConfigLaser(string file)
         {
             if (!opened) return -1;
-            if (!File.Exists(file)) return 0;
-            Config = File.ReadAllText(file);
-            return 1;
+            return File.Exists(file) ? 1 : 0;
         }
     }
 }

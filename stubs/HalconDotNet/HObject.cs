@@ -1,8 +1,8 @@
 // 替身(stand-in): MVTec HALCON .NET API (HalconDotNet) 的图标对象 HObject。
-// 不是 HALCON 引擎：图像为灰度字节，区域为像素集合（行程），XLD 为点列。
+// 不是 HALCON 引擎：图像为灰度或三通道字节，区域为像素集合（行程），XLD 为点列。
 //
 // 给写算子的人（HOperatorSet.Tools.cs）的 API：
-//   HObject            元素列表 Elements（ConcatObj 后可多个）；Count；this[i]；new HObject() 为空对象；
+//   HObject            元素列表 Elements（ConcatObj 后可多个）；CountObj()；new HObject() 为空对象；
 //                      new HObject(params HElement[])；HObject.Image(w,h,gray) / Image(w,h,r,g,b)；
 //                      HObject.FromRegion(RunRegion) / FromRegions(IEnumerable<RunRegion>)；HObject.Xld(rows, cols)；
 //                      HObject.FromBitmap(Bitmap)（读图）；obj.Regions() 取所有区域元素的区域（图像元素取其定义域）。
@@ -12,7 +12,7 @@
 //   RunRegion          像素集合，按(行,起列)排序且已合并的行程 Runs(Row, C1, C2 含端点)。
 //                      FromRuns / FromPixels / FromMask(mask,w,h,row0,col0) / Rect / Circle / Line / Polygon(填充)；
 //                      Pixels() 枚举 (row,col)；Contains；Area；Bounds；Union/Intersect/Difference；
-//                      Dilate/Erode(结构元素 Se)；Se.Circle(r) / Se.Rect(w,h)；Translate；Boundary()。
+//                      Dilate/Erode(结构元素 Se)；Se.Circle(r) / Se.Rect(w,h)；Boundary()。
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -32,8 +32,7 @@ namespace HalconDotNet
         public HObject(params HElement[] elements) { Elements.AddRange(elements); }
         public HObject(IEnumerable<HElement> elements) { Elements.AddRange(elements); }
 
-        public int Count => Elements.Count;
-        public HElement this[int i] => Elements[i];
+        public int CountObj() => Elements.Count;
 
         public static HObject Image(int width, int height, byte[] gray) =>
             new HObject(new HElement { Kind = HObjKind.Image, Width = width, Height = height, Channels = new[] { gray } });
@@ -267,9 +266,6 @@ namespace HalconDotNet
             return false;
         }
 
-        public RunRegion Translate(int dRow, int dCol) => new RunRegion(Runs.Select(r => new Run(r.Row + dRow, r.C1 + dCol, r.C2 + dCol)).ToArray());
-
-        public RunRegion Union(RunRegion other) => FromRuns(Runs.Concat(other.Runs));
         public static RunRegion Union(IEnumerable<RunRegion> regions) => FromRuns(regions.SelectMany(r => r.Runs));
 
         /// <summary>逐行合并两行程表，keep(inA,inB) 决定保留</summary>

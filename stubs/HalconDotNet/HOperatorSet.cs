@@ -144,7 +144,7 @@ namespace HalconDotNet
             contoursAffineTrans = new HObject(contours.Elements.Where(e => e.Kind == HObjKind.Xld).Select(e =>
             {
                 AffineTransPoint2d(homMat2D, new HTuple(e.Rows), new HTuple(e.Cols), out HTuple r, out HTuple c);
-                return HObject.Xld(r.ToDArr(), c.ToDArr())[0];
+                return HObject.Xld(r.ToDArr(), c.ToDArr()).Elements[0];
             }));
         }
 
@@ -280,7 +280,7 @@ namespace HalconDotNet
             for (int i = 0; i < n; i++)
             {
                 double r = At(row, i), c = At(column, i), h = At(size, 0) / 2, a = At(angle, 0), cos = Math.Cos(a) * h, sin = Math.Sin(a) * h;
-                cross.Elements.Add(HObject.Xld(new[] { r + sin, r - sin, r, r - cos, r + cos }, new[] { c - cos, c + cos, c, c - sin, c + sin })[0]);
+                cross.Elements.Add(HObject.Xld(new[] { r + sin, r - sin, r, r - cos, r + cos }, new[] { c - cos, c + cos, c, c - sin, c + sin }).Elements[0]);
             }
         }
 
@@ -392,14 +392,13 @@ namespace HalconDotNet
             });
         }
 
-        /// <summary>"convex" 凸包；"rectangle2" 最小外接任意方向矩形；"rectangle1" 外接矩形</summary>
+        /// <summary>"convex" 凸包；"rectangle2" 最小外接任意方向矩形</summary>
         public static void ShapeTrans(HObject region, out HObject regionTrans, HTuple type)
         {
             string t = type.S;
             regionTrans = EachRegion(region, reg =>
             {
                 if (reg.IsEmpty) return reg;
-                if (t == "rectangle1") { var b = reg.Bounds; return RunRegion.Rect(b.r1, b.c1, b.r2, b.c2); }
                 var hull = Hull(reg.Runs.SelectMany(r => new[] { (r.Row, r.C1), (r.Row, r.C2) }).Distinct().ToList());
                 if (t == "convex") return RunRegion.Polygon(hull.Select(p => (double)p.Item1).ToArray(), hull.Select(p => (double)p.Item2).ToArray());
                 // rectangle2：沿每条凸包边方向求外接矩形，取面积最小

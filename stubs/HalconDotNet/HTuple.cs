@@ -48,39 +48,10 @@ namespace HalconDotNet
 
         public HTuple TupleConcat(HTuple t) => new HTuple(v.Concat(t.v));
 
-        /// <summary>HALCON 格式串（无 %）："0.2f"、".3f"、"10d"、"-8s" 等</summary>
+        /// <summary>HALCON 格式串（无 %）：代码只用定点小数 "0.2f"、".3f"、".4f"（标志 0 无宽度时不补位）</summary>
         public HTuple TupleString(HTuple format) => new HTuple(v.Select(o => (object)Format(o, format.S)));
 
-        static string Format(object o, string fmt)
-        {
-            int i = 0;
-            string flags = "";
-            while (i < fmt.Length && "-+ #0".IndexOf(fmt[i]) >= 0) flags += fmt[i++];
-            int w = 0;
-            while (i < fmt.Length && char.IsDigit(fmt[i])) w = w * 10 + (fmt[i++] - '0');
-            int prec = -1;
-            if (i < fmt.Length && fmt[i] == '.')
-            {
-                i++; prec = 0;
-                while (i < fmt.Length && char.IsDigit(fmt[i])) prec = prec * 10 + (fmt[i++] - '0');
-            }
-            char conv = i < fmt.Length ? fmt[i] : 's';
-            string s;
-            switch (conv)
-            {
-                case 'f': s = Num(o).ToString("F" + (prec < 0 ? 6 : prec), Inv); break;
-                case 'e': s = Num(o).ToString((prec < 0 ? "0.000000" : "0." + new string('0', prec)).TrimEnd('.') + "e+00", Inv); break;
-                case 'g': s = G(Num(o), prec < 0 ? 6 : Math.Max(prec, 1)); break;
-                case 'd': case 'i': s = Lng(o).ToString(Inv); break;
-                case 'x': s = Lng(o).ToString("x"); break;
-                case 'X': s = Lng(o).ToString("X"); break;
-                default: s = Str(o); if (prec >= 0 && s.Length > prec) s = s.Substring(0, prec); break;
-            }
-            if (flags.Contains('+') && conv != 's' && !s.StartsWith("-")) s = "+" + s;
-            if (s.Length < w)
-                s = flags.Contains('-') ? s.PadRight(w) : flags.Contains('0') && conv != 's' ? (s.StartsWith("-") || s.StartsWith("+") ? s[0] + s.Substring(1).PadLeft(w - 1, '0') : s.PadLeft(w, '0')) : s.PadLeft(w);
-            return s;
-        }
+        static string Format(object o, string fmt) => Num(o).ToString("F" + fmt.Substring(fmt.IndexOf('.') + 1).TrimEnd('f'), Inv);
 
         /// <summary>C 的 %g</summary>
         static string G(double d, int p)

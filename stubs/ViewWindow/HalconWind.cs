@@ -8,11 +8,10 @@ namespace ViewWindow
 {
     public class HalconWind : HWindowControl
     {
-        /// <summary>显示的图像；换图时清掉之前画的对象与文字</summary>
+        /// <summary>显示的图像；DispImage 换图时清掉之前画的对象与文字</summary>
         public HObject Image
         {
             get { lock (sync) return image; }
-            set { DispImage(value); }
         }
 
         public void DispImage(HObject hObject)

@@ -117,7 +117,7 @@ namespace AutoMachine.Tests
                 Assert.True(h.ItemRepeatabilityCheck("触发视觉"));
                 h.EditItem("计数", true, false, "DB1.DBW4", "Int", "2", "");
                 h.DeletePlc(all[1]);
-                h.Config.Save();
+                ConfigManager.Save(h.Config);
 
                 var plc = ConfigManager.Load<ConfigPlcSiemens>().AllSimensPLC.Single();
                 Assert.Equal("P2/127.0.0.1/内存条组装", string.Join("/", plc.PlcID, plc.IP, plc.MachineName));
@@ -131,7 +131,7 @@ namespace AutoMachine.Tests
                 Assert.Empty(all);
                 Assert.Null(h.CurrentPlc);
                 h.PlcEdit = null; h.PlcItemEdit = null;
-            }, h.Config.Save);
+            }, () => ConfigManager.Save(h.Config));
         }
 
         [Fact]

@@ -177,7 +177,7 @@ namespace AutoMachine.Tests
                 var offset = new ConfigOffset();
                 offset.SetDefault();
                 offset.Offsets.Single(o => o.Name == "AA11").Value = 0.05;
-                offset.Save();
+                ConfigManager.Save(offset);
 
                 Assert.Equal(0, Run(Coil, Part(50, 50, 40, 40)));
                 Assert.Equal(0, IOC0640.ioc_read_outbit(0, 6));   // 第一次取像后输出6为ON

@@ -21,7 +21,7 @@ namespace AutoMachineModel
                 HOperatorSet.OpenFramegrabber(InterfaceName, 1, 1, 0, 0, 0, 0, "default", -1, "default", -1, "false",
                     CameraType, Device, 0, -1, out acqHandle);
             HOperatorSet.GrabImage(out outImage, acqHandle);
-            IsSuccess = outImage.Count > 0;
+            IsSuccess = outImage.CountObj() > 0;
         }
 
         public override void Dispresult()
@@ -41,7 +41,7 @@ namespace AutoMachineModel
         public override void Method()
         {
             outImage = DeviceManager.Instance.DeviceCamera.GrabImage(CameraName) ?? new HObject();
-            IsSuccess = outImage.Count > 0;
+            IsSuccess = outImage.CountObj() > 0;
         }
 
         public override void Dispresult()
