@@ -25,14 +25,15 @@ namespace AutoMachineBLL
             foreach (var item in Config.ClientItems)
             {
                 if (!item.IsActive) continue;
+                var client = new TcpClient();
                 try
                 {
-                    var client = new TcpClient();
                     client.Connect(item.IP, item.Port);
                     Clients[item.ClientName] = client;
                 }
                 catch (Exception ex)
                 {
+                    client.Close();
                     LogHelper.WriteErrorLog(ex);
                 }
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 using AutoMachineModel;
@@ -81,7 +82,7 @@ namespace AutoMachineDAL
                         try
                         {
                             object value = ReadPLC(item, plc.PlcID);
-                            if (Equals(value, item.ValueNew)) continue;
+                            if (StructuralComparisons.StructuralEqualityComparer.Equals(value, item.ValueNew)) continue;   //多个值时按值比较数组
                             item.ValueNew = value;
                             PLC_ValueChanged?.Invoke(item, value);
                         }

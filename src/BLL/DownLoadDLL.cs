@@ -39,6 +39,7 @@ namespace AutoMachineBLL
                     if (A.Name == "ECT")
                     {
                         int res = CardHandle.DownLoadCard.Connect();
+                        if (res != 0) return 2;
                         {
                             A.IsReWriteParam = false;
                             ConfigManager.Instance.ConfigSave.Save();
@@ -96,6 +97,7 @@ namespace AutoMachineBLL
             }
             catch(Exception ex)
             {
+                LogHelper.WriteErrorLog(ex);
                 return 0;
             }
         }

@@ -155,7 +155,7 @@ namespace AutoMachineBLL
         /// <summary>
         /// 增
         /// </summary>
-        public void AddItem(string itemName, bool isActive, bool plcTigger, string address, string vartype, string varCount, string descrip)
+        public bool AddItem(string itemName, bool isActive, bool plcTigger, string address, string vartype, string varCount, string descrip)
         {
             try
             {
@@ -170,10 +170,12 @@ namespace AutoMachineBLL
                     Descrip = descrip
                 };
                 CurrentPlc.PLCItems.Add(item);
+                return true;
             }
             catch (Exception er)
             {
                 LogHelper.WriteErrorLog(er);
+                return false;
             }
         }
 
@@ -191,21 +193,24 @@ namespace AutoMachineBLL
         /// <summary>
         /// 改
         /// </summary>
-        public void EditItem(string itemName, bool isActive, bool plcTigger, string address, string vartype, string varCount, string descrip)
+        public bool EditItem(string itemName, bool isActive, bool plcTigger, string address, string vartype, string varCount, string descrip)
         {
             try
             {
+                int count = Convert.ToInt32(varCount);
                 PlcItemEdit.ItemName = itemName;
                 PlcItemEdit.IsActive = isActive;
                 PlcItemEdit.PlcTrigger = plcTigger;
                 PlcItemEdit.Address = address;
                 PlcItemEdit.VarType = vartype;
-                PlcItemEdit.VarCount = Convert.ToInt32(varCount);
+                PlcItemEdit.VarCount = count;
                 PlcItemEdit.Descrip = descrip;
+                return true;
             }
             catch (Exception er)
             {
                 LogHelper.WriteErrorLog(er);
+                return false;
             }
 
         }

@@ -69,6 +69,7 @@ namespace AutoMachine.Tests
         public void Users_AddEditDeleteLogin_ComeBackAfterReload()
         {
             var h = UserDataHandle.Instance;
+            string oldPass = h.Config.SupperPassWord;
             WithEmpty(h.Config.AllUser, () =>
             {
                 h.CheckSupperUser();
@@ -91,7 +92,11 @@ namespace AutoMachine.Tests
                 var grid = new DataGridView();
                 h.ShowUserList(grid);   // 除第一个（超级管理员）外
                 Assert.Equal(new[] { "op1" }, ((List<User>)grid.DataSource).Select(u => u.UserName));
-            }, h.Save);
+
+                h.Config.SupperPassWord = "s1";   // 超级管理员密码取自配置
+                h.CheckSupperUser();
+                Assert.Equal(Authority.超级管理员, h.UserLogin("Admin", "s1").Level);
+            }, () => { h.Config.SupperPassWord = oldPass; h.Save(); });
         }
 
         [Fact]
@@ -116,6 +121,7 @@ namespace AutoMachine.Tests
                 Assert.False(h.ItemRepeatabilityCheck("心跳"));   // 编辑项自己的名称
                 Assert.True(h.ItemRepeatabilityCheck("触发视觉"));
                 h.EditItem("计数", true, false, "DB1.DBW4", "Int", "2", "");
+                Assert.False(h.EditItem("X", false, true, "DB9.DBW0", "Real", "两", ""));   // 数量不是数字：不改
                 h.DeletePlc(all[1]);
                 ConfigManager.Save(h.Config);
 

@@ -269,9 +269,14 @@ namespace AutoMachine.Tests
             other.PLCItems.Add(new PlcItem { ItemName = "触发视觉", IsActive = true, PlcTrigger = true, Address = "DB1.DBX0.0", VarType = "Bit" });
             all.Add(line);
             all.Add(other);
+            var state = new PlcItem { ItemName = "状态", IsActive = true, PlcTrigger = true, Address = "DB2.DBW0", VarType = "Int", VarCount = 2 };
+            other.PLCItems.Add(state);
+            int stateChanges = 0;
+            SiemensPlcHelper.DelPlcValueChanged onChange = (i, v) => { if (i == state) stateChanges++; };
             var job = NewJob("1");
             var dev = DeviceManager.Instance.DevicePlcSiemens;
             var plc = SiemensPLCHandle.Instance;
+            dev.SiemensPlcClient.PLC_ValueChanged += onChange;
             try
             {
                 dev.Init();
@@ -283,11 +288,13 @@ namespace AutoMachine.Tests
                 plc.WritePLC("P2", "触发视觉", true);   //其它机台：不启动视觉
                 Thread.Sleep(300);
                 Assert.Null(job.thread);
+                Assert.Equal(1, stateChanges);   //多个值的触发项：值不变不再触发
                 plc.WritePLC("P1", "触发视觉", true);
                 Assert.True(Wait(() => job.thread != null), "触发视觉未启动流程1");
             }
             finally
             {
+                dev.SiemensPlcClient.PLC_ValueChanged -= onChange;
                 dev.Stop();
                 dev.Release();
                 all.Remove(line);
@@ -299,6 +306,7 @@ namespace AutoMachine.Tests
         [Theory]
         [InlineData(CardType.DownLoadCard, "ECT", false, false, false, true, 0)]  //未启用
         [InlineData(CardType.DownLoadCard, "ECP", true, false, false, true, 1)]
+        [InlineData(CardType.DownLoadCard, "ECT", true, false, false, true, 2)]   //卡未接上
         [InlineData(CardType.DownLoadCard, "ECT", true, true, false, false, 3)]   //版本不符
         [InlineData(CardType.DownLoadCard, "ECT", true, false, true, false, 4)]   //卡内无参数
         [InlineData(CardType.DownLoadCard, "ECT", true, true, true, true, 1)]
@@ -310,7 +318,7 @@ namespace AutoMachine.Tests
         [InlineData(CardType.LaserCard, "JD", true, true, true, true, 1)]
         public void DownLoad_ReturnCodeFollowsSettingsAndCard(CardType type, string name, bool usable, bool flag1, bool flag2, bool dataOk, int expected)
         {
-            // 下载卡：flag1 = 检查版本（版本相符与否看 dataOk），flag2 = 直接下载；激光卡：flag1 = 卡已接，flag2 = 型号相符
+            // 下载卡：flag1 = 检查版本（版本相符与否看 dataOk），flag2 = 直接下载（expected 为 2：卡未接上）；激光卡：flag1 = 卡已接，flag2 = 型号相符
             var dll = ConfigManager.Instance.ConfigDLL;
             var down = ConfigManager.Instance.ConfigDownLoad;
             var card = dll.GetCard(type);
@@ -324,7 +332,7 @@ namespace AutoMachine.Tests
                 card.IsUsable = usable;
                 if (type == CardType.DownLoadCard)
                 {
-                    ECTCard.Present = true;
+                    ECTCard.Present = expected != 2;
                     down.IsCheckVersion = flag1;
                     ECTCard.FirmwareVersion = dataOk ? ECTCard.DllVersion : "0.9";
                     down.IsDirectDownLoad = flag2;

@@ -32,7 +32,7 @@ namespace AutoMachineBLL
             User supperUser = new User
             {
                 UserName = "Admin",
-                PassWord = "Admin",
+                PassWord = Config.SupperPassWord,
                 Level = Authority.超级管理员
             };
             Config.AllUser.Add(supperUser);

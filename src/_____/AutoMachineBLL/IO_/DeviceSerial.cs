@@ -46,7 +46,6 @@ namespace AutoMachineBLL
                         serial.ReadTimeout = item.ReadTimeout;
                         serial.WriteTimeout = item.WriteTimeout;
                     }
-                    serial.DataReceived += Seria_DataReceived;
                     item.PropertyChanged += Item_PropertyChanged;
                     item.Tag = serial;
                     Serials.Add(item.SerialName, serial);
@@ -65,6 +64,7 @@ namespace AutoMachineBLL
                 while (readenum.MoveNext())
                 {
                     SerialPort serial = readenum.Value as SerialPort;
+                    serial.DataReceived += Seria_DataReceived;
                     serial.Open();
                     foreach (var item in Config.SerialItems)
                     {
@@ -239,8 +239,9 @@ namespace AutoMachineBLL
                 return returnBytes;
 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogHelper.WriteErrorLog(ex);
                 return null;
             }
 
