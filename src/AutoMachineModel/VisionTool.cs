@@ -133,6 +133,7 @@ namespace AutoMachineModel
         {
             HObject image = InputImage();
             if (image == null || string.IsNullOrEmpty(roiToolName)) return image;
+            if (Tool(roiToolName) == null) return null;
             HOperatorSet.ReduceDomain(image, Tool(roiToolName).outRegion, out HObject reduced);
             return reduced;
         }

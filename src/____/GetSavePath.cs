@@ -8,11 +8,12 @@ namespace AutoMachineBLL
     {
         public static string GetImageFile()
         {
-            string YearSaveImage = DateTime.Now.Year.ToString("00");
+            DateTime now = DateTime.Now;
+            string YearSaveImage = now.Year.ToString("00");
             string Year = YearSaveImage.Substring(2, 2);
-            string Month = DateTime.Now.Month.ToString("00");
-            string Day = DateTime.Now.Day.ToString("00");
-            string Hour = DateTime.Now.Hour.ToString("00");
+            string Month = now.Month.ToString("00");
+            string Day = now.Day.ToString("00");
+            string Hour = now.Hour.ToString("00");
             string PathSavaFile = "";
 
             if (IOBoardHandle.Instance.InPut[4])
@@ -33,11 +34,12 @@ namespace AutoMachineBLL
         }
         public static string GetSaveImageFile()
         {
-            string YearSaveImage = DateTime.Now.Year.ToString("00");
+            DateTime now = DateTime.Now;
+            string YearSaveImage = now.Year.ToString("00");
             string Year = YearSaveImage.Substring(2, 2);
-            string Month = DateTime.Now.Month.ToString("00");
-            string Day = DateTime.Now.Day.ToString("00");
-            string Hour = DateTime.Now.Hour.ToString("00");
+            string Month = now.Month.ToString("00");
+            string Day = now.Day.ToString("00");
+            string Hour = now.Hour.ToString("00");
             string PathSavaFile = "";
             if (IOBoardHandle.Instance.InPut[4])
             {
@@ -58,13 +60,14 @@ namespace AutoMachineBLL
 
         public static string GetImagePath(string File,bool Bool)
         {
-            string YearSaveImage = DateTime.Now.Year.ToString("00");
+            DateTime now = DateTime.Now;
+            string YearSaveImage = now.Year.ToString("00");
             string Year = YearSaveImage.Substring(2, 2);
-            string Month = DateTime.Now.Month.ToString("00");
-            string Day = DateTime.Now.Day.ToString("00");
-            string Hour = DateTime.Now.Hour.ToString("00");
-            string minute = DateTime.Now.Minute.ToString("00");
-            string sec = DateTime.Now.Second.ToString("00");
+            string Month = now.Month.ToString("00");
+            string Day = now.Day.ToString("00");
+            string Hour = now.Hour.ToString("00");
+            string minute = now.Minute.ToString("00");
+            string sec = now.Second.ToString("00");
             string RFIDFixtureName = RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "工装号").Value;
             string RFIDCarveName = CurrentInfo.Trigger.ToString();
             string RFIDSequenceName = RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "序列号" + CurrentInfo.Trigger.ToString()).Value;

@@ -262,6 +262,12 @@ namespace AutoMachine.Tests
                 Assert.False(OutOn(1)); Assert.False(OutOn(2));
                 Vh.UpdateProductionData(1);   // 0.5：报警关闭时输出1不亮，预警照常
                 Assert.False(OutOn(1)); Assert.True(OutOn(2));
+
+                ResetCounts();
+                m.AlarmActive = true; CurrentInfo.Trigger = 0;
+                for (int i = 0; i < 7; i++) Vh.UpdateProductionData(0);
+                for (int i = 0; i < 3; i++) Vh.UpdateProductionData(1);   // 整机连续3个，良率 0.7 不低于报警线：报警保持
+                Assert.True(OutOn(1));
             }
             finally
             {

@@ -257,6 +257,21 @@ namespace AutoMachine.Tests
         }
 
         [Fact]
+        public void MeasurementFails_GivesNG_HarpRowStillWritten()
+        {
+            // HarpPlug 圆形卡尺处无胶圈边：胶水两项 NG，溢胶量记 -1，CSV 行照写
+            HarpJob(false);
+            ((CtrlFitCircleTool)ConfigVision.GetVisionJobByName("MoudelHarpPlug胶水二维码").GetVisionToolByName("圆形卡尺")).Radius = 100;
+            Assert.Equal(1, ModuleHarpPlug胶水二维码.Instance.ModuleHarpPlug胶水二维码检测());
+            string[] row = File.ReadAllLines(Path.Combine(FolderHelper.AppPath, "CSV", DateTime.Now.ToString("yyyy-MM-dd") + ".csv")).Last().Split(',');
+            Assert.Equal(new[] { "NG", "0", "-1" }, new[] { row[0], row[7], row[9] });
+            // ModelMesh 期望区工具改了名：测量出错，为 NG
+            MeshJob(false);
+            ConfigVision.GetVisionJobByName("ModuleMesh位置度检测").GetVisionToolByName("LoadRoi").toolname = "网布";
+            Assert.Equal(1, ModelMesh位置度检测.Instance.ModelMesh位置度检测测试());
+        }
+
+        [Fact]
         public void ModulePlug_GoodPart_Ok_CenterDistance()
         {
             PlugJob(false);

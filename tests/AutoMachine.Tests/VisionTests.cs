@@ -208,7 +208,8 @@ namespace AutoMachine.Tests
                 g.TranslateTransform(-83, -65.5f);
                 DrawPattern(g);
             }
-            VisionJob job = NewJob("匹配", SaveImages(moved, NewImage(200, 160, 40)));
+            string dir = SaveImages(moved, NewImage(200, 160, 40));
+            VisionJob job = NewJob("匹配", dir);
             var match = AddTool<CtrlShapeModelTool>("形状匹配", "匹配", t =>
             {
                 t.ModelImagePath = refFile; t.ModelRow1 = 30; t.ModelColumn1 = 50; t.ModelRow2 = 100; t.ModelColumn2 = 115;
@@ -222,6 +223,12 @@ namespace AutoMachine.Tests
 
             Assert.False(VisionHandle.Instance.JobExe(job));
             Assert.False(match.IsSuccess);
+
+            // 换参考图：按新模板匹配，图案在原处
+            match.ModelImagePath = Path.Combine(dir, "0.png");
+            Assert.True(VisionHandle.Instance.JobExe(job));
+            Assert.InRange(match.outRow.D, 64.5, 65.5);
+            Assert.InRange(match.outColumn.D, 82, 83);
         }
 
         [Fact]

@@ -14,12 +14,23 @@ namespace AutoMachineModel
         public string Device = "default";
 
         private HTuple acqHandle;
+        /// <summary>打开设备时的接口参数</summary>
+        private string acqParam;
 
         public override void Method()
         {
+            string param = InterfaceName + "|" + CameraType + "|" + Device;
+            if (acqHandle != null && param != acqParam)
+            {
+                HOperatorSet.CloseFramegrabber(acqHandle);
+                acqHandle = null;
+            }
             if (acqHandle == null)
+            {
                 HOperatorSet.OpenFramegrabber(InterfaceName, 1, 1, 0, 0, 0, 0, "default", -1, "default", -1, "false",
                     CameraType, Device, 0, -1, out acqHandle);
+                acqParam = param;
+            }
             HOperatorSet.GrabImage(out outImage, acqHandle);
             IsSuccess = outImage.CountObj() > 0;
         }

@@ -108,6 +108,8 @@ namespace AutoMachineModel
 
         [XmlIgnore] public HTuple outScore = new HTuple();
         private HTuple modelID;
+        /// <summary>建模板时的参考图、模板矩形与角度范围</summary>
+        private string modelParam;
 
         public override void Method()
         {
@@ -116,12 +118,20 @@ namespace AutoMachineModel
             if (image == null) return;
             HOperatorSet.TupleRad(AngleStart, out HTuple angleStart);
             HOperatorSet.TupleRad(AngleExtent, out HTuple angleExtent);
+            string param = ModelImagePath + "|" + ModelRow1 + "|" + ModelColumn1 + "|" + ModelRow2 + "|" + ModelColumn2 + "|" + AngleStart + "|" + AngleExtent;
+            if (modelID != null && param != modelParam)
+            {
+                HOperatorSet.ClearNccModel(modelID);
+                modelID = null;
+            }
             if (modelID == null)
             {
                 HOperatorSet.ReadImage(out HObject refImage, ModelImagePath);
                 HOperatorSet.GenRectangle1(out HObject rect, ModelRow1, ModelColumn1, ModelRow2, ModelColumn2);
                 HOperatorSet.ReduceDomain(refImage, rect, out HObject template);
                 HOperatorSet.CreateNccModel(template, "auto", angleStart, angleExtent, "auto", "use_polarity", out modelID);
+                modelParam = param;
+                refImage.Dispose(); rect.Dispose(); template.Dispose();
             }
             HOperatorSet.FindNccModel(image, modelID, angleStart, angleExtent, MinScore, 1, 0.5, "true", 0,
                 out HTuple row, out HTuple col, out HTuple angle, out outScore);

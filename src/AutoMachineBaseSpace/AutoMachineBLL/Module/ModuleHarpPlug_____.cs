@@ -21,7 +21,7 @@ namespace AutoMachineBLL
             bool JobOK = true;
             bool[] Ok_NG = new bool[] { true, true, true };
             HTuple OutCodeArea = -1;
-            HTuple Outquejiao = new HTuple();
+            HTuple Outquejiao = -1;
             double Outyijiao = 0.0;
             VisionJob job = AutoMachineDAL.ConfigManager.Instance.ConfigSave.LeftRight ? ConfigVision.GetVisionJobByName("MoudelHarpPlug胶水二维码2") : ConfigVision.GetVisionJobByName("MoudelHarpPlug胶水二维码");
             bool JobExe = VisionHandle.Instance.JobExe(job);    //执行拍照
@@ -48,13 +48,15 @@ namespace AutoMachineBLL
                         , Column4 = vis交点.outColumn + (-55.59 / PixelAccuracy)
                         , Row1 = vis交点.outRow - (-9.49 / PixelAccuracy)
                         , Column1 = vis交点.outColumn + (-55.59 / PixelAccuracy);
-                    HObject ho_Conr;
-                    HOperatorSet.GenRegionPoints(out ho_Conr, Row2.TupleConcat(Row3).TupleConcat(Row4).TupleConcat(Row1),
+                    HObject ho_Conr, ho_Points, ho_Rect;
+                    HOperatorSet.GenRegionPoints(out ho_Points, Row2.TupleConcat(Row3).TupleConcat(Row4).TupleConcat(Row1),
                         Column2.TupleConcat(Column3).TupleConcat(Column4).TupleConcat(Column1));
-                    HOperatorSet.ShapeTrans(ho_Conr, out ho_Conr, "rectangle2");
+                    HOperatorSet.ShapeTrans(ho_Points, out ho_Rect, "rectangle2");
+                    ho_Points.Dispose();
                     HTuple hv_HomMat2D;
                     HOperatorSet.VectorAngleToRigid(vis交点.outRow, vis交点.outColumn, 0, vis交点.outRow, vis交点.outColumn, Vis横向.outAngle, out hv_HomMat2D);
-                    HOperatorSet.AffineTransRegion(ho_Conr, out ho_Conr, hv_HomMat2D, "nearest_neighbor");
+                    HOperatorSet.AffineTransRegion(ho_Rect, out ho_Conr, hv_HomMat2D, "nearest_neighbor");
+                    ho_Rect.Dispose();
                     job.hwim.DispObj(ho_Conr, Color.Blue);
                     System.Threading.Thread.Sleep(10);
                     HObject ho_RemoveArea;
@@ -87,7 +89,7 @@ namespace AutoMachineBLL
             try
             {
                 #region 胶水
-                if (vis交点.IsSuccess || Vis横向.IsSuccess || vis圆形卡尺.IsSuccess)
+                if (vis交点.IsSuccess && Vis横向.IsSuccess && vis圆形卡尺.IsSuccess)
                 {
                     HObject 实心圆, 大外圆, 小外圆, 外内圆, 外外圆, Outersingle;
                     HTuple OutArearea1, OutArearow1, OutAreacol1;
@@ -183,13 +185,16 @@ namespace AutoMachineBLL
                         ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单节总数 = ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单节总数 + 1;
                         ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数 = ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数 + 1;
                         BadStatisticsData TotalData = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, "Total");
+                        if (!(Ok_NG[0] && Ok_NG[1] && Ok_NG[2]))
+                        {
+                            TotalData.单班NG数 = TotalData.单班NG数 + 1;
+                            TotalData.单节NG数 = TotalData.单节NG数 + 1;
+                        }
                         for (int i = 0; i < Ok_NG.Length; i++)
                         {
                             BadStatisticsData BadPmgData = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别);
                             if (Ok_NG[i] == false)
                             {
-                                TotalData.单班NG数 = TotalData.单班NG数 + 1;
-                                TotalData.单节NG数 = TotalData.单节NG数 + 1;
                                 BadPmgData.单班NG数 = BadPmgData.单班NG数 + 1;
                                 BadPmgData.单节NG数 = BadPmgData.单节NG数 + 1;
                                 BadPmgData.单班不良率 = BadPmgData.单班NG数 / ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数;
@@ -227,8 +232,9 @@ namespace AutoMachineBLL
                 };
                 SaveHandle.Instance.WriteCsv(Str, Des);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogHelper.WriteErrorLog(ex);
             }
             #endregion
 

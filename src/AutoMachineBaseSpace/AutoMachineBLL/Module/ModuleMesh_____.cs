@@ -55,8 +55,10 @@ namespace AutoMachineBLL
                 RegionErosion.Dispose();
                 RegionDifference.Dispose();
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.WriteErrorLog(ex);
+                Ok_NG = false;
             }
 
             #region 缺陷统计

@@ -347,7 +347,7 @@ namespace AutoMachineBLL
             newTool.JobName = Config.CurrentVisionJob.JobName;
             newTool.toolname = toolname;
             newTool.hwim1 = Config.CurrentVisionJob.hwim;
-            newTool.txtbox = UiModel.Instance.TxtBox1;
+            newTool.txtbox = Config.CurrentVisionJob.textBox ?? UiModel.Instance.TxtBox1;
             newTool.pannel = flowLayoutPanel;
             newTool.Init();
             newTool.Afterdraw();

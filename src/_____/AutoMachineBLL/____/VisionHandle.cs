@@ -40,6 +40,7 @@ namespace AutoMachineBLL
             if (visionJob.thread != null)
             {
                 visionJob.thread.Abort(); //间接触发报错
+                visionJob.thread.Join();
             }
             visionJob.thread = new Thread(TestOnce)
             {
@@ -54,6 +55,7 @@ namespace AutoMachineBLL
             if (visionJob.thread != null)
             {
                 visionJob.thread.Abort(); //间接触发报错
+                visionJob.thread.Join();
             }
             foreach (VisionTool visionTool in visionJob.ToolList)
             {
@@ -208,7 +210,7 @@ namespace AutoMachineBLL
                 if (ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive) IOBoardHandle.Instance.SetOutPut(1, true);
                 //报警IO
             }
-            else { IOBoardHandle.Instance.SetOutPut(1,false); }
+            else if (saveModel.ContinuousNG[0] < 3) { IOBoardHandle.Instance.SetOutPut(1,false); }
 
             DelShowProductData?.Invoke(saveModel.AllNumber[0].ToString(),
                 saveModel.OkNumber[0].ToString(),
@@ -357,8 +359,9 @@ namespace AutoMachineBLL
                     IOBoardHandle.Instance.SetOutPut(4, false);
                     VisionRunning = false;
                 }
-                catch
+                catch (Exception ex)
                 {
+                    LogHelper.WriteErrorLog(ex);
                     ShowVisionLog?.Invoke("Catch");
                     IOBoardHandle.Instance.SetOutPut(4, false);
                     VisionRunning = false;
