@@ -186,9 +186,11 @@ namespace AutoMachineBLL
             HOperatorSet.GenRegionLine(out ho_LineHO, MiddleP.outRow, MiddleP.outColumn,
                MiddleP.outRow - 3000 * Math.Sin(SB.outAngle), MiddleP.outColumn + 3000 * Math.Cos(SB.outAngle));
             job.hwim.DispObj(ho_LineHO, Color.Yellow);
+            ho_LineHO.Dispose();
             HOperatorSet.GenRegionLine(out ho_LineHO, MiddleP.outRow, MiddleP.outColumn,
               MiddleP.outRow + 3000 * Math.Sin(SB.outAngle), MiddleP.outColumn - 3000 * Math.Cos(SB.outAngle));
             job.hwim.DispObj(ho_LineHO, Color.Yellow);
+            ho_LineHO.Dispose();
             HOperatorSet.GenRegionLine(out ho_LineHO, MiddleP.outRow - 3000 * Math.Sin(SB.outAngle), MiddleP.outColumn + 3000 * Math.Cos(SB.outAngle)
             , MiddleP.outRow + 3000 * Math.Sin(SB.outAngle), MiddleP.outColumn - 3000 * Math.Cos(SB.outAngle));
             job.hwim.DispObj(ho_LineHO, Color.Yellow);
@@ -232,6 +234,7 @@ namespace AutoMachineBLL
                 }
 
             }
+            ho_LineHO.Dispose();
             try
             {
                 index++;
@@ -322,12 +325,12 @@ namespace AutoMachineBLL
 
                 ResRegion.Dispose();
                 ho_Region.Dispose(); ho_Region1.Dispose(); ho_RegionDi.Dispose();
-                ho_RTmp.Dispose(); ho_ResCross.Dispose();
+                ho_RTmp.Dispose(); ho_ResCross.Dispose(); ho_RR.Dispose();
 
             }
             catch
             {
-
+                bres[index] = false;
                 res = false;
             }
 
@@ -340,15 +343,17 @@ namespace AutoMachineBLL
                     ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单节总数 += 1;
                     ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数 += 1;
                     BadStatisticsData TotalBSD = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, "Total");
+                    if (!res)
+                    {
+                        TotalBSD.单班NG数 += 1;
+                        TotalBSD.单节NG数 += 1;
+                    }
 
                     for (int i = 0; i < bres.Length; i++)
                     {
                         BadStatisticsData NGBSD = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别);
                         if (!bres[i])
                         {
-                            TotalBSD.单班NG数 += 1;
-                            TotalBSD.单节NG数 += 1;
-
                             NGBSD.单班NG数 += 1;
                             NGBSD.单节NG数 += 1;
                             NGBSD.单班不良率 = Math.Round(NGBSD.单班NG数 / ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数, 4);
@@ -366,9 +371,9 @@ namespace AutoMachineBLL
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                LogHelper.WriteErrorLog(ex);
             }
             try
             {
@@ -400,9 +405,9 @@ namespace AutoMachineBLL
                 SaveHandle.Instance.WriteCsv(CSVString, m_CSV);
                 #endregion
             }
-            catch
+            catch (Exception ex)
             {
-
+                LogHelper.WriteErrorLog(ex);
             }
             #region  保存图片
             try

@@ -5,6 +5,7 @@ using System.Linq;
 using AutoMachineBLL;
 using AutoMachineDAL;
 using AutoMachineModel;
+using HalconDotNet;
 using ViewWindow;
 using Xunit;
 using static AutoMachine.Tests.VisionTestKit;
@@ -92,9 +93,9 @@ namespace AutoMachine.Tests
         /// <summary>
         /// 球顶音膜：外圈(灰200) 列 83..1312、行 67..391，内膜(灰110) 行 117..341，两端为圆弧（端点列 133 / 1262，
         /// 左弧半径 189.53、右弧 208.26），四角在列 170 / 1230，即以列 699.5 为中；外圈端边距中 617 / 613 像素，内外间隙均 50 像素；
-        /// domeShift 为内膜上移像素
+        /// domeShift 为内膜上移像素；chipped 时内膜左端上下两角缺损（只剩中间一段，左圆找不到）
         /// </summary>
-        private static void BuildDome(bool part = true, int domeShift = 0)
+        private static void BuildDome(bool part = true, int domeShift = 0, bool chipped = false)
         {
             Bitmap bmp = NewImage(1400, 460, 30);
             if (part)
@@ -108,6 +109,7 @@ namespace AutoMachine.Tests
                         int xr = (int)Math.Round(1054.74 + Math.Sqrt(208.26 * 208.26 - dy * dy));
                         g.FillRectangle(Gray(110), xl, y - domeShift, xr - xl, 1);
                     }
+                    if (chipped) { g.FillRectangle(Gray(200), 120, 117, 130, 83); g.FillRectangle(Gray(200), 120, 260, 130, 82); }
                 }
             string dir = SaveImages(bmp);
             NewJob("球顶音膜中心点", dir);
@@ -191,6 +193,8 @@ namespace AutoMachine.Tests
             WithStation(dir =>
             {
                 BuildDome();
+                VisionJob outer = ConfigVision.GetVisionJobByName("球顶音膜外边轮廓度");
+                outer.hwim = new HalconWind();   // 轮廓度流程用自己的窗口：第三张图应是它（带全部结果）
                 double[] shown = null;
                 Tweeter球顶音膜.Instance.DelShowMeasureData = (ac, bd, ef, a, b, c, d, e, f, r) => shown = new[] { ac, bd, ef, a, b, c, d, e, f };
                 try
@@ -201,6 +205,26 @@ namespace AutoMachine.Tests
                 // 间隙相等：AC、BD、EF 为 0；外圈上下边距中线 3.25mm；端边 12.34-0.1 与 12.26 距 12.25 的两倍均 0.02
                 double[] expected = { 0, 0, 0, 0, 0, 0, 0, 0.02, 0.02 };
                 for (int i = 0; i < expected.Length; i++) Assert.InRange(shown[i], expected[i] - 0.012, expected[i] + 0.012);
+
+                string third = Path.Combine(dir, "outer.jpg");
+                HOperatorSet.DumpWindow(outer.hwim.HalconID, "jpg", third);
+                Assert.Equal(File.ReadAllBytes(third), File.ReadAllBytes(Directory.GetFiles(dir, "*.jpg3.jpg").Single()));
+            });
+        }
+
+        [Fact]
+        public void Dome_CornerNotFound_One_OutlineItemsNgUnmeasured()
+        {
+            WithStation(dir =>
+            {
+                BuildDome(chipped: true);   // 左上、左下交点找不到
+                double[] shown = null;
+                bool[] res = null;
+                Tweeter球顶音膜.Instance.DelShowMeasureData = (ac, bd, ef, a, b, c, d, e, f, r) => { shown = new[] { a, b, c, d, e, f }; res = r; };
+                try { Assert.Equal(1, Tweeter球顶音膜.Instance.Tweeter球顶音膜测试()); }
+                finally { Tweeter球顶音膜.Instance.DelShowMeasureData = null; }
+                Assert.Equal(new[] { true, true, true, false, false, false, false, false, false }, res);
+                Assert.All(shown, v => Assert.Equal(0, v));
             });
         }
 
@@ -213,7 +237,7 @@ namespace AutoMachine.Tests
                 Assert.Equal(1, Tweeter音圈弯线P2.Instance.Tweeter音圈弯线测试());
                 var st = Cfg.ConfigSave.BadStatistics[1];
                 Assert.Equal(1, st.单班总数);
-                Assert.Equal(new double[] { 0, 0, 0, 0, 1, 1, 1, 0, 0, 0, 1, 0, 0, 4 }, st.BadStatistic.Take(14).Select(b => b.单班NG数));
+                Assert.Equal(new double[] { 0, 0, 0, 0, 1, 1, 1, 0, 0, 0, 1, 0, 0, 1 }, st.BadStatistic.Take(14).Select(b => b.单班NG数));   // Total 每件一次
 
                 ResetConfig();
                 BuildCoil(8, wireShift: 10);

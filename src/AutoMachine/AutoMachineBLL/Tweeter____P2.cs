@@ -179,8 +179,10 @@ namespace AutoMachineBLL
             {
                 HOperatorSet.GenRegionLine(out WLTLine, loopCenter.outRow, loopCenter.outColumn, loopCenter.outRow - 3000 * Math.Sin((double)wlt.outAngle), loopCenter.outColumn + 3000 * Math.Cos((double)wlt.outAngle));
                 job4.hwim.DispObj(WLTLine, Color.Yellow);
+                WLTLine.Dispose();
                 HOperatorSet.GenRegionLine(out WLTLine, loopCenter.outRow, loopCenter.outColumn, loopCenter.outRow + 3000 * Math.Sin((double)wlt.outAngle), loopCenter.outColumn - 3000 * Math.Cos((double)wlt.outAngle));
                 job4.hwim.DispObj(WLTLine, Color.Yellow);
+                WLTLine.Dispose();
                 HOperatorSet.GenRegionLine(out WLTLine, loopCenter.outRow - 3000 * Math.Sin((double)wlt.outAngle), loopCenter.outColumn + 3000 * Math.Cos((double)wlt.outAngle), loopCenter.outRow + 3000 * Math.Sin((double)wlt.outAngle), loopCenter.outColumn - 3000 * Math.Cos((double)wlt.outAngle));
                 job4.hwim.DispObj(WLTLine, Color.Yellow);
             }
@@ -321,6 +323,7 @@ namespace AutoMachineBLL
             ImageResult.Dispose();
             MFRegion2.Dispose();
             ho_roadLine_DilationCircle.Dispose();
+            out__MFRegionOpenImage.Dispose();
 
             #region 是否出ng，更新数据
             try
@@ -330,14 +333,16 @@ namespace AutoMachineBLL
                     ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单节总数 += 1;
                     ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数 += 1;
                     BadStatisticsData badStatisticsDataTotal = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, "Total");
+                    if (!IsOk)
+                    {
+                        badStatisticsDataTotal.单班NG数 += 1;
+                        badStatisticsDataTotal.单节NG数 += 1;
+                    }
                     for (int i = 0; i < m_res.Length; i++)
                     {
                         BadStatisticsData badStatisticsData = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别);
                         if (!m_res[i])
                         {
-                            badStatisticsDataTotal.单班NG数 += 1;
-                            badStatisticsDataTotal.单节NG数 += 1;
-
                             badStatisticsData.单班NG数 += 1;
                             badStatisticsData.单节NG数 += 1;
                             badStatisticsData.单班不良率 = badStatisticsData.单班NG数 / ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数;
@@ -353,8 +358,9 @@ namespace AutoMachineBLL
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.WriteErrorLog(ex);
             }
             #endregion
             #region 存储数据
@@ -380,8 +386,9 @@ namespace AutoMachineBLL
                     strData[11 + i] = P_length[i].ToString();
                 SaveHandle.Instance.WriteCsv(strData, strHead);
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.WriteErrorLog(ex);
             }
             #endregion
             #region 存图

@@ -79,7 +79,7 @@ namespace AutoMachineBLL
             bool isok2 = VisionHandle.Instance.JobExe(job2);
             try
             {
-                string path1 = GetSavePath.GetImagePath(path, m_result);
+                string path1 = GetSavePath.GetImagePath(path, isok2);
                 HOperatorSet.DumpWindow(job2.hwim.HalconID, "jpg", path1 + "2");
             }
             catch { }
@@ -245,12 +245,14 @@ namespace AutoMachineBLL
                 m_res[index] = false;
                 m_result = false;
             }
+            bool isokCorner = false;   //四个交点都找到，A~F 轮廓项才可量
             try
             {
                 VisionTool getA = ConfigVision.GetVisionToolByName(job1, "左上交点");
                 VisionTool getB = ConfigVision.GetVisionToolByName(job1, "左下交点");
                 VisionTool getC = ConfigVision.GetVisionToolByName(job1, "右上交点");
                 VisionTool getD = ConfigVision.GetVisionToolByName(job1, "右下交点");
+                isokCorner = getA.IsSuccess && getB.IsSuccess && getC.IsSuccess && getD.IsSuccess;
                 HOperatorSet.GenContourPolygonXld(out HObject vision1, getA.outRow.TupleConcat(getB.outRow),
                     getA.outColumn.TupleConcat(getB.outColumn));
                 HOperatorSet.GenContourPolygonXld(out HObject vision2, getC.outRow.TupleConcat(getD.outRow),
@@ -273,15 +275,14 @@ namespace AutoMachineBLL
                 vision1.Dispose();
                 vision2.Dispose();
             }
-            catch (Exception ex)
+            catch
             {
-                throw;
-
+                isokCorner = false;
             }
             try
             {
                 index++;
-                if (getzjAA1.IsSuccess)
+                if (isokCorner && getzjAA1.IsSuccess)
                 {
                     HOperatorSet.DistancePc(contourM, getzjAA1.outCenterRow, getzjAA1.outCenterColumn, out HTuple dis,
                         out HTuple a);
@@ -312,7 +313,7 @@ namespace AutoMachineBLL
             try
             {
                 index++;
-                if (getzjBB1.IsSuccess)
+                if (isokCorner && getzjBB1.IsSuccess)
                 {
                     HOperatorSet.DistancePc(contourM, getzjBB1.outCenterRow, getzjBB1.outCenterColumn, out HTuple dis,
                         out HTuple a);
@@ -343,7 +344,7 @@ namespace AutoMachineBLL
             try
             {
                 index++;
-                if (getzjCC1.IsSuccess)
+                if (isokCorner && getzjCC1.IsSuccess)
                 {
                     HOperatorSet.DistancePc(contourM, getzjCC1.outCenterRow, getzjCC1.outCenterColumn, out HTuple dis,
                         out HTuple a);
@@ -374,7 +375,7 @@ namespace AutoMachineBLL
             try
             {
                 index++;
-                if (getzjDD1.IsSuccess)
+                if (isokCorner && getzjDD1.IsSuccess)
                 {
                     HOperatorSet.DistancePc(contourM, getzjDD1.outCenterRow, getzjDD1.outCenterColumn, out HTuple dis,
                         out HTuple a);
@@ -405,7 +406,7 @@ namespace AutoMachineBLL
             try
             {
                 index++;
-                if (getzjEE1.IsSuccess)
+                if (isokCorner && getzjEE1.IsSuccess)
                 {
                     HOperatorSet.DistancePc(contourS, getzjEE1.outCenterRow, getzjEE1.outCenterColumn, out HTuple dis,
                         out HTuple a);
@@ -436,7 +437,7 @@ namespace AutoMachineBLL
             try
             {
                 index++;
-                if (getzjFF1.IsSuccess)
+                if (isokCorner && getzjFF1.IsSuccess)
                 {
                     HOperatorSet.DistancePc(contourS, getzjFF1.outCenterRow, getzjFF1.outCenterColumn, out HTuple dis,
                         out HTuple a);
@@ -466,7 +467,7 @@ namespace AutoMachineBLL
             }
 
             string imgpath = GetSavePath.GetImagePath(path, m_result);
-            HOperatorSet.DumpWindow(job2.hwim.HalconID, "jpg", imgpath + "3");
+            HOperatorSet.DumpWindow(job3.hwim.HalconID, "jpg", imgpath + "3");
 
             contourM?.Dispose();
             contourS?.Dispose();
@@ -477,13 +478,16 @@ namespace AutoMachineBLL
                     ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单节总数 += 1;
                     ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数 += 1;
                     var bad = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, "Total");
+                    if (!m_result)
+                    {
+                        bad.单班NG数 += 1;
+                        bad.单节NG数 += 1;
+                    }
                     for (int i = 0; i < m_res.Length; i++)
                     {
                         BadStatisticsData badname = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别);
                         if (!m_res[i])
                         {
-                            bad.单班NG数 += 1;
-                            bad.单节NG数 += 1;
                             badname.单班NG数 += 1;
                             badname.单节NG数 += 1;
                             badname.单班不良率 = Math.Round(badname.单班NG数 / ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数, 4);
@@ -499,8 +503,9 @@ namespace AutoMachineBLL
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.WriteErrorLog(ex);
             }
             try
             {
@@ -544,6 +549,7 @@ namespace AutoMachineBLL
             }
             catch (Exception ex)
             {
+                LogHelper.WriteErrorLog(ex);
             }
             try
             {

@@ -55,8 +55,15 @@ namespace AutoMachineBLL
             {
                
                 bool isSuccess = VisionHandle.Instance.JobExe(visionJob);
-                string picPath = GetSavePath.GetImagePath(FilePath,isSuccess);
-                HOperatorSet.DumpWindow(visionJob.hwim.HalconID, "jpg", picPath + "1");
+                try
+                {
+                    string picPath = GetSavePath.GetImagePath(FilePath,isSuccess);
+                    HOperatorSet.DumpWindow(visionJob.hwim.HalconID, "jpg", picPath + "1");
+                }
+                catch (Exception ex)
+                {
+                    LogHelper.WriteErrorLog(ex);
+                }
                 IOBoardHandle.Instance.SetOutPut(6, true);
                 for (int i = 0; i < 200; i++)
                 {
@@ -77,8 +84,10 @@ namespace AutoMachineBLL
                     return 10;
                 }
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                LogHelper.WriteErrorLog(ex);
+            }
 
             VisionTool visionToolC4 = ConfigVision.GetVisionToolByName(visionJob, "中心点");
             VisionTool visionToolC5 = ConfigVision.GetVisionToolByName(visionJob, "基准角度");
@@ -228,9 +237,9 @@ namespace AutoMachineBLL
                     }
                 }
 
-                visionJob1.hwim.DispMessage("AA1 - CC1:" + AC, 500, 2500, 20, AC > 0.1 ? Color.Red : Color.LimeGreen, false);
-                visionJob1.hwim.DispMessage("BB1 - DD1:" + BD, 600, 2500, 20, BD > 0.1 ? Color.Red : Color.LimeGreen, false);
-                visionJob1.hwim.DispMessage("EE1 - FF1:" + EF, 700, 2500, 20, EF > 0.1 ? Color.Red : Color.LimeGreen, false);
+                visionJob1.hwim.DispMessage("AA1 - CC1:" + AC, 500, 2500, 20, res[0] ? Color.LimeGreen : Color.Red, false);
+                visionJob1.hwim.DispMessage("BB1 - DD1:" + BD, 600, 2500, 20, res[1] ? Color.LimeGreen : Color.Red, false);
+                visionJob1.hwim.DispMessage("EE1 - FF1:" + EF, 700, 2500, 20, res[2] ? Color.LimeGreen : Color.Red, false);
 
                 visionJob1.hwim.DispObj(visionToolC6.outLine, Color.Blue);
 
@@ -258,14 +267,16 @@ namespace AutoMachineBLL
 
 
                     BadStatisticsData TotalStatisticsData = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, "Total");
+                    if (!isAllOk)
+                    {
+                        TotalStatisticsData.单班NG数 += 1;
+                        TotalStatisticsData.单节NG数 += 1;
+                    }
                     for (int i = 0; i < res.Length; i++)
                     {
                         BadStatisticsData StatisticsData = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别);
                         if (!res[i])
                         {
-                            TotalStatisticsData.单班NG数 += 1;
-                            TotalStatisticsData.单节NG数 += 1;
-
                             StatisticsData.单班NG数 += 1;
                             StatisticsData.单节NG数 += 1;
 
@@ -284,9 +295,9 @@ namespace AutoMachineBLL
 
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                LogHelper.WriteErrorLog(ex);
             }
 
             try
@@ -305,8 +316,10 @@ namespace AutoMachineBLL
                         };
                 SaveHandle.Instance.WriteCsv(strV, strHead);
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                LogHelper.WriteErrorLog(ex);
+            }
 
             try
             {

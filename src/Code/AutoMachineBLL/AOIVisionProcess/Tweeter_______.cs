@@ -132,7 +132,7 @@ namespace AutoMachineBLL
 
             try
             {
-                if (TmpVtC.IsSuccess && TmpVtF.IsSuccess && TmpVtC1.IsSuccess)
+                if (TmpVtC.IsSuccess && TmpVtF.IsSuccess && TmpVtC1.IsSuccess && TmpVtF1.IsSuccess)
                 {
                     HTuple distance1;
                     HOperatorSet.DistancePl((TmpVtC.outRow + TmpVtC.outRow2) / 2, (TmpVtC.outColumn + TmpVtC.outColumn2) / 2, TmpVtC1.outRow, TmpVtC1.outColumn,
@@ -208,13 +208,16 @@ namespace AutoMachineBLL
                 ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单节总数 += 1;
                 ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数 += 1;
                 BadStatisticsData bMS = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, "Total");
+                if (!m_AllResult)
+                {
+                    bMS.单班NG数 += 1;
+                    bMS.单节NG数 += 1;
+                }
                 for (int i = 0; i < m_Results.Length; i++)
                 {
                     BadStatisticsData bsd = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别);
                     if (!m_Results[i])
                     {
-                        bMS.单班NG数 += 1;
-                        bMS.单节NG数 += 1;
                         bsd.单班NG数 += 1;
                         bsd.单节NG数 += 1;
                         bsd.单班不良率 = Math.Round(bsd.单班NG数 / ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数, 4);
@@ -273,8 +276,10 @@ namespace AutoMachineBLL
                 data_Cell[18] = pixChangeToMm_H.ToString();
                 SaveHandle.Instance.WriteCsv(data_Cell, data_Head);
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                LogHelper.WriteErrorLog(ex);
+            }
             try
             {
                 DelShowMeasureData?.Invoke(measureDataAC.ToString(), measureDataBD.ToString(), measureDataEF.ToString(), measureDataGH.ToString(), m_Results);

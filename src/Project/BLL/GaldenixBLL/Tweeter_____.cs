@@ -126,9 +126,9 @@ namespace AutoMachineBLL
                 b[2] = false;
             }
 
-            visionJob.hwim.DispMessage("AA1 - CC1:" + AC, 300, 2500, 20, AC > 0.12 ? Color.Red : Color.Green, false);
-            visionJob.hwim.DispMessage("BB1 - DD1:" + BD, 500, 2500, 20, BD > 0.12 ? Color.Red : Color.Green, false);
-            visionJob.hwim.DispMessage("EE1 - FF1:" + EF, 700, 2500, 20, EF > 0.12 ? Color.Red : Color.Green, false);
+            visionJob.hwim.DispMessage("AA1 - CC1:" + AC, 300, 2500, 20, b[0] ? Color.Green : Color.Red, false);
+            visionJob.hwim.DispMessage("BB1 - DD1:" + BD, 500, 2500, 20, b[1] ? Color.Green : Color.Red, false);
+            visionJob.hwim.DispMessage("EE1 - FF1:" + EF, 700, 2500, 20, b[2] ? Color.Green : Color.Red, false);
             visionJob.hwim.DispMessage("AA1:" + AA1, 1526, 1211, 20, Color.Green, false);
             visionJob.hwim.DispMessage("BB1:" + BB1, 1589, 4501, 20, Color.Green, false);
             visionJob.hwim.DispMessage("CC1:" + CC1, 3224, 1211, 20, Color.Green, false);
@@ -145,13 +145,16 @@ namespace AutoMachineBLL
                     ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单节总数++;
                     ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数++;
                     BadStatisticsData badstatisticsdataTotal = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, "Total");
+                    if (!isNg)
+                    {
+                        badstatisticsdataTotal.单班NG数++;
+                        badstatisticsdataTotal.单节NG数++;
+                    }
                     for (int i = 0; i < b.Length; i++)
                     {
                         BadStatisticsData badstatisticsdata = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别);
                         if (!b[i]) //AC
                         {
-                            badstatisticsdataTotal.单班NG数++;
-                            badstatisticsdataTotal.单节NG数++;
                             badstatisticsdata.单班NG数++;
                             badstatisticsdata.单节NG数++;
                             badstatisticsdata.单班不良率 = Math.Round((badstatisticsdata.单班NG数 / ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数), 4);
@@ -167,9 +170,9 @@ namespace AutoMachineBLL
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                LogHelper.WriteErrorLog(ex);
             }
 
 
@@ -182,8 +185,9 @@ namespace AutoMachineBLL
                                     AC.ToString(), BD.ToString(), EF.ToString(), AA1.ToString(), BB1.ToString(), CC1.ToString(), DD1.ToString(), EE1.ToString(), FF1.ToString()};
                 SaveHandle.Instance.WriteCsv(values, headers);
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.WriteErrorLog(ex);
             }
 
             try
