@@ -198,7 +198,7 @@ namespace AutoMachineBLL
             try
             {
                 twait = twait + 1;
-                if (visionToolH.IsSuccess && visionToolK.IsSuccess&& visionToolUp.IsSuccess && visionToolDown.IsSuccess)
+                if (visionToolH.IsSuccess && visionToolK.IsSuccess&& visionToolLeft.IsSuccess && visionToolRight.IsSuccess)
                 {
                     HOperatorSet.DistancePl(0.5 * visionToolH.outRow + 0.5 * visionToolH.outRow2, 0.5 * visionToolH.outColumn + 0.5 * visionToolH.outColumn2, 
                         visionToolLeft.outRow, visionToolLeft.outColumn, visionToolLeft.outRow2, visionToolLeft.outColumn2, out m_cH);
@@ -356,8 +356,6 @@ namespace AutoMachineBLL
                             Conbad = AutoMachineDAL.ConfigSave.GetBadStatisticsDataByName(AutoMachineModel.CurrentInfo.Trigger, AutoMachineDAL.ConfigManager.Instance.ConfigSave.BadStatistics[AutoMachineModel.CurrentInfo.Trigger].BadStatistic[i].缺点别);
                             if (m_mark[i] == false)
                             {
-                                Conbadtotal.单班NG数 += 1;
-                                Conbadtotal.单节NG数 += 1;
                                 Conbad.单班NG数 += 1;
                                 Conbad.单节NG数 += 1;
                                 Conbad.单班不良率 = Math.Round(Conbad.单班NG数 / AutoMachineDAL.ConfigManager.Instance.ConfigSave.BadStatistics[AutoMachineModel.CurrentInfo.Trigger].单班总数, 4);
@@ -374,9 +372,14 @@ namespace AutoMachineBLL
 
 
                         }
+                        if (result == false)
+                        {
+                            Conbadtotal.单班NG数 += 1;
+                            Conbadtotal.单节NG数 += 1;
+                        }
                     }
                 }
-            catch { }
+            catch (Exception ex) { AutoMachineDAL.LogHelper.WriteErrorLog(ex); }
             DelShowMeasureData(AD同心度, BE同心度, CF同心度, HK同心度,Math.Round(BE距离,3),Math.Round(HK距离,3), m_mark);
 
 

@@ -442,8 +442,6 @@ namespace AutoMachineBLL
                         BadStatisticsData bs = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别);
                         if (!val_ccd[i])
                         {
-                            badTotal.单班NG数 += 1;
-                            badTotal.单节NG数 += 1;
                             bs.单班NG数 += 1;
                             bs.单节NG数 += 1;
                             bs.单班不良率 = bs.单班NG数 / ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数;
@@ -457,10 +455,16 @@ namespace AutoMachineBLL
                             }
                         }
                     }
+                    if (!result)
+                    {
+                        badTotal.单班NG数 += 1;
+                        badTotal.单节NG数 += 1;
+                    }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.WriteErrorLog(ex);
             }
 
             try
@@ -484,20 +488,20 @@ namespace AutoMachineBLL
                 {
                     if (i % 8 < 6)
                     {
-                        if (i / 8 == 0) arryValue[7 + i + MeasureData.Length] = hv_measureDistance[i % 8].D.ToString();
-                        if (i / 8 == 1) arryValue[7 + i + MeasureData.Length] = hv_measureDistance1[i % 8].D.ToString();
+                        if (i / 8 == 0) arryValue[7 + i + MeasureData.Length] = hv_measureDistance[i % 8]?.D.ToString();
+                        if (i / 8 == 1) arryValue[7 + i + MeasureData.Length] = hv_measureDistance1[i % 8]?.D.ToString();
                     }
                     else
                     {
-                        if (i / 8 == 0) arryValue[7 + i + MeasureData.Length] = hv_measureDistance_7[i % 8 - 6].D.ToString();
-                        if (i / 8 == 1) arryValue[7 + i + MeasureData.Length] = hv_measureDistance1_7[i % 8 - 6].D.ToString();
+                        if (i / 8 == 0) arryValue[7 + i + MeasureData.Length] = hv_measureDistance_7[i % 8 - 6]?.D.ToString();
+                        if (i / 8 == 1) arryValue[7 + i + MeasureData.Length] = hv_measureDistance1_7[i % 8 - 6]?.D.ToString();
                     }
                 }
                 SaveHandle.Instance.WriteCsv(arryValue, arryHeaderName);
             }
-            catch
+            catch (Exception ex)
             {
-
+                LogHelper.WriteErrorLog(ex);
             }
 
             try

@@ -225,5 +225,27 @@ namespace AutoMachine.Tests
                 Assert.Equal(2, Directory.GetFiles(ImageDir, "*NG_*.jpg").Length);
             });
         }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void CentreLineMissing_PinItemsNg_RowStatisticsImageStillWritten(bool auto)
+        {
+            With(() =>
+            {
+                // 上边移出上卡尺范围：中心线、中心点失败，P1..P6 与引脚区域各项 NG，BE/HK 照常
+                Bitmap part = Part(auto);
+                using (Graphics g = Paint(part)) g.FillRectangle(Gray(120), 230, 170, 1020, 30);
+                string csv = Path.Combine(FolderHelper.AppPath, "CSV", DateTime.Now.ToString("yyyy-MM-dd") + ".csv");
+                int rows = File.Exists(csv) ? File.ReadAllLines(csv).Length : 0;
+                Assert.Equal(1, Run(auto, part));
+                Assert.Equal(new[] { true, true }.Concat(Enumerable.Repeat(false, auto ? 8 : 7)), Res);
+                Assert.StartsWith("NG,", File.ReadAllLines(csv).Last());
+                Assert.True(File.ReadAllLines(csv).Length > rows);
+                Assert.Equal(1, Cfg.ConfigSave.BadStatistics[1].单班总数);
+                for (int i = 0; i < 500 && Directory.GetFiles(ImageDir, "*NG_*.jpg").Length < 1; i++) Thread.Sleep(10);
+                Assert.Single(Directory.GetFiles(ImageDir, "*NG_*.jpg"));
+            });
+        }
     }
 }

@@ -165,7 +165,7 @@ namespace AutoMachine.Tests
             Assert.Equal(130 * K, double.Parse(row[13]), 6);   // A 到上基准
             Assert.Equal(170 * K, double.Parse(row[16]), 6);   // D 到下基准
             Assert.Equal(count + 1, stat.单班总数);
-            Assert.Equal(new[] { total + 3, bad1 + 1, bad3 + 1, bad4 }, new[] { ng("Total"), ng("缺点1"), ng("缺点3"), ng("缺点4") });
+            Assert.Equal(new[] { total + 1, bad1 + 1, bad3 + 1, bad4 }, new[] { ng("Total"), ng("缺点1"), ng("缺点3"), ng("缺点4") });
 
             Assert.Equal(10, RunCoil("自动线Woofer音圈同心度", false, 0));
             Assert.Equal(count + 1, stat.单班总数);

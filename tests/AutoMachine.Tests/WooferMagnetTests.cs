@@ -149,7 +149,7 @@ namespace AutoMachine.Tests
                 BadStatistics stat = ConfigManager.Instance.ConfigSave.BadStatistics[1];
                 Assert.Equal(1, stat.单节总数);
                 Assert.Equal(new double[] { 0, 0, 0, 1, 1, 1, 0, 0, 0, 0 }, stat.BadStatistic.Take(10).Select(b => b.单节NG数));
-                Assert.Equal(3, ConfigSave.GetBadStatisticsDataByName(1, "Total").单班NG数);
+                Assert.Equal(1, ConfigSave.GetBadStatisticsDataByName(1, "Total").单班NG数);
                 Assert.Equal(1, ConfigSave.GetBadStatisticsDataByName(1, "缺点4").单班不良率);
             }
 
@@ -157,6 +157,20 @@ namespace AutoMachine.Tests
             values = null;
             Assert.Equal(10, Run(m290));
             Assert.Null(values);
+        }
+
+        [Fact]
+        public void M290_PlateEdgesMissing_Ng_CsvRowStillWritten()
+        {
+            // 华司下移 60 像素：D/E/F、D1/E1/F1 找不到边，DD1..FF1 与 BE、B1E1 NG；CSV 行照写，缺的距离为空
+            BuildJobs(true, shift: 60);
+            Assert.Equal(1, Run(true));
+            Assert.Equal(new[] { true, true, true, false, false, false, true, true, false, false }, pass);
+            string csv = Path.Combine(FolderHelper.AppPath, "CSV", DateTime.Now.ToString("yyyy-MM-dd") + ".csv");
+            string[] row = File.ReadAllLines(csv).Last().Split(',');
+            Assert.Equal("NG", row[0]);
+            Assert.Equal(new[] { "", "", "" }, new[] { row[20], row[21], row[22] });
+            AssertNear(0.561, row[17]);
         }
     }
 }

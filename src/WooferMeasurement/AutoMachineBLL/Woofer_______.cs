@@ -335,7 +335,7 @@ namespace AutoMachineBLL
                     //显示测量
                     v3.hwim.DispMessage("AA2:" + Math.Round(AA2 * PixelAccuracy, 3), 1726, 1211, 20, System.Drawing.Color.Green);
                     v3.hwim.DispMessage("CC2:" + Math.Round(CC2 * PixelAccuracy, 3), 3424, 1211, 20, System.Drawing.Color.Green);
-                    v3.hwim.DispMessage("AA2 - CC2:" + AC2, 500, 3500, 20, System.Drawing.Color.Green);
+                    v3.hwim.DispMessage("AA2 - CC2:" + AC2, 500, 3500, 20, bad5[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
 
 
                 }
@@ -377,7 +377,7 @@ namespace AutoMachineBLL
                     //显示测量
                     v3.hwim.DispMessage("BB2:" + Math.Round(BB2 * PixelAccuracy, 3), 1789, 4501, 20, System.Drawing.Color.Green);
                     v3.hwim.DispMessage("DD2:" + Math.Round(DD2 * PixelAccuracy, 3), 3430, 4507, 20, System.Drawing.Color.Green);
-                    v3.hwim.DispMessage("BB2 - DD2:" + BD2, 600, 3500, 20, System.Drawing.Color.Green);
+                    v3.hwim.DispMessage("BB2 - DD2:" + BD2, 600, 3500, 20, bad5[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
 
                 }
                 else
@@ -420,7 +420,7 @@ namespace AutoMachineBLL
                     //显示测量
                     v3.hwim.DispMessage("EE2:" + Math.Round(EE2 * PixelAccuracy, 3), 2597, 1386, 20, System.Drawing.Color.Green);
                     v3.hwim.DispMessage("FF2:" + Math.Round(FF2 * PixelAccuracy, 3), 2635, 4046, 20, System.Drawing.Color.Green);
-                    v3.hwim.DispMessage("EE2 - FF2:" + EF2, 700, 3500, 20, System.Drawing.Color.Green);
+                    v3.hwim.DispMessage("EE2 - FF2:" + EF2, 700, 3500, 20, bad5[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
 
 
                 }
@@ -454,8 +454,6 @@ namespace AutoMachineBLL
 
                         if (bad5[i] == false)
                         {
-                            BadTotal.单班NG数 = BadTotal.单班NG数 + 1;
-                            BadTotal.单节NG数 = BadTotal.单节NG数 + 1;
                             Bad.单班NG数 = Bad.单班NG数 + 1;
                             Bad.单节NG数 = Bad.单节NG数 + 1;
 
@@ -470,11 +468,16 @@ namespace AutoMachineBLL
                             }
                         }
                     }
+                    if (ok == false)
+                    {
+                        BadTotal.单班NG数 = BadTotal.单班NG数 + 1;
+                        BadTotal.单节NG数 = BadTotal.单节NG数 + 1;
+                    }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                LogHelper.WriteErrorLog(ex);
             }
 
             try
@@ -486,9 +489,9 @@ namespace AutoMachineBLL
                                                 , AC.ToString(), BD.ToString(), EF.ToString(), AC2.ToString(), BD2.ToString(), EF2.ToString()};
                 SaveHandle.Instance.WriteCsv(values, names);
             }
-            catch
+            catch (Exception ex)
             {
-
+                LogHelper.WriteErrorLog(ex);
             }
 
             DelShowMeasureData.Invoke(AC, BD, EF, AC2, BD2, EF2);

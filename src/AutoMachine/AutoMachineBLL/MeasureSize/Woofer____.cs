@@ -191,87 +191,104 @@ namespace AutoMachineBLL
             else
             {
                 m_flag = false;
+                for (int i = 0; i < 6; i++)
+                {
+                    k++;
+                    results[k] = false;
+                }
             }
 
 
 
             k++;
-            double rectL1Row1 = visionTool06.outColumn + 13.88 / pixel;
-            double rectL1Row2 = visionTool06.outColumn + 14.38 / pixel;
-            double rectL1Row3 = visionTool06.outColumn + 14.38 / pixel;
-            double rectL1Row4 = visionTool06.outColumn + 13.88 / pixel;
-
-            double rectL1Col1 = visionTool06.outRow - 7.37 / pixel;
-            double rectL1Col2 = visionTool06.outRow - 7.37 / pixel;
-            double rectL1Col3 = visionTool06.outRow - 6.67 / pixel;
-            double rectL1Col4 = visionTool06.outRow - 6.67 / pixel;
-
-            double rectL2Row1 = visionTool06.outColumn + 13.88 / pixel;
-            double rectL2Row2 = visionTool06.outColumn + 14.38 / pixel;
-            double rectL2Row3 = visionTool06.outColumn + 14.38 / pixel;
-            double rectL2Row4 = visionTool06.outColumn + 13.88 / pixel;
-
-            double rectL2Col1 = visionTool06.outRow - -6.55 / pixel;
-            double rectL2Col2 = visionTool06.outRow - -6.55 / pixel;
-            double rectL2Col3 = visionTool06.outRow - -7.25 / pixel;
-            double rectL2Col4 = visionTool06.outRow - -7.25 / pixel;
-
-            HOperatorSet.GenRegionLine(out HObject Rectangle1, (new HTuple(rectL1Col1)).TupleConcat(rectL1Col2).TupleConcat(rectL1Col3).TupleConcat(rectL1Col4), (new HTuple(rectL1Row1)).TupleConcat(rectL1Row2).TupleConcat(rectL1Row3).TupleConcat(rectL1Row4),
-                (new HTuple(rectL1Col2)).TupleConcat(rectL1Col3).TupleConcat(rectL1Col4).TupleConcat(rectL1Col1), (new HTuple(rectL1Row2)).TupleConcat(rectL1Row3).TupleConcat(rectL1Row4).TupleConcat(rectL1Row1));
-
-            HOperatorSet.GenRegionLine(out HObject Rectangle2, (new HTuple(rectL2Col1)).TupleConcat(rectL2Col2).TupleConcat(rectL2Col3).TupleConcat(rectL2Col4), (new HTuple(rectL2Row1)).TupleConcat(rectL2Row2).TupleConcat(rectL2Row3).TupleConcat(rectL2Row4),
-                (new HTuple(rectL2Col2)).TupleConcat(rectL2Col3).TupleConcat(rectL2Col4).TupleConcat(rectL2Col1), (new HTuple(rectL2Row2)).TupleConcat(rectL2Row3).TupleConcat(rectL2Row4).TupleConcat(rectL2Row1));
-
-
-
-            HOperatorSet.VectorAngleToRigid(visionTool06.outRow, visionTool06.outColumn, 0, visionTool06.outRow, visionTool06.outColumn, visionTool07.outAngle, out HTuple MovRPH);
-
-
+            try
             {
+                double rectL1Row1 = visionTool06.outColumn + 13.88 / pixel;
+                double rectL1Row2 = visionTool06.outColumn + 14.38 / pixel;
+                double rectL1Row3 = visionTool06.outColumn + 14.38 / pixel;
+                double rectL1Row4 = visionTool06.outColumn + 13.88 / pixel;
+
+                double rectL1Col1 = visionTool06.outRow - 7.37 / pixel;
+                double rectL1Col2 = visionTool06.outRow - 7.37 / pixel;
+                double rectL1Col3 = visionTool06.outRow - 6.67 / pixel;
+                double rectL1Col4 = visionTool06.outRow - 6.67 / pixel;
+
+                double rectL2Row1 = visionTool06.outColumn + 13.88 / pixel;
+                double rectL2Row2 = visionTool06.outColumn + 14.38 / pixel;
+                double rectL2Row3 = visionTool06.outColumn + 14.38 / pixel;
+                double rectL2Row4 = visionTool06.outColumn + 13.88 / pixel;
+
+                double rectL2Col1 = visionTool06.outRow - -6.55 / pixel;
+                double rectL2Col2 = visionTool06.outRow - -6.55 / pixel;
+                double rectL2Col3 = visionTool06.outRow - -7.25 / pixel;
+                double rectL2Col4 = visionTool06.outRow - -7.25 / pixel;
+
+                HOperatorSet.GenRegionLine(out HObject Rectangle1, (new HTuple(rectL1Col1)).TupleConcat(rectL1Col2).TupleConcat(rectL1Col3).TupleConcat(rectL1Col4), (new HTuple(rectL1Row1)).TupleConcat(rectL1Row2).TupleConcat(rectL1Row3).TupleConcat(rectL1Row4),
+                    (new HTuple(rectL1Col2)).TupleConcat(rectL1Col3).TupleConcat(rectL1Col4).TupleConcat(rectL1Col1), (new HTuple(rectL1Row2)).TupleConcat(rectL1Row3).TupleConcat(rectL1Row4).TupleConcat(rectL1Row1));
+
+                HOperatorSet.GenRegionLine(out HObject Rectangle2, (new HTuple(rectL2Col1)).TupleConcat(rectL2Col2).TupleConcat(rectL2Col3).TupleConcat(rectL2Col4), (new HTuple(rectL2Row1)).TupleConcat(rectL2Row2).TupleConcat(rectL2Row3).TupleConcat(rectL2Row4),
+                    (new HTuple(rectL2Col2)).TupleConcat(rectL2Col3).TupleConcat(rectL2Col4).TupleConcat(rectL2Col1), (new HTuple(rectL2Row2)).TupleConcat(rectL2Row3).TupleConcat(rectL2Row4).TupleConcat(rectL2Row1));
 
 
-                HObject ObjectsConcat;
-                HOperatorSet.Union1(Rectangle1, out Rectangle1);
-                HOperatorSet.Union1(Rectangle2, out Rectangle2);
-                HOperatorSet.ShapeTrans(Rectangle1, out HObject RegionTrans, "convex");
-                HOperatorSet.ShapeTrans(Rectangle2, out HObject RegionTrans1, "convex");
-                HOperatorSet.ConcatObj(RegionTrans, RegionTrans1, out ObjectsConcat);
-                HOperatorSet.Union1(ObjectsConcat, out ObjectsConcat);
 
-                HOperatorSet.DilationRectangle1(ObjectsConcat, out HObject RegionDilation5, 1, 100);
-                HOperatorSet.DilationRectangle1(ObjectsConcat, out ObjectsConcat, 5, 1);
-                HOperatorSet.AffineTransRegion(ObjectsConcat, out ObjectsConcat, MovRPH, "nearest_neighbor");
-                HOperatorSet.AffineTransRegion(RegionDilation5, out RegionDilation5, MovRPH, "nearest_neighbor");
+                HOperatorSet.VectorAngleToRigid(visionTool06.outRow, visionTool06.outColumn, 0, visionTool06.outRow, visionTool06.outColumn, visionTool07.outAngle, out HTuple MovRPH);
 
-                HOperatorSet.ReduceDomain(visionTool08.outImage, ObjectsConcat, out HObject ImageReduced9);
-                HOperatorSet.ReduceDomain(visionTool08.outImage, RegionDilation5, out HObject ImageReduced10);
 
-                visionJob.hwim.DispObj(ObjectsConcat, Color.Blue);
-                HOperatorSet.Threshold(ImageReduced9, out HObject Region10, 230, 255);
-                HOperatorSet.Threshold(ImageReduced10, out HObject Region11, 230, 255);
-                HOperatorSet.AreaCenter(Region10, out HTuple Area5, out HTuple Row11, out HTuple Column11);
-                HOperatorSet.AreaCenter(Region11, out HTuple Area6, out HTuple Row12, out HTuple Column12);
-                HOperatorSet.Difference(Region11, Region10, out HObject RegionDifference);
-                visionJob.hwim.DispObj(Region10, Color.LimeGreen);
-                visionJob.hwim.DispObj(RegionDifference, Color.Red);
-                if (Area5.D < Area6.D)
                 {
-                    m_flag = false;
-                    results[k] = false;
-                }
-                if (Area5.D < 2000)
-                {
-                    m_flag = false;
-                    results[k] = false;
-                }
 
-                ObjectsConcat.Dispose();
-                RegionDilation5.Dispose();
-                ImageReduced9.Dispose();
-                ImageReduced10.Dispose();
-                Region10.Dispose();
-                Region11.Dispose();
-                RegionDifference.Dispose();
+
+                    HObject ObjectsConcat;
+                    HOperatorSet.Union1(Rectangle1, out Rectangle1);
+                    HOperatorSet.Union1(Rectangle2, out Rectangle2);
+                    HOperatorSet.ShapeTrans(Rectangle1, out HObject RegionTrans, "convex");
+                    HOperatorSet.ShapeTrans(Rectangle2, out HObject RegionTrans1, "convex");
+                    HOperatorSet.ConcatObj(RegionTrans, RegionTrans1, out ObjectsConcat);
+                    HOperatorSet.Union1(ObjectsConcat, out ObjectsConcat);
+
+                    HOperatorSet.DilationRectangle1(ObjectsConcat, out HObject RegionDilation5, 1, 100);
+                    HOperatorSet.DilationRectangle1(ObjectsConcat, out ObjectsConcat, 5, 1);
+                    HOperatorSet.AffineTransRegion(ObjectsConcat, out ObjectsConcat, MovRPH, "nearest_neighbor");
+                    HOperatorSet.AffineTransRegion(RegionDilation5, out RegionDilation5, MovRPH, "nearest_neighbor");
+
+                    HOperatorSet.ReduceDomain(visionTool08.outImage, ObjectsConcat, out HObject ImageReduced9);
+                    HOperatorSet.ReduceDomain(visionTool08.outImage, RegionDilation5, out HObject ImageReduced10);
+
+                    visionJob.hwim.DispObj(ObjectsConcat, Color.Blue);
+                    HOperatorSet.Threshold(ImageReduced9, out HObject Region10, 230, 255);
+                    HOperatorSet.Threshold(ImageReduced10, out HObject Region11, 230, 255);
+                    HOperatorSet.AreaCenter(Region10, out HTuple Area5, out HTuple Row11, out HTuple Column11);
+                    HOperatorSet.AreaCenter(Region11, out HTuple Area6, out HTuple Row12, out HTuple Column12);
+                    HOperatorSet.Difference(Region11, Region10, out HObject RegionDifference);
+                    visionJob.hwim.DispObj(Region10, Color.LimeGreen);
+                    visionJob.hwim.DispObj(RegionDifference, Color.Red);
+                    if (Area5.D < Area6.D)
+                    {
+                        m_flag = false;
+                        results[k] = false;
+                    }
+                    if (Area5.D < 2000)
+                    {
+                        m_flag = false;
+                        results[k] = false;
+                    }
+
+                    ObjectsConcat.Dispose();
+                    RegionDilation5.Dispose();
+                    ImageReduced9.Dispose();
+                    ImageReduced10.Dispose();
+                    Region10.Dispose();
+                    Region11.Dispose();
+                    RegionDifference.Dispose();
+                    Rectangle1.Dispose();
+                    Rectangle2.Dispose();
+                    RegionTrans.Dispose();
+                    RegionTrans1.Dispose();
+                }
+            }
+            catch
+            {
+                m_flag = false;
+                results[k] = false;
             }
 
 
@@ -287,8 +304,6 @@ namespace AutoMachineBLL
                         BadStatisticsData cbadStatisticsData = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别);
                         if (!results[i])
                         {
-                            badStatisticsData.单班NG数 += 1;
-                            badStatisticsData.单节NG数 += 1;
                             cbadStatisticsData.单班NG数 += 1;
                             cbadStatisticsData.单节NG数 += 1;
 
@@ -301,11 +316,16 @@ namespace AutoMachineBLL
                             }
                         }
                     }
+                    if (!m_flag)
+                    {
+                        badStatisticsData.单班NG数 += 1;
+                        badStatisticsData.单节NG数 += 1;
+                    }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                LogHelper.WriteErrorLog(ex);
             }
 
             try
@@ -320,7 +340,7 @@ namespace AutoMachineBLL
             }
             catch (Exception ex)
             {
-
+                LogHelper.WriteErrorLog(ex);
             }
 
             try

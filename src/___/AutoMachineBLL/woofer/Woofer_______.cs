@@ -360,276 +360,294 @@ namespace AutoMachineBLL
             else
             {
                 Bool = false;
+                m_res[2] = false;
                 m_res[3] = false;
                 m_res[4] = false;
                 m_res[5] = false;
                 m_res[6] = false;
                 m_res[7] = false;
-                m_res[8] = false;
+                number += 6;
 
             }
             #endregion
             #region 引脚区域
             number++;
-            double[] upColumns =
+            HTuple HomMat2D1 = new HTuple();
+            try
             {
-                visionToolA.outColumn.D + 15.18 / disPixEquivalent,
-                visionToolA.outColumn.D + 15.96 / disPixEquivalent,
-                visionToolA.outColumn.D + 15.33 / disPixEquivalent,
-                visionToolA.outColumn.D + 14.60 / disPixEquivalent
-            };
-            double[] upRows =
-            {
-                visionToolA.outRow.D - 6.24 / disPixEquivalent,
-                visionToolA.outRow.D - 5.79 / disPixEquivalent,
-                visionToolA.outRow.D - 4.72 / disPixEquivalent,
-                visionToolA.outRow.D - 5.16 / disPixEquivalent
-            };
-            double[] downColumns =
-            {
-                visionToolA.outColumn.D + 15.18 / disPixEquivalent,
-                visionToolA.outColumn.D + 15.96 / disPixEquivalent,
-                visionToolA.outColumn.D + 15.33 / disPixEquivalent,
-                visionToolA.outColumn.D + 14.60 / disPixEquivalent
-            };
-            double[] downRows =
-            {
-                visionToolA.outRow.D + 6.24 / disPixEquivalent,
-                visionToolA.outRow.D + 5.79 / disPixEquivalent,
-                visionToolA.outRow.D + 4.72 / disPixEquivalent,
-                visionToolA.outRow.D + 5.16 / disPixEquivalent
-            };
-            HObject lineup, linedown, Ass, Ass2;
-            HOperatorSet.GenRegionLine(out lineup, new HTuple(upRows[0]).TupleConcat(upRows[1]).TupleConcat(upRows[2]).TupleConcat(upRows[3])
-                , new HTuple(upColumns[0]).TupleConcat(upColumns[1]).TupleConcat(upColumns[2]).TupleConcat(upColumns[3])
-                , new HTuple(upRows[1]).TupleConcat(upRows[2]).TupleConcat(upRows[3]).TupleConcat(upRows[0])
-                , new HTuple(upColumns[1]).TupleConcat(upColumns[2]).TupleConcat(upColumns[3]).TupleConcat(upColumns[0]));
-            HOperatorSet.GenRegionLine(out linedown, new HTuple(downRows[0]).TupleConcat(downRows[1]).TupleConcat(downRows[2]).TupleConcat(downRows[3])
-                , new HTuple(downColumns[0]).TupleConcat(downColumns[1]).TupleConcat(downColumns[2]).TupleConcat(downColumns[3])
-                , new HTuple(downRows[1]).TupleConcat(downRows[2]).TupleConcat(downRows[3]).TupleConcat(downRows[0])
-                , new HTuple(downColumns[1]).TupleConcat(downColumns[2]).TupleConcat(downColumns[3]).TupleConcat(downColumns[0]));
-            HOperatorSet.SetSystem("clip_region", "false");
+                double[] upColumns =
+                {
+                    visionToolA.outColumn.D + 15.18 / disPixEquivalent,
+                    visionToolA.outColumn.D + 15.96 / disPixEquivalent,
+                    visionToolA.outColumn.D + 15.33 / disPixEquivalent,
+                    visionToolA.outColumn.D + 14.60 / disPixEquivalent
+                };
+                double[] upRows =
+                {
+                    visionToolA.outRow.D - 6.24 / disPixEquivalent,
+                    visionToolA.outRow.D - 5.79 / disPixEquivalent,
+                    visionToolA.outRow.D - 4.72 / disPixEquivalent,
+                    visionToolA.outRow.D - 5.16 / disPixEquivalent
+                };
+                double[] downColumns =
+                {
+                    visionToolA.outColumn.D + 15.18 / disPixEquivalent,
+                    visionToolA.outColumn.D + 15.96 / disPixEquivalent,
+                    visionToolA.outColumn.D + 15.33 / disPixEquivalent,
+                    visionToolA.outColumn.D + 14.60 / disPixEquivalent
+                };
+                double[] downRows =
+                {
+                    visionToolA.outRow.D + 6.24 / disPixEquivalent,
+                    visionToolA.outRow.D + 5.79 / disPixEquivalent,
+                    visionToolA.outRow.D + 4.72 / disPixEquivalent,
+                    visionToolA.outRow.D + 5.16 / disPixEquivalent
+                };
+                HObject lineup, linedown, Ass, Ass2;
+                HOperatorSet.GenRegionLine(out lineup, new HTuple(upRows[0]).TupleConcat(upRows[1]).TupleConcat(upRows[2]).TupleConcat(upRows[3])
+                    , new HTuple(upColumns[0]).TupleConcat(upColumns[1]).TupleConcat(upColumns[2]).TupleConcat(upColumns[3])
+                    , new HTuple(upRows[1]).TupleConcat(upRows[2]).TupleConcat(upRows[3]).TupleConcat(upRows[0])
+                    , new HTuple(upColumns[1]).TupleConcat(upColumns[2]).TupleConcat(upColumns[3]).TupleConcat(upColumns[0]));
+                HOperatorSet.GenRegionLine(out linedown, new HTuple(downRows[0]).TupleConcat(downRows[1]).TupleConcat(downRows[2]).TupleConcat(downRows[3])
+                    , new HTuple(downColumns[0]).TupleConcat(downColumns[1]).TupleConcat(downColumns[2]).TupleConcat(downColumns[3])
+                    , new HTuple(downRows[1]).TupleConcat(downRows[2]).TupleConcat(downRows[3]).TupleConcat(downRows[0])
+                    , new HTuple(downColumns[1]).TupleConcat(downColumns[2]).TupleConcat(downColumns[3]).TupleConcat(downColumns[0]));
+                HOperatorSet.SetSystem("clip_region", "false");
 
-            HTuple HomMat2D1;
-            HOperatorSet.VectorAngleToRigid(visionToolA.outRow, visionToolA.outColumn, 0,
-                                                            visionToolA.outRow, visionToolA.outColumn, visionToolMiddle.outAngle, out HomMat2D1);
+                HOperatorSet.VectorAngleToRigid(visionToolA.outRow, visionToolA.outColumn, 0,
+                                                                visionToolA.outRow, visionToolA.outColumn, visionToolMiddle.outAngle, out HomMat2D1);
 
-            HOperatorSet.Union1(lineup, out lineup);
-            HOperatorSet.ShapeTrans(lineup, out Ass, "convex");
+                HOperatorSet.Union1(lineup, out lineup);
+                HOperatorSet.ShapeTrans(lineup, out Ass, "convex");
 
-            #region  对ready
-            HTuple A1, A2, Aarea;
-            HOperatorSet.AreaCenter(Ass, out Aarea, out A1, out A2);
-            HTuple HomMat2D;
-            HOperatorSet.OrientationRegion(Ass, out HomMat2D);
-            HTuple hv_HomMat2D1;
-            HOperatorSet.VectorAngleToRigid(A1, A2, HomMat2D, A1, A2, 0, out hv_HomMat2D1);
-            HOperatorSet.AffineTransRegion(Ass, out Ass, hv_HomMat2D1, "nearest_neighbor");
-            #endregion
-            HObject Eas;
-            HOperatorSet.DilationRectangle1(Ass, out Eas, 100, 1);
-            HOperatorSet.DilationRectangle1(Ass, out Ass, 1, 10);
+                #region  对ready
+                HTuple A1, A2, Aarea;
+                HOperatorSet.AreaCenter(Ass, out Aarea, out A1, out A2);
+                HTuple HomMat2D;
+                HOperatorSet.OrientationRegion(Ass, out HomMat2D);
+                HTuple hv_HomMat2D1;
+                HOperatorSet.VectorAngleToRigid(A1, A2, HomMat2D, A1, A2, 0, out hv_HomMat2D1);
+                HOperatorSet.AffineTransRegion(Ass, out Ass, hv_HomMat2D1, "nearest_neighbor");
+                #endregion
+                HObject Eas;
+                HOperatorSet.DilationRectangle1(Ass, out Eas, 100, 1);
+                HOperatorSet.DilationRectangle1(Ass, out Ass, 1, 10);
 
-            #region 回对
-            HTuple HomMat3D;
-            HOperatorSet.VectorAngleToRigid(A1, A2, 0,
-                                     A1, A2, HomMat2D, out HomMat3D);
-            HOperatorSet.AffineTransRegion(Ass, out Ass, HomMat3D, "nearest_neighbor");
+                #region 回对
+                HTuple HomMat3D;
+                HOperatorSet.VectorAngleToRigid(A1, A2, 0,
+                                         A1, A2, HomMat2D, out HomMat3D);
+                HOperatorSet.AffineTransRegion(Ass, out Ass, HomMat3D, "nearest_neighbor");
 
-            HOperatorSet.AffineTransRegion(Eas, out Eas, HomMat3D, "nearest_neighbor");
-            #endregion
+                HOperatorSet.AffineTransRegion(Eas, out Eas, HomMat3D, "nearest_neighbor");
+                #endregion
 
-            #region 检测P1/P3
-            HObject objectP1Out;
-            HOperatorSet.ReduceDomain(visionToolAcp.outImage, Ass, out objectP1Out);
-            HObject hv_imageBIn;
-            HOperatorSet.Threshold(objectP1Out, out hv_imageBIn, 150, 255);
-            HTuple P1area, P1row, P1column;
-            HOperatorSet.AreaCenter(hv_imageBIn, out P1area, out P1row, out P1column);
-            #endregion
-            #region 检测P4/P6
-            HOperatorSet.Union1(linedown, out linedown);
-            HOperatorSet.ShapeTrans(linedown, out Ass2, "convex");
-            #region  对ready
-            HTuple B1, B2, Barea;
-            HOperatorSet.AreaCenter(Ass2, out Barea, out B1, out B2);
-            HOperatorSet.OrientationRegion(Ass2, out HomMat2D);
-            HTuple hv_HomMat2Db;
-            HOperatorSet.VectorAngleToRigid(B1, B2, HomMat2D, B1, B2, 0, out hv_HomMat2Db);
-            HOperatorSet.AffineTransRegion(Ass2, out Ass2, hv_HomMat2Db, "nearest_neighbor");
-            #endregion
-            HObject Eass;
-            HOperatorSet.DilationRectangle1(Ass2, out Eass, 100, 1);
-            HOperatorSet.DilationRectangle1(Ass2, out Ass2, 1, 10);
+                #region 检测P1/P3
+                HObject objectP1Out;
+                HOperatorSet.ReduceDomain(visionToolAcp.outImage, Ass, out objectP1Out);
+                HObject hv_imageBIn;
+                HOperatorSet.Threshold(objectP1Out, out hv_imageBIn, 150, 255);
+                HTuple P1area, P1row, P1column;
+                HOperatorSet.AreaCenter(hv_imageBIn, out P1area, out P1row, out P1column);
+                #endregion
+                #region 检测P4/P6
+                HOperatorSet.Union1(linedown, out linedown);
+                HOperatorSet.ShapeTrans(linedown, out Ass2, "convex");
+                #region  对ready
+                HTuple B1, B2, Barea;
+                HOperatorSet.AreaCenter(Ass2, out Barea, out B1, out B2);
+                HOperatorSet.OrientationRegion(Ass2, out HomMat2D);
+                HTuple hv_HomMat2Db;
+                HOperatorSet.VectorAngleToRigid(B1, B2, HomMat2D, B1, B2, 0, out hv_HomMat2Db);
+                HOperatorSet.AffineTransRegion(Ass2, out Ass2, hv_HomMat2Db, "nearest_neighbor");
+                #endregion
+                HObject Eass;
+                HOperatorSet.DilationRectangle1(Ass2, out Eass, 100, 1);
+                HOperatorSet.DilationRectangle1(Ass2, out Ass2, 1, 10);
 
-            #region 回对
-            HOperatorSet.VectorAngleToRigid(B1, B2, 0,
-                                    B1, B2, HomMat2D, out HomMat3D);
-            HOperatorSet.AffineTransRegion(Ass2, out Ass2, HomMat3D, "nearest_neighbor");
+                #region 回对
+                HOperatorSet.VectorAngleToRigid(B1, B2, 0,
+                                        B1, B2, HomMat2D, out HomMat3D);
+                HOperatorSet.AffineTransRegion(Ass2, out Ass2, HomMat3D, "nearest_neighbor");
 
-            HOperatorSet.AffineTransRegion(Eass, out Eass, HomMat3D, "nearest_neighbor");
-            #endregion
-            HObject OutP6;
-            HOperatorSet.ReduceDomain(visionToolAcp.outImage, Ass2, out OutP6);
-            HObject im_bin1;
-            HOperatorSet.Threshold(OutP6, out im_bin1, 150, 255);
-            HTuple P6area, P6row, P6column;
-            HOperatorSet.AreaCenter(im_bin1, out P6area, out P6row, out P6column);
-            #endregion
-            HObject PD1a, PD1E;
+                HOperatorSet.AffineTransRegion(Eass, out Eass, HomMat3D, "nearest_neighbor");
+                #endregion
+                HObject OutP6;
+                HOperatorSet.ReduceDomain(visionToolAcp.outImage, Ass2, out OutP6);
+                HObject im_bin1;
+                HOperatorSet.Threshold(OutP6, out im_bin1, 150, 255);
+                HTuple P6area, P6row, P6column;
+                HOperatorSet.AreaCenter(im_bin1, out P6area, out P6row, out P6column);
+                #endregion
+                HObject PD1a, PD1E;
 
-            HOperatorSet.ConcatObj(Ass, Ass2, out PD1a);
-            HOperatorSet.Union1(PD1a, out PD1a);
-            HOperatorSet.ConcatObj(Eas, Eass, out PD1E);
-            HOperatorSet.Union1(PD1E, out PD1E);
-            HObject RIN;
-            HOperatorSet.ReduceDomain(visionToolAcp.outImage, PD1a, out RIN);
-            HObject RIN2;
-            HOperatorSet.ReduceDomain(visionToolAcp.outImage, PD1E, out RIN2);
-            visionJob.hwim.DispObj(PD1a, Color.Blue);
-            HObject ob, ob1; HTuple P1d, P1f, P1g;
+                HOperatorSet.ConcatObj(Ass, Ass2, out PD1a);
+                HOperatorSet.Union1(PD1a, out PD1a);
+                HOperatorSet.ConcatObj(Eas, Eass, out PD1E);
+                HOperatorSet.Union1(PD1E, out PD1E);
+                HObject RIN;
+                HOperatorSet.ReduceDomain(visionToolAcp.outImage, PD1a, out RIN);
+                HObject RIN2;
+                HOperatorSet.ReduceDomain(visionToolAcp.outImage, PD1E, out RIN2);
+                visionJob.hwim.DispObj(PD1a, Color.Blue);
+                HObject ob, ob1; HTuple P1d, P1f, P1g;
 
-            HOperatorSet.Threshold(RIN, out ob1, 150, 255);
-            HOperatorSet.Threshold(RIN2, out ob, 150, 255); HTuple P6d, P6f, P6g;
-            HOperatorSet.AreaCenter(ob1, out P1d, out P1f, out P1g); HOperatorSet.AreaCenter(ob, out P6d, out P6f, out P6g);
-            HObject objectOut;
-            HOperatorSet.Difference(ob, ob1, out objectOut);
-            visionJob.hwim.DispObj(ob1, Color.LimeGreen);
-            visionJob.hwim.DispObj(objectOut, Color.Red);
-            visionJob.hwim.DispObj(PD1E, Color.Orange);
+                HOperatorSet.Threshold(RIN, out ob1, 150, 255);
+                HOperatorSet.Threshold(RIN2, out ob, 150, 255); HTuple P6d, P6f, P6g;
+                HOperatorSet.AreaCenter(ob1, out P1d, out P1f, out P1g); HOperatorSet.AreaCenter(ob, out P6d, out P6f, out P6g);
+                HObject objectOut;
+                HOperatorSet.Difference(ob, ob1, out objectOut);
+                visionJob.hwim.DispObj(ob1, Color.LimeGreen);
+                visionJob.hwim.DispObj(objectOut, Color.Red);
+                visionJob.hwim.DispObj(PD1E, Color.Orange);
 
 
-            if (P1d.D < P6d.D)
+                if (P1d.D < P6d.D)
+                {
+                    Bool = false;
+                    m_res[number] = false;
+                }
+                if (P1area.D < 1000 || P6area.D < 1000)
+                {
+                    Bool = false;
+                    m_res[number] = false;
+                }
+                lineup.Dispose(); linedown.Dispose(); Ass.Dispose(); Ass2.Dispose();
+                Eas.Dispose(); Eass.Dispose(); PD1a.Dispose(); PD1E.Dispose();
+                RIN.Dispose(); RIN2.Dispose(); ob1.Dispose(); ob.Dispose(); objectOut.Dispose();
+                objectP1Out.Dispose(); hv_imageBIn.Dispose(); OutP6.Dispose(); im_bin1.Dispose();
+            }
+            catch
             {
                 Bool = false;
                 m_res[number] = false;
             }
-            if (P1area.D < 1000 || P6area.D < 1000)
-            {
-                Bool = false;
-                m_res[number] = false;
-            }
-            lineup.Dispose(); linedown.Dispose(); Ass.Dispose(); Ass2.Dispose();
-            Eas.Dispose(); Eass.Dispose(); PD1a.Dispose(); PD1E.Dispose();
-            RIN.Dispose(); RIN2.Dispose(); ob1.Dispose(); ob.Dispose(); objectOut.Dispose();
             #endregion
 
             #region 引脚缺料
             number++;
-            double[] yaw_min_m5 =
+            try
             {
-                visionToolA.outColumn.D + 3.08 / disPixEquivalent,
-                visionToolA.outColumn.D + 2.16 / disPixEquivalent,
-                visionToolA.outColumn.D + 2.16 / disPixEquivalent,
-                visionToolA.outColumn.D + 1.40 / disPixEquivalent,
-                visionToolA.outColumn.D + 1.40 / disPixEquivalent,
-                visionToolA.outColumn.D + 3.08 / disPixEquivalent,
-                visionToolA.outColumn.D + 2.16 / disPixEquivalent,
-                visionToolA.outColumn.D + 2.16 / disPixEquivalent,
-                visionToolA.outColumn.D + 1.40 / disPixEquivalent,
-                visionToolA.outColumn.D + 1.40 / disPixEquivalent,
-                visionToolA.outColumn.D + 1.87 / disPixEquivalent,
-                visionToolA.outColumn.D + 1.61 / disPixEquivalent,
-                visionToolA.outColumn.D + 1.75 / disPixEquivalent
-            };
-            double[] xaw_min_m5 =
-            {
-                visionToolA.outRow.D + 5.96 / disPixEquivalent,
-                visionToolA.outRow.D + 6.20 / disPixEquivalent,
-                visionToolA.outRow.D + 6.88 / disPixEquivalent,
-                visionToolA.outRow.D + 5.96 / disPixEquivalent,
-                visionToolA.outRow.D + 6.88 / disPixEquivalent,
-                visionToolA.outRow.D + -5.96 / disPixEquivalent,
-                visionToolA.outRow.D + -6.20 / disPixEquivalent,
-                visionToolA.outRow.D + -6.88 / disPixEquivalent,
-                visionToolA.outRow.D + -5.96 / disPixEquivalent,
-                visionToolA.outRow.D + -6.88 / disPixEquivalent,
-                visionToolA.outRow.D + 5.89 / disPixEquivalent,
-                visionToolA.outRow.D + 6.08 / disPixEquivalent,
-                visionToolA.outRow.D + 6.08 / disPixEquivalent
-            };
+                double[] yaw_min_m5 =
+                {
+                    visionToolA.outColumn.D + 3.08 / disPixEquivalent,
+                    visionToolA.outColumn.D + 2.16 / disPixEquivalent,
+                    visionToolA.outColumn.D + 2.16 / disPixEquivalent,
+                    visionToolA.outColumn.D + 1.40 / disPixEquivalent,
+                    visionToolA.outColumn.D + 1.40 / disPixEquivalent,
+                    visionToolA.outColumn.D + 3.08 / disPixEquivalent,
+                    visionToolA.outColumn.D + 2.16 / disPixEquivalent,
+                    visionToolA.outColumn.D + 2.16 / disPixEquivalent,
+                    visionToolA.outColumn.D + 1.40 / disPixEquivalent,
+                    visionToolA.outColumn.D + 1.40 / disPixEquivalent,
+                    visionToolA.outColumn.D + 1.87 / disPixEquivalent,
+                    visionToolA.outColumn.D + 1.61 / disPixEquivalent,
+                    visionToolA.outColumn.D + 1.75 / disPixEquivalent
+                };
+                double[] xaw_min_m5 =
+                {
+                    visionToolA.outRow.D + 5.96 / disPixEquivalent,
+                    visionToolA.outRow.D + 6.20 / disPixEquivalent,
+                    visionToolA.outRow.D + 6.88 / disPixEquivalent,
+                    visionToolA.outRow.D + 5.96 / disPixEquivalent,
+                    visionToolA.outRow.D + 6.88 / disPixEquivalent,
+                    visionToolA.outRow.D + -5.96 / disPixEquivalent,
+                    visionToolA.outRow.D + -6.20 / disPixEquivalent,
+                    visionToolA.outRow.D + -6.88 / disPixEquivalent,
+                    visionToolA.outRow.D + -5.96 / disPixEquivalent,
+                    visionToolA.outRow.D + -6.88 / disPixEquivalent,
+                    visionToolA.outRow.D + 5.89 / disPixEquivalent,
+                    visionToolA.outRow.D + 6.08 / disPixEquivalent,
+                    visionToolA.outRow.D + 6.08 / disPixEquivalent
+                };
 
-            HObject Ass1, ho_Line111, ho_Line1A;
-            HOperatorSet.GenRegionLine(out Ass1, new HTuple(xaw_min_m5[0]).TupleConcat(xaw_min_m5[1])
-                , new HTuple(yaw_min_m5[0]).TupleConcat(yaw_min_m5[1])
-                , new HTuple(xaw_min_m5[1]).TupleConcat(xaw_min_m5[2])
-                , new HTuple(yaw_min_m5[1]).TupleConcat(yaw_min_m5[2]));
-            HOperatorSet.GenRegionLine(out ho_Line111, new HTuple(xaw_min_m5[4]).TupleConcat((xaw_min_m5[4] + xaw_min_m5[3]) / 2)
-                , new HTuple(yaw_min_m5[4]).TupleConcat((yaw_min_m5[4] + yaw_min_m5[3]) / 2)
-                , new HTuple((xaw_min_m5[4] + xaw_min_m5[3]) / 2).TupleConcat(xaw_min_m5[3])
-                , new HTuple((yaw_min_m5[4] + yaw_min_m5[3]) / 2).TupleConcat(yaw_min_m5[3]));
-            HObject ho_Line2, ho_Line3;
-            HOperatorSet.GenRegionLine(out ho_Line2, new HTuple(xaw_min_m5[5]).TupleConcat(xaw_min_m5[6])
-                , new HTuple(yaw_min_m5[5]).TupleConcat(yaw_min_m5[6])
-                , new HTuple(xaw_min_m5[6]).TupleConcat(xaw_min_m5[7])
-                , new HTuple(yaw_min_m5[6]).TupleConcat(yaw_min_m5[7]));
-            HOperatorSet.GenRegionLine(out ho_Line3, new HTuple(xaw_min_m5[9]).TupleConcat((xaw_min_m5[9] + xaw_min_m5[8]) / 2)
-                , new HTuple(yaw_min_m5[9]).TupleConcat((yaw_min_m5[9] + yaw_min_m5[8]) / 2)
-                , new HTuple((xaw_min_m5[9] + xaw_min_m5[8]) / 2).TupleConcat(xaw_min_m5[8])
-                , new HTuple((yaw_min_m5[9] + yaw_min_m5[8]) / 2).TupleConcat(yaw_min_m5[8]));
-            HObject ho_Line51, ho_Line52, ho_Line53;
-            HOperatorSet.GenRegionLine(out ho_Line51, new HTuple(xaw_min_m5[10])
-                , new HTuple(yaw_min_m5[10])
-                , new HTuple(xaw_min_m5[11])
-                , new HTuple(yaw_min_m5[11]));
-            HOperatorSet.GenRegionLine(out ho_Line52, new HTuple(xaw_min_m5[11])
-                , new HTuple(yaw_min_m5[11])
-                , new HTuple(xaw_min_m5[12])
-                , new HTuple(yaw_min_m5[12]));
-            HOperatorSet.GenRegionLine(out ho_Line53, new HTuple(xaw_min_m5[12])
-                , new HTuple(yaw_min_m5[12])
-                , new HTuple(xaw_min_m5[10]) 
-                , new HTuple(yaw_min_m5[10]));
-            HObject ho_Edge1, ho_Edge2;
-            HOperatorSet.GenRegionLine(out ho_Edge1, new HTuple(xaw_min_m5[0]).TupleConcat(xaw_min_m5[1]).TupleConcat(xaw_min_m5[2]).TupleConcat(xaw_min_m5[3]).TupleConcat((xaw_min_m5[3] + xaw_min_m5[4]) / 2).TupleConcat(xaw_min_m5[4])
-                , new HTuple(yaw_min_m5[0]).TupleConcat(yaw_min_m5[1]).TupleConcat(yaw_min_m5[2]).TupleConcat(yaw_min_m5[3]).TupleConcat((yaw_min_m5[3] + yaw_min_m5[4]) / 2).TupleConcat(yaw_min_m5[4])
-                , new HTuple(xaw_min_m5[1]).TupleConcat(xaw_min_m5[2]).TupleConcat(xaw_min_m5[3]).TupleConcat((xaw_min_m5[3] + xaw_min_m5[4]) / 2).TupleConcat(xaw_min_m5[4]).TupleConcat(xaw_min_m5[0])
-                , new HTuple(yaw_min_m5[1]).TupleConcat(yaw_min_m5[2]).TupleConcat(yaw_min_m5[3]).TupleConcat((yaw_min_m5[3] + yaw_min_m5[4]) / 2).TupleConcat(yaw_min_m5[4]).TupleConcat(yaw_min_m5[0]));
-            HOperatorSet.GenRegionLine(out ho_Edge2, new HTuple(xaw_min_m5[5]).TupleConcat(xaw_min_m5[6]).TupleConcat(xaw_min_m5[7]).TupleConcat(xaw_min_m5[8]).TupleConcat((xaw_min_m5[8] + xaw_min_m5[9]) / 2).TupleConcat(xaw_min_m5[9])
-                , new HTuple(yaw_min_m5[5]).TupleConcat(yaw_min_m5[6]).TupleConcat(yaw_min_m5[7]).TupleConcat(yaw_min_m5[8]).TupleConcat((yaw_min_m5[8] + yaw_min_m5[9]) / 2).TupleConcat(yaw_min_m5[9])
-                , new HTuple(xaw_min_m5[6]).TupleConcat(xaw_min_m5[7]).TupleConcat(xaw_min_m5[8]).TupleConcat((xaw_min_m5[8] + xaw_min_m5[9]) / 2).TupleConcat(xaw_min_m5[9]).TupleConcat(xaw_min_m5[5])
-                , new HTuple(yaw_min_m5[6]).TupleConcat(yaw_min_m5[7]).TupleConcat(yaw_min_m5[8]).TupleConcat((yaw_min_m5[8] + yaw_min_m5[9]) / 2).TupleConcat(yaw_min_m5[9]).TupleConcat(yaw_min_m5[5]));
-            #region dd
-            HObject ho_LineAll;
-            HOperatorSet.ConcatObj(Ass1, ho_Line111, out ho_LineAll);
-            HOperatorSet.ConcatObj(ho_Line2, ho_LineAll, out ho_LineAll);
-            HOperatorSet.ConcatObj(ho_Line3, ho_LineAll, out ho_LineAll);
-            HOperatorSet.ConcatObj(ho_Line51, ho_LineAll, out ho_LineAll);
-            HOperatorSet.ConcatObj(ho_Line52, ho_LineAll, out ho_LineAll);
-            HOperatorSet.ConcatObj(ho_Line53, ho_LineAll, out ho_LineAll);
-            HOperatorSet.AffineTransRegion(ho_LineAll, out ho_LineAll, HomMat2D1, "nearest_neighbor");
-            HObject imageInv, ImageFill, griodd;
-            HOperatorSet.ConcatObj(ho_Edge1, ho_Edge2, out ho_Line1A);
-            HOperatorSet.Union1(ho_Line1A, out ho_Line1A);
-            HOperatorSet.FillUp(ho_Line1A, out ho_Line1A);
-            HOperatorSet.AffineTransRegion(ho_Line1A, out ho_Line1A, HomMat2D1, "nearest_neighbor");
-            HOperatorSet.DilationCircle(ho_Line1A, out imageInv, 3);
-            HOperatorSet.ReduceDomain(visionToolAcp.outImage, imageInv, out ImageFill);
-            HOperatorSet.Threshold(ImageFill, out griodd, 230, 255);
-            HOperatorSet.OpeningCircle(griodd, out griodd, 3);
-            #endregion
+                HObject Ass1, ho_Line111, ho_Line1A;
+                HOperatorSet.GenRegionLine(out Ass1, new HTuple(xaw_min_m5[0]).TupleConcat(xaw_min_m5[1])
+                    , new HTuple(yaw_min_m5[0]).TupleConcat(yaw_min_m5[1])
+                    , new HTuple(xaw_min_m5[1]).TupleConcat(xaw_min_m5[2])
+                    , new HTuple(yaw_min_m5[1]).TupleConcat(yaw_min_m5[2]));
+                HOperatorSet.GenRegionLine(out ho_Line111, new HTuple(xaw_min_m5[4]).TupleConcat((xaw_min_m5[4] + xaw_min_m5[3]) / 2)
+                    , new HTuple(yaw_min_m5[4]).TupleConcat((yaw_min_m5[4] + yaw_min_m5[3]) / 2)
+                    , new HTuple((xaw_min_m5[4] + xaw_min_m5[3]) / 2).TupleConcat(xaw_min_m5[3])
+                    , new HTuple((yaw_min_m5[4] + yaw_min_m5[3]) / 2).TupleConcat(yaw_min_m5[3]));
+                HObject ho_Line2, ho_Line3;
+                HOperatorSet.GenRegionLine(out ho_Line2, new HTuple(xaw_min_m5[5]).TupleConcat(xaw_min_m5[6])
+                    , new HTuple(yaw_min_m5[5]).TupleConcat(yaw_min_m5[6])
+                    , new HTuple(xaw_min_m5[6]).TupleConcat(xaw_min_m5[7])
+                    , new HTuple(yaw_min_m5[6]).TupleConcat(yaw_min_m5[7]));
+                HOperatorSet.GenRegionLine(out ho_Line3, new HTuple(xaw_min_m5[9]).TupleConcat((xaw_min_m5[9] + xaw_min_m5[8]) / 2)
+                    , new HTuple(yaw_min_m5[9]).TupleConcat((yaw_min_m5[9] + yaw_min_m5[8]) / 2)
+                    , new HTuple((xaw_min_m5[9] + xaw_min_m5[8]) / 2).TupleConcat(xaw_min_m5[8])
+                    , new HTuple((yaw_min_m5[9] + yaw_min_m5[8]) / 2).TupleConcat(yaw_min_m5[8]));
+                HObject ho_Line51, ho_Line52, ho_Line53;
+                HOperatorSet.GenRegionLine(out ho_Line51, new HTuple(xaw_min_m5[10])
+                    , new HTuple(yaw_min_m5[10])
+                    , new HTuple(xaw_min_m5[11])
+                    , new HTuple(yaw_min_m5[11]));
+                HOperatorSet.GenRegionLine(out ho_Line52, new HTuple(xaw_min_m5[11])
+                    , new HTuple(yaw_min_m5[11])
+                    , new HTuple(xaw_min_m5[12])
+                    , new HTuple(yaw_min_m5[12]));
+                HOperatorSet.GenRegionLine(out ho_Line53, new HTuple(xaw_min_m5[12])
+                    , new HTuple(yaw_min_m5[12])
+                    , new HTuple(xaw_min_m5[10]) 
+                    , new HTuple(yaw_min_m5[10]));
+                HObject ho_Edge1, ho_Edge2;
+                HOperatorSet.GenRegionLine(out ho_Edge1, new HTuple(xaw_min_m5[0]).TupleConcat(xaw_min_m5[1]).TupleConcat(xaw_min_m5[2]).TupleConcat(xaw_min_m5[3]).TupleConcat((xaw_min_m5[3] + xaw_min_m5[4]) / 2).TupleConcat(xaw_min_m5[4])
+                    , new HTuple(yaw_min_m5[0]).TupleConcat(yaw_min_m5[1]).TupleConcat(yaw_min_m5[2]).TupleConcat(yaw_min_m5[3]).TupleConcat((yaw_min_m5[3] + yaw_min_m5[4]) / 2).TupleConcat(yaw_min_m5[4])
+                    , new HTuple(xaw_min_m5[1]).TupleConcat(xaw_min_m5[2]).TupleConcat(xaw_min_m5[3]).TupleConcat((xaw_min_m5[3] + xaw_min_m5[4]) / 2).TupleConcat(xaw_min_m5[4]).TupleConcat(xaw_min_m5[0])
+                    , new HTuple(yaw_min_m5[1]).TupleConcat(yaw_min_m5[2]).TupleConcat(yaw_min_m5[3]).TupleConcat((yaw_min_m5[3] + yaw_min_m5[4]) / 2).TupleConcat(yaw_min_m5[4]).TupleConcat(yaw_min_m5[0]));
+                HOperatorSet.GenRegionLine(out ho_Edge2, new HTuple(xaw_min_m5[5]).TupleConcat(xaw_min_m5[6]).TupleConcat(xaw_min_m5[7]).TupleConcat(xaw_min_m5[8]).TupleConcat((xaw_min_m5[8] + xaw_min_m5[9]) / 2).TupleConcat(xaw_min_m5[9])
+                    , new HTuple(yaw_min_m5[5]).TupleConcat(yaw_min_m5[6]).TupleConcat(yaw_min_m5[7]).TupleConcat(yaw_min_m5[8]).TupleConcat((yaw_min_m5[8] + yaw_min_m5[9]) / 2).TupleConcat(yaw_min_m5[9])
+                    , new HTuple(xaw_min_m5[6]).TupleConcat(xaw_min_m5[7]).TupleConcat(xaw_min_m5[8]).TupleConcat((xaw_min_m5[8] + xaw_min_m5[9]) / 2).TupleConcat(xaw_min_m5[9]).TupleConcat(xaw_min_m5[5])
+                    , new HTuple(yaw_min_m5[6]).TupleConcat(yaw_min_m5[7]).TupleConcat(yaw_min_m5[8]).TupleConcat((yaw_min_m5[8] + yaw_min_m5[9]) / 2).TupleConcat(yaw_min_m5[9]).TupleConcat(yaw_min_m5[5]));
+                #region dd
+                HObject ho_LineAll;
+                HOperatorSet.ConcatObj(Ass1, ho_Line111, out ho_LineAll);
+                HOperatorSet.ConcatObj(ho_Line2, ho_LineAll, out ho_LineAll);
+                HOperatorSet.ConcatObj(ho_Line3, ho_LineAll, out ho_LineAll);
+                HOperatorSet.ConcatObj(ho_Line51, ho_LineAll, out ho_LineAll);
+                HOperatorSet.ConcatObj(ho_Line52, ho_LineAll, out ho_LineAll);
+                HOperatorSet.ConcatObj(ho_Line53, ho_LineAll, out ho_LineAll);
+                HOperatorSet.AffineTransRegion(ho_LineAll, out ho_LineAll, HomMat2D1, "nearest_neighbor");
+                HObject imageInv, ImageFill, griodd;
+                HOperatorSet.ConcatObj(ho_Edge1, ho_Edge2, out ho_Line1A);
+                HOperatorSet.Union1(ho_Line1A, out ho_Line1A);
+                HOperatorSet.FillUp(ho_Line1A, out ho_Line1A);
+                HOperatorSet.AffineTransRegion(ho_Line1A, out ho_Line1A, HomMat2D1, "nearest_neighbor");
+                HOperatorSet.DilationCircle(ho_Line1A, out imageInv, 3);
+                HOperatorSet.ReduceDomain(visionToolAcp.outImage, imageInv, out ImageFill);
+                HOperatorSet.Threshold(ImageFill, out griodd, 230, 255);
+                HOperatorSet.OpeningCircle(griodd, out griodd, 3);
+                #endregion
 
-            HObject ho_Remain;
-            HOperatorSet.Difference(griodd, ho_LineAll, out ho_Remain);
-            HTuple remainArea, remainRow, remainColumn, brightArea, brightRow, brightColumn;
-            HOperatorSet.AreaCenter(ho_Remain, out remainArea, out remainRow, out remainColumn);
-            HOperatorSet.AreaCenter(griodd, out brightArea, out brightRow, out brightColumn);
-            if (Math.Abs(remainArea.D - brightArea.D) > 50)
-            {
-                m_res[number] = false;
-                Bool = false;
+                HObject ho_Remain;
+                HOperatorSet.Difference(griodd, ho_LineAll, out ho_Remain);
+                HTuple remainArea, remainRow, remainColumn, brightArea, brightRow, brightColumn;
+                HOperatorSet.AreaCenter(ho_Remain, out remainArea, out remainRow, out remainColumn);
+                HOperatorSet.AreaCenter(griodd, out brightArea, out brightRow, out brightColumn);
+                if (Math.Abs(remainArea.D - brightArea.D) > 50)
+                {
+                    m_res[number] = false;
+                    Bool = false;
+                }
+
+                visionJob.hwim.DispObj(ho_LineAll, m_res[number] ? Color.Blue : Color.Red);
+                visionJob.hwim.DispObj(griodd, Color.LimeGreen);
+                HObject defect;
+                HOperatorSet.Difference(griodd, ho_Line1A, out defect);
+                visionJob.hwim.DispObj(defect, Color.Red);
+
+                Ass1.Dispose(); ho_Line111.Dispose(); ho_Line2.Dispose(); ho_Line3.Dispose();
+                ho_LineAll.Dispose(); ho_Edge1.Dispose(); ho_Edge2.Dispose(); ho_Line1A.Dispose();
+                ImageFill.Dispose(); griodd.Dispose(); ho_Remain.Dispose(); imageInv.Dispose();
+                defect.Dispose(); ho_Line51.Dispose(); ho_Line52.Dispose(); ho_Line53.Dispose();
             }
-
-            visionJob.hwim.DispObj(ho_LineAll, m_res[number] ? Color.Blue : Color.Red);
-            visionJob.hwim.DispObj(griodd, Color.LimeGreen);
-            HObject defect;
-            HOperatorSet.Difference(griodd, ho_Line1A, out defect);
-            visionJob.hwim.DispObj(defect, Color.Red);
-
-            Ass1.Dispose(); ho_Line111.Dispose(); ho_Line2.Dispose(); ho_Line3.Dispose();
-            ho_LineAll.Dispose(); ho_Edge1.Dispose(); ho_Edge2.Dispose(); ho_Line1A.Dispose();
-            ImageFill.Dispose(); griodd.Dispose(); ho_Remain.Dispose(); imageInv.Dispose();
-            defect.Dispose();
+            catch
+            {
+                Bool = false;
+                m_res[number] = false;
+            }
             #endregion
             #endregion
             #region csv
@@ -639,7 +657,7 @@ namespace AutoMachineBLL
             {
                 string value = RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "绕线机号").Value;
                 System.Text.RegularExpressions.Regex reg =
-               new System.Text.RegularExpressions.Regex("^(-?[0-9]*[.]*[0-9]{0,3})$");
+               new System.Text.RegularExpressions.Regex("^(-?[0-9]+)$");
                 int CVN;
                 if (reg.IsMatch(value))
                 {
@@ -708,8 +726,9 @@ namespace AutoMachineBLL
                 ClassCoil.Instance.GetItemCount("AllCount", Bool, CVN);
                 ClassDOECount.Instance.GetItemCount("DOE", Bool);
             }
-            catch
+            catch (Exception ex)
             {
+                LogHelper.WriteErrorLog(ex);
             }
             DelShowColid?.Invoke(ClassCoil.Instance);
             DelShowDoe?.Invoke(ClassDOECount.Instance);
@@ -726,9 +745,6 @@ namespace AutoMachineBLL
                         BadStatisticsData obj = ConfigSave.GetBadStatisticsDataByName(AutoMachineModel.CurrentInfo.Trigger, ConfigManager.Instance.ConfigSave.BadStatistics[AutoMachineModel.CurrentInfo.Trigger].BadStatistic[i].缺点别);
                         if (!m_res[i])
                         {
-                            sumData.单班NG数 += 1d;
-                            sumData.单节NG数 += 1d;
-                            sumData.单班不良率 = Math.Round(sumData.单班NG数 / ConfigManager.Instance.ConfigSave.BadStatistics[AutoMachineModel.CurrentInfo.Trigger].单班总数, 3);
                             obj.单班NG数 += 1;
                             obj.单节NG数 += 1;
                             obj.单班不良率 = Math.Round(obj.单班NG数 / ConfigManager.Instance.ConfigSave.BadStatistics[AutoMachineModel.CurrentInfo.Trigger].单班总数, 3);
@@ -742,6 +758,12 @@ namespace AutoMachineBLL
                                 }
                             }
                         }
+                    }
+                    if (!Bool)
+                    {
+                        sumData.单班NG数 += 1d;
+                        sumData.单节NG数 += 1d;
+                        sumData.单班不良率 = Math.Round(sumData.单班NG数 / ConfigManager.Instance.ConfigSave.BadStatistics[AutoMachineModel.CurrentInfo.Trigger].单班总数, 3);
                     }
                 }
             }
