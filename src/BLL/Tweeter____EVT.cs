@@ -57,7 +57,7 @@ namespace AutoMachineBLL
             VisionTool SB = ConfigVision.GetVisionToolByName(job, "上边");
             VisionTool MiddleP = ConfigVision.GetVisionToolByName(job, "中心点");
 
-            HObject ho_LineHO;
+            HObject ho_LineHO = new HObject();
 
             try
             {
@@ -183,17 +183,24 @@ namespace AutoMachineBLL
                 res = false;
                 bres[index] = false;
             }
-            HOperatorSet.GenRegionLine(out ho_LineHO, MiddleP.outRow, MiddleP.outColumn,
-               MiddleP.outRow - 3000 * Math.Sin(SB.outAngle), MiddleP.outColumn + 3000 * Math.Cos(SB.outAngle));
-            job.hwim.DispObj(ho_LineHO, Color.Yellow);
-            ho_LineHO.Dispose();
-            HOperatorSet.GenRegionLine(out ho_LineHO, MiddleP.outRow, MiddleP.outColumn,
-              MiddleP.outRow + 3000 * Math.Sin(SB.outAngle), MiddleP.outColumn - 3000 * Math.Cos(SB.outAngle));
-            job.hwim.DispObj(ho_LineHO, Color.Yellow);
-            ho_LineHO.Dispose();
-            HOperatorSet.GenRegionLine(out ho_LineHO, MiddleP.outRow - 3000 * Math.Sin(SB.outAngle), MiddleP.outColumn + 3000 * Math.Cos(SB.outAngle)
-            , MiddleP.outRow + 3000 * Math.Sin(SB.outAngle), MiddleP.outColumn - 3000 * Math.Cos(SB.outAngle));
-            job.hwim.DispObj(ho_LineHO, Color.Yellow);
+            try
+            {
+                HOperatorSet.GenRegionLine(out ho_LineHO, MiddleP.outRow, MiddleP.outColumn,
+                   MiddleP.outRow - 3000 * Math.Sin(SB.outAngle), MiddleP.outColumn + 3000 * Math.Cos(SB.outAngle));
+                job.hwim.DispObj(ho_LineHO, Color.Yellow);
+                ho_LineHO.Dispose();
+                HOperatorSet.GenRegionLine(out ho_LineHO, MiddleP.outRow, MiddleP.outColumn,
+                  MiddleP.outRow + 3000 * Math.Sin(SB.outAngle), MiddleP.outColumn - 3000 * Math.Cos(SB.outAngle));
+                job.hwim.DispObj(ho_LineHO, Color.Yellow);
+                ho_LineHO.Dispose();
+                HOperatorSet.GenRegionLine(out ho_LineHO, MiddleP.outRow - 3000 * Math.Sin(SB.outAngle), MiddleP.outColumn + 3000 * Math.Cos(SB.outAngle)
+                , MiddleP.outRow + 3000 * Math.Sin(SB.outAngle), MiddleP.outColumn - 3000 * Math.Cos(SB.outAngle));
+                job.hwim.DispObj(ho_LineHO, Color.Yellow);
+            }
+            catch
+            {
+
+            }
 
             for (int i = 0; i < 8; i++)
             {

@@ -250,6 +250,19 @@ namespace AutoMachine.Tests
                 finally { Tweeter球顶音膜.Instance.DelShowMeasureData = null; }
                 Assert.InRange(ac, 0.39, 0.41);
 
+                // 上边卡尺无边、中心点找不到：不中断，为 NG，照写统计与 CSV 行
+                foreach (var bend in new Func<int>[] { Tweeter音圈弯线P2.Instance.Tweeter音圈弯线测试, Tweeter音圈弯线EVT.Instance.Tweeter音圈弯线测试 })
+                {
+                    ResetConfig();
+                    BuildCoil(bend.Target is Tweeter音圈弯线P2 ? 6 : 8);
+                    ((CtrlFitLineTool)ConfigVision.GetVisionJobByName("Tweteer音圈弯线检测").GetVisionToolByName("上边")).Threshold = 255;
+                    double total = st.单班总数;
+                    Assert.Equal(1, bend());
+                    Assert.Equal(total + 1, st.单班总数);
+                    string csv = Path.Combine(FolderHelper.AppPath, "CSV", DateTime.Now.ToString("yyyy-MM-dd") + ".csv");
+                    Assert.Equal("NG", File.ReadAllLines(csv).Last().Split(',')[0]);
+                }
+
                 ResetConfig();
                 BuildCoil(6, part: false);
                 Assert.Equal(10, Tweeter音圈弯线P2.Instance.Tweeter音圈弯线测试());

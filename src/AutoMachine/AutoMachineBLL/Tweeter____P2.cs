@@ -231,99 +231,107 @@ namespace AutoMachineBLL
             #endregion
             #region 绘制轮廓
             m_res_index++;
-            #region 线段轮廓点
-            #region mid            
-            double area_r1 = loopCenter.outColumn + -9.27 / Pixel;
-            double area_r2 = loopCenter.outColumn + 11.14 / Pixel;
-            double area_r3 = loopCenter.outColumn + 11.38 / Pixel;
-            double area_r4 = loopCenter.outColumn + 10.7 / Pixel;
-            double area_l1 = loopCenter.outColumn + -9.27 / Pixel;
-            double area_l2 = loopCenter.outColumn + 10.55 / Pixel;
-            double area_l3 = loopCenter.outColumn + 10.66 / Pixel;
-            double area_l4 = loopCenter.outColumn + 10.44 / Pixel;
-            double area_u1 = loopCenter.outRow - 2.57 / Pixel;
-            double area_u2 = loopCenter.outRow - 2.57 / Pixel;
-            double area_u3 = loopCenter.outRow - 1.72 / Pixel;
-            double area_u4 = loopCenter.outRow - 0 / Pixel;
-            double area_up_r1 = loopCenter.outRow - 2.03 / Pixel;
-            double area_up_r2 = loopCenter.outRow - 2.03 / Pixel;
-            double area_up_r3 = loopCenter.outRow - 1.72 / Pixel;
-            double area_up_r4 = loopCenter.outRow - 1.39 / Pixel;
-            double area_d1 = loopCenter.outRow + 2.57 / Pixel;
-            double area_d2 = loopCenter.outRow + 2.57 / Pixel;
-            double area_d3 = loopCenter.outRow + 1.72 / Pixel;
-            double area_d4 = loopCenter.outRow + 0 / Pixel;
-            double area_down_r1 = loopCenter.outRow + 2.03 / Pixel;
-            double area_down_r2 = loopCenter.outRow + 2.03 / Pixel;
-            double area_down_r3 = loopCenter.outRow + 1.72 / Pixel;
-            double area_down_r4 = loopCenter.outRow + 1.39 / Pixel;
-            #endregion
-            HOperatorSet.GenRegionLine(out HObject upline, new HTuple(area_u1).TupleConcat(area_u2).TupleConcat(area_u3),
-                new HTuple(area_r1).TupleConcat(area_r2).TupleConcat(area_r3),
-                new HTuple(area_u2).TupleConcat(area_u3).TupleConcat(area_u4),
-                new HTuple(area_r2).TupleConcat(area_r3).TupleConcat(area_r4));
-            HOperatorSet.GenRegionLine(out HObject upline_r, new HTuple(area_up_r4).TupleConcat(area_up_r3).TupleConcat(area_up_r2),
-                new HTuple(area_l4).TupleConcat(area_l3).TupleConcat(area_l2),
-                new HTuple(area_up_r3).TupleConcat(area_up_r2).TupleConcat(area_up_r1),
-                new HTuple(area_l3).TupleConcat(area_l2).TupleConcat(area_l1));
-            HOperatorSet.GenRegionLine(out HObject downline, new HTuple(area_d1).TupleConcat(area_d2).TupleConcat(area_d3),
-                new HTuple(area_r1).TupleConcat(area_r2).TupleConcat(area_r3),
-                new HTuple(area_d2).TupleConcat(area_d3).TupleConcat(area_d4),
-                new HTuple(area_r2).TupleConcat(area_r3).TupleConcat(area_r4));
-            HOperatorSet.GenRegionLine(out HObject downline_r, new HTuple(area_down_r4).TupleConcat(area_down_r3).TupleConcat(area_down_r2),
-                new HTuple(area_l4).TupleConcat(area_l3).TupleConcat(area_l2),
-                new HTuple(area_down_r3).TupleConcat(area_down_r2).TupleConcat(area_down_r1),
-                new HTuple(area_l3).TupleConcat(area_l2).TupleConcat(area_l1));
-            HOperatorSet.GenRegionLine(out HObject leftline, new HTuple(area_u1).TupleConcat(area_u2).TupleConcat(area_u3).TupleConcat(area_u4).TupleConcat(area_up_r4).TupleConcat(area_up_r3).TupleConcat(area_up_r2).TupleConcat(area_up_r1),
-                new HTuple(area_r1).TupleConcat(area_r2).TupleConcat(area_r3).TupleConcat(area_r4).TupleConcat(area_l4).TupleConcat(area_l3).TupleConcat(area_l2).TupleConcat(area_l1),
-                new HTuple(area_u2).TupleConcat(area_u3).TupleConcat(area_u4).TupleConcat(area_up_r4).TupleConcat(area_up_r3).TupleConcat(area_up_r2).TupleConcat(area_up_r1).TupleConcat(area_u1),
-                new HTuple(area_r2).TupleConcat(area_r3).TupleConcat(area_r4).TupleConcat(area_l4).TupleConcat(area_l3).TupleConcat(area_l2).TupleConcat(area_l1).TupleConcat(area_r1));
-            HOperatorSet.GenRegionLine(out HObject rightline, new HTuple(area_d1).TupleConcat(area_d2).TupleConcat(area_d3).TupleConcat(area_d4).TupleConcat(area_down_r4).TupleConcat(area_down_r3).TupleConcat(area_down_r2).TupleConcat(area_down_r1),
-                new HTuple(area_r1).TupleConcat(area_r2).TupleConcat(area_r3).TupleConcat(area_r4).TupleConcat(area_l4).TupleConcat(area_l3).TupleConcat(area_l2).TupleConcat(area_l1),
-                new HTuple(area_d2).TupleConcat(area_d3).TupleConcat(area_d4).TupleConcat(area_down_r4).TupleConcat(area_down_r3).TupleConcat(area_down_r2).TupleConcat(area_down_r1).TupleConcat(area_d1),
-                new HTuple(area_r2).TupleConcat(area_r3).TupleConcat(area_r4).TupleConcat(area_l4).TupleConcat(area_l3).TupleConcat(area_l2).TupleConcat(area_l1).TupleConcat(area_r1));
-            #endregion
-            HOperatorSet.VectorAngleToRigid(loopCenter.outRow, loopCenter.outColumn, 0, loopCenter.outRow, loopCenter.outColumn, wlt.outAngle, out HTuple HomMat);
-            HOperatorSet.ConcatObj(upline, upline_r, out HObject m_BFRegion);
-            HOperatorSet.ConcatObj(downline, m_BFRegion, out m_BFRegion);
-            HOperatorSet.ConcatObj(downline_r, m_BFRegion, out m_BFRegion);
-            HOperatorSet.AffineTransRegion(m_BFRegion, out m_BFRegion, HomMat, "nearest_neighbor");
-            job4.hwim.DispObj(m_BFRegion, Color.Blue);
-            HOperatorSet.ConcatObj(leftline, rightline, out HObject m_MFRegion);
-            HOperatorSet.Union1(m_MFRegion, out m_MFRegion);
-            HOperatorSet.FillUp(m_MFRegion, out m_MFRegion);
-            HOperatorSet.AffineTransRegion(m_MFRegion, out m_MFRegion, HomMat, "nearest_neighbor");
-            HOperatorSet.DilationCircle(m_MFRegion, out HObject ho_roadLine_DilationCircle, 3);
-            HOperatorSet.ReduceDomain(enhance.outImage, ho_roadLine_DilationCircle, out HObject enhanceResult);
-            HOperatorSet.Threshold(enhanceResult, out HObject MFRegion2, (HTuple)230, 255);
-            HOperatorSet.OpeningCircle(MFRegion2, out MFRegion2, (HTuple)3);
-            HOperatorSet.Difference(MFRegion2, m_BFRegion, out HObject ImageResult);
-            HOperatorSet.AreaCenter(ImageResult, out HTuple Area_Count_w, out HTuple m_BFRegionRow, out HTuple m_BFRegionCol);
-            HOperatorSet.AreaCenter(MFRegion2, out HTuple Area_Count_h, out HTuple m_MFRegionRow, out HTuple m_MFRegionCol);
-            job4.hwim.DispObj(m_BFRegion, Color.Blue);
-            job4.hwim.DispObj(MFRegion2, Color.LimeGreen);
-            HOperatorSet.Difference(MFRegion2, m_MFRegion, out HObject out__MFRegionOpenImage);
-            job4.hwim.DispObj(out__MFRegionOpenImage, Color.Red);
-            if (Area_Count_w.D != Area_Count_h.D)
+            try
+            {
+                #region 线段轮廓点
+                #region mid            
+                double area_r1 = loopCenter.outColumn + -9.27 / Pixel;
+                double area_r2 = loopCenter.outColumn + 11.14 / Pixel;
+                double area_r3 = loopCenter.outColumn + 11.38 / Pixel;
+                double area_r4 = loopCenter.outColumn + 10.7 / Pixel;
+                double area_l1 = loopCenter.outColumn + -9.27 / Pixel;
+                double area_l2 = loopCenter.outColumn + 10.55 / Pixel;
+                double area_l3 = loopCenter.outColumn + 10.66 / Pixel;
+                double area_l4 = loopCenter.outColumn + 10.44 / Pixel;
+                double area_u1 = loopCenter.outRow - 2.57 / Pixel;
+                double area_u2 = loopCenter.outRow - 2.57 / Pixel;
+                double area_u3 = loopCenter.outRow - 1.72 / Pixel;
+                double area_u4 = loopCenter.outRow - 0 / Pixel;
+                double area_up_r1 = loopCenter.outRow - 2.03 / Pixel;
+                double area_up_r2 = loopCenter.outRow - 2.03 / Pixel;
+                double area_up_r3 = loopCenter.outRow - 1.72 / Pixel;
+                double area_up_r4 = loopCenter.outRow - 1.39 / Pixel;
+                double area_d1 = loopCenter.outRow + 2.57 / Pixel;
+                double area_d2 = loopCenter.outRow + 2.57 / Pixel;
+                double area_d3 = loopCenter.outRow + 1.72 / Pixel;
+                double area_d4 = loopCenter.outRow + 0 / Pixel;
+                double area_down_r1 = loopCenter.outRow + 2.03 / Pixel;
+                double area_down_r2 = loopCenter.outRow + 2.03 / Pixel;
+                double area_down_r3 = loopCenter.outRow + 1.72 / Pixel;
+                double area_down_r4 = loopCenter.outRow + 1.39 / Pixel;
+                #endregion
+                HOperatorSet.GenRegionLine(out HObject upline, new HTuple(area_u1).TupleConcat(area_u2).TupleConcat(area_u3),
+                    new HTuple(area_r1).TupleConcat(area_r2).TupleConcat(area_r3),
+                    new HTuple(area_u2).TupleConcat(area_u3).TupleConcat(area_u4),
+                    new HTuple(area_r2).TupleConcat(area_r3).TupleConcat(area_r4));
+                HOperatorSet.GenRegionLine(out HObject upline_r, new HTuple(area_up_r4).TupleConcat(area_up_r3).TupleConcat(area_up_r2),
+                    new HTuple(area_l4).TupleConcat(area_l3).TupleConcat(area_l2),
+                    new HTuple(area_up_r3).TupleConcat(area_up_r2).TupleConcat(area_up_r1),
+                    new HTuple(area_l3).TupleConcat(area_l2).TupleConcat(area_l1));
+                HOperatorSet.GenRegionLine(out HObject downline, new HTuple(area_d1).TupleConcat(area_d2).TupleConcat(area_d3),
+                    new HTuple(area_r1).TupleConcat(area_r2).TupleConcat(area_r3),
+                    new HTuple(area_d2).TupleConcat(area_d3).TupleConcat(area_d4),
+                    new HTuple(area_r2).TupleConcat(area_r3).TupleConcat(area_r4));
+                HOperatorSet.GenRegionLine(out HObject downline_r, new HTuple(area_down_r4).TupleConcat(area_down_r3).TupleConcat(area_down_r2),
+                    new HTuple(area_l4).TupleConcat(area_l3).TupleConcat(area_l2),
+                    new HTuple(area_down_r3).TupleConcat(area_down_r2).TupleConcat(area_down_r1),
+                    new HTuple(area_l3).TupleConcat(area_l2).TupleConcat(area_l1));
+                HOperatorSet.GenRegionLine(out HObject leftline, new HTuple(area_u1).TupleConcat(area_u2).TupleConcat(area_u3).TupleConcat(area_u4).TupleConcat(area_up_r4).TupleConcat(area_up_r3).TupleConcat(area_up_r2).TupleConcat(area_up_r1),
+                    new HTuple(area_r1).TupleConcat(area_r2).TupleConcat(area_r3).TupleConcat(area_r4).TupleConcat(area_l4).TupleConcat(area_l3).TupleConcat(area_l2).TupleConcat(area_l1),
+                    new HTuple(area_u2).TupleConcat(area_u3).TupleConcat(area_u4).TupleConcat(area_up_r4).TupleConcat(area_up_r3).TupleConcat(area_up_r2).TupleConcat(area_up_r1).TupleConcat(area_u1),
+                    new HTuple(area_r2).TupleConcat(area_r3).TupleConcat(area_r4).TupleConcat(area_l4).TupleConcat(area_l3).TupleConcat(area_l2).TupleConcat(area_l1).TupleConcat(area_r1));
+                HOperatorSet.GenRegionLine(out HObject rightline, new HTuple(area_d1).TupleConcat(area_d2).TupleConcat(area_d3).TupleConcat(area_d4).TupleConcat(area_down_r4).TupleConcat(area_down_r3).TupleConcat(area_down_r2).TupleConcat(area_down_r1),
+                    new HTuple(area_r1).TupleConcat(area_r2).TupleConcat(area_r3).TupleConcat(area_r4).TupleConcat(area_l4).TupleConcat(area_l3).TupleConcat(area_l2).TupleConcat(area_l1),
+                    new HTuple(area_d2).TupleConcat(area_d3).TupleConcat(area_d4).TupleConcat(area_down_r4).TupleConcat(area_down_r3).TupleConcat(area_down_r2).TupleConcat(area_down_r1).TupleConcat(area_d1),
+                    new HTuple(area_r2).TupleConcat(area_r3).TupleConcat(area_r4).TupleConcat(area_l4).TupleConcat(area_l3).TupleConcat(area_l2).TupleConcat(area_l1).TupleConcat(area_r1));
+                #endregion
+                HOperatorSet.VectorAngleToRigid(loopCenter.outRow, loopCenter.outColumn, 0, loopCenter.outRow, loopCenter.outColumn, wlt.outAngle, out HTuple HomMat);
+                HOperatorSet.ConcatObj(upline, upline_r, out HObject m_BFRegion);
+                HOperatorSet.ConcatObj(downline, m_BFRegion, out m_BFRegion);
+                HOperatorSet.ConcatObj(downline_r, m_BFRegion, out m_BFRegion);
+                HOperatorSet.AffineTransRegion(m_BFRegion, out m_BFRegion, HomMat, "nearest_neighbor");
+                job4.hwim.DispObj(m_BFRegion, Color.Blue);
+                HOperatorSet.ConcatObj(leftline, rightline, out HObject m_MFRegion);
+                HOperatorSet.Union1(m_MFRegion, out m_MFRegion);
+                HOperatorSet.FillUp(m_MFRegion, out m_MFRegion);
+                HOperatorSet.AffineTransRegion(m_MFRegion, out m_MFRegion, HomMat, "nearest_neighbor");
+                HOperatorSet.DilationCircle(m_MFRegion, out HObject ho_roadLine_DilationCircle, 3);
+                HOperatorSet.ReduceDomain(enhance.outImage, ho_roadLine_DilationCircle, out HObject enhanceResult);
+                HOperatorSet.Threshold(enhanceResult, out HObject MFRegion2, (HTuple)230, 255);
+                HOperatorSet.OpeningCircle(MFRegion2, out MFRegion2, (HTuple)3);
+                HOperatorSet.Difference(MFRegion2, m_BFRegion, out HObject ImageResult);
+                HOperatorSet.AreaCenter(ImageResult, out HTuple Area_Count_w, out HTuple m_BFRegionRow, out HTuple m_BFRegionCol);
+                HOperatorSet.AreaCenter(MFRegion2, out HTuple Area_Count_h, out HTuple m_MFRegionRow, out HTuple m_MFRegionCol);
+                job4.hwim.DispObj(m_BFRegion, Color.Blue);
+                job4.hwim.DispObj(MFRegion2, Color.LimeGreen);
+                HOperatorSet.Difference(MFRegion2, m_MFRegion, out HObject out__MFRegionOpenImage);
+                job4.hwim.DispObj(out__MFRegionOpenImage, Color.Red);
+                if (Area_Count_w.D != Area_Count_h.D)
+                {
+                    IsOk = false;
+                    m_res[m_res_index] = false;
+                }
+                #endregion
+                Thread.Sleep(20);
+                upline.Dispose();
+                downline.Dispose();
+                upline_r.Dispose();
+                downline_r.Dispose();
+                m_BFRegion.Dispose();
+                rightline.Dispose();
+                leftline.Dispose();
+                m_MFRegion.Dispose();
+                enhanceResult.Dispose();
+                ImageResult.Dispose();
+                MFRegion2.Dispose();
+                ho_roadLine_DilationCircle.Dispose();
+                out__MFRegionOpenImage.Dispose();
+            }
+            catch
             {
                 IsOk = false;
                 m_res[m_res_index] = false;
             }
-            #endregion
-            Thread.Sleep(20);
-            upline.Dispose();
-            downline.Dispose();
-            upline_r.Dispose();
-            downline_r.Dispose();
-            m_BFRegion.Dispose();
-            rightline.Dispose();
-            leftline.Dispose();
-            m_MFRegion.Dispose();
-            enhanceResult.Dispose();
-            ImageResult.Dispose();
-            MFRegion2.Dispose();
-            ho_roadLine_DilationCircle.Dispose();
-            out__MFRegionOpenImage.Dispose();
 
             #region 是否出ng，更新数据
             try
