@@ -133,8 +133,9 @@ namespace AutoMachineModel
         {
             HObject image = InputImage();
             if (image == null || string.IsNullOrEmpty(roiToolName)) return image;
-            if (Tool(roiToolName) == null) return null;
-            HOperatorSet.ReduceDomain(image, Tool(roiToolName).outRegion, out HObject reduced);
+            VisionTool roiTool = Tool(roiToolName);
+            if (roiTool == null) return null;
+            HOperatorSet.ReduceDomain(image, roiTool.outRegion, out HObject reduced);
             return reduced;
         }
 
