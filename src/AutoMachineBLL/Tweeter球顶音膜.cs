@@ -67,7 +67,7 @@ namespace AutoMachineBLL
             VisionJob job1 = ConfigVision.GetVisionJobByName("球顶音膜中心点");
             bool isok1 = VisionHandle.Instance.JobExe(job1);
             VisionTool getcenter = ConfigVision.GetVisionToolByName(job1, "有无");
-            if (!getcenter.IsSuccess) return 10;
+            if (!getcenter.IsSuccess) return (int)ErrorCode.未收到产品;
             try
             {
                 string path1 = GetSavePath.GetImagePath(path, isok1);
@@ -106,7 +106,7 @@ namespace AutoMachineBLL
 
             VisionTool getcenter1 = ConfigVision.GetVisionToolByName(job1, "中心点坐标");
             VisionTool getangle = ConfigVision.GetVisionToolByName(job1, "产品角度");
-            if (!getcenter1.IsSuccess || !getangle.IsSuccess) return 1;
+            if (!getcenter1.IsSuccess || !getangle.IsSuccess) return (int)ErrorCode.NG;
             HOperatorSet.VectorAngleToRigid(getcenter1.outRow, getcenter1.outColumn, getangle.outAngle, getcenter1.outRow,
                 getcenter1.outColumn, 0, out HTuple mat2d);
 
@@ -496,7 +496,7 @@ namespace AutoMachineBLL
                                 LogHelper.WriteAlarmLog(ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别 + "单节水位超出");
                                 if (ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive)
                                 {
-                                    IOBoardHandle.Instance.SetOutPut(1, true);
+                                    IOBoardHandle.Instance.SetOutPut(Out.PLC报警, true);
                                 }
                             }
                         }
@@ -560,7 +560,7 @@ namespace AutoMachineBLL
             catch
             {
             }
-            return m_result ? 0 : 1;
+            return m_result ? (int)ErrorCode.Success : (int)ErrorCode.NG;
         }
         public HTuple DistanceLL(HObject line1, HObject line2, HTuple mat2d, bool xy)
         {

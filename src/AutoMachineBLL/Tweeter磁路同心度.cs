@@ -31,7 +31,7 @@ namespace AutoMachineBLL
             HOperatorSet.ClearWindow(visionJob.hwim.HalconID);
             if (!VisionHandle.Instance.JobExe(visionJob))
             {
-                return 10;
+                return (int)ErrorCode.未收到产品;
             }
 
             VisionTool A = ConfigVision.GetVisionToolByName(visionJob, "A");
@@ -208,7 +208,7 @@ namespace AutoMachineBLL
 
             }
             DelShowMeasureData?.Invoke(AC, BD, EF);
-            return isNg ? 0 : 1;
+            return isNg ? (int)ErrorCode.Success : (int)ErrorCode.NG;
         }
     }
 }

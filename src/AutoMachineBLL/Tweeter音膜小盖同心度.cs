@@ -39,7 +39,7 @@ namespace AutoMachineBLL
             bool IsOK = VisionHandle.Instance.JobExe(m_VisionJob);
 
             VisionTool TmpVv有无 = ConfigVision.GetVisionToolByName(m_VisionJob, "有无");
-            if (!TmpVv有无.IsSuccess) { return 10; }
+            if (!TmpVv有无.IsSuccess) { return (int)ErrorCode.未收到产品; }
 
             VisionTool TmpVtA = ConfigVision.GetVisionToolByName(m_VisionJob, "A");
             VisionTool TmpVtB = ConfigVision.GetVisionToolByName(m_VisionJob, "B");
@@ -226,7 +226,7 @@ namespace AutoMachineBLL
                             LogHelper.WriteAlarmLog(ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别 + "单节水位超出");
                             if (ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive)
                             {
-                                IOBoardHandle.Instance.SetOutPut(1, true);
+                                IOBoardHandle.Instance.SetOutPut(Out.PLC报警, true);
                             }
 
                         }
@@ -285,7 +285,7 @@ namespace AutoMachineBLL
                 DelShowMeasureData?.Invoke(measureDataAC.ToString(), measureDataBD.ToString(), measureDataEF.ToString(), measureDataGH.ToString(), m_Results);
             }
             catch { }
-            return m_AllResult ? 0 : 1;
+            return m_AllResult ? (int)ErrorCode.Success : (int)ErrorCode.NG;
         }
     }
 }

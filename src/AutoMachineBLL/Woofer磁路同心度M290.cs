@@ -72,7 +72,7 @@ namespace AutoMachineBLL
             VisionTool visionTool_Value = ConfigVision.GetVisionToolByName(job, "有无");
             if (!visionTool_Value.IsSuccess)
             {
-                return 10;
+                return (int)ErrorCode.未收到产品;
             }
             VisionTool visionTool = ConfigVision.GetVisionToolByName(job, "上基准边");
             VisionTool visionTool1 = ConfigVision.GetVisionToolByName(job, "下基准边");
@@ -450,7 +450,7 @@ namespace AutoMachineBLL
                                 LogHelper.WriteAlarmLog(ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别 + "单节水位超出");
                                 if (ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive)
                                 {
-                                    IOBoardHandle.Instance.SetOutPut(1, true);
+                                    IOBoardHandle.Instance.SetOutPut(Out.PLC报警, true);
                                 }
                             }
                         }
@@ -511,7 +511,7 @@ namespace AutoMachineBLL
             catch
             {
             }
-            return result == true ? 0 : 1;
+            return result == true ? (int)ErrorCode.Success : (int)ErrorCode.NG;
         }
     }
 }
