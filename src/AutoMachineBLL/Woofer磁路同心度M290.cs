@@ -60,7 +60,7 @@ namespace AutoMachineBLL
             try
             {
                 string strPath1 = GetSavePath.GetImagePath(filePath, success);
-                HOperatorSet.DumpWindow((HTuple)((HWindowControl)job.hwim).HalconID, (HTuple)"jpg", (HTuple)(strPath1 + "1"));
+                HOperatorSet.DumpWindow(job.hwim.HalconID, "jpg", strPath1 + "1");
             }
             catch
             {
@@ -102,8 +102,8 @@ namespace AutoMachineBLL
                 {
                     HOperatorSet.DistancePl((visionTool4.outRow + visionTool4.outRow2) / 2, (visionTool4.outColumn + visionTool4.outColumn2) / 2, visionTool.outRow, visionTool.outColumn, visionTool.outRow2, visionTool.outColumn2, out hv_measureDistance[0]);
                     HOperatorSet.DistancePl((visionTool5.outRow + visionTool5.outRow2) / 2, (visionTool5.outColumn + visionTool5.outColumn2) / 2, visionTool1.outRow, visionTool1.outColumn, visionTool1.outRow2, visionTool1.outColumn2, out hv_measureDistance1[0]);
-                    hv_measureDistance[0] = (HTuple)Math.Round(hv_measureDistance[0].D * mPixSize + mPos_ccd[0], 4);
-                    hv_measureDistance1[0] = (HTuple)Math.Round(hv_measureDistance1[0].D * mPixSize + mPos_ccd[8], 4);
+                    hv_measureDistance[0] = Math.Round(hv_measureDistance[0].D * mPixSize + mPos_ccd[0], 4);
+                    hv_measureDistance1[0] = Math.Round(hv_measureDistance1[0].D * mPixSize + mPos_ccd[8], 4);
                     val_ccd[0] = true;
                     if (Math.Round(Math.Abs(hv_measureDistance[0].D - hv_measureDistance1[0].D), 3) > magerr[0])
                     {
@@ -134,8 +134,8 @@ namespace AutoMachineBLL
                 {
                     HOperatorSet.DistancePl((visionTool6.outRow + visionTool6.outRow2) / 2, (visionTool6.outColumn + visionTool6.outColumn2) / 2, visionTool.outRow, visionTool.outColumn, visionTool.outRow2, visionTool.outColumn2, out hv_measureDistance[1]);
                     HOperatorSet.DistancePl((visionTool7.outRow + visionTool7.outRow2) / 2, (visionTool7.outColumn + visionTool7.outColumn2) / 2, visionTool1.outRow, visionTool1.outColumn, visionTool1.outRow2, visionTool1.outColumn2, out hv_measureDistance1[1]);
-                    hv_measureDistance[1] = (HTuple)Math.Round(hv_measureDistance[1].D * mPixSize + mPos_ccd[1], 4);
-                    hv_measureDistance1[1] = (HTuple)Math.Round(hv_measureDistance1[1].D * mPixSize + mPos_ccd[9], 4);
+                    hv_measureDistance[1] = Math.Round(hv_measureDistance[1].D * mPixSize + mPos_ccd[1], 4);
+                    hv_measureDistance1[1] = Math.Round(hv_measureDistance1[1].D * mPixSize + mPos_ccd[9], 4);
                     val_ccd[1] = true;
                     if (Math.Round(Math.Abs(hv_measureDistance[1].D - hv_measureDistance1[1].D), 3) > magerr[1])
                     {
@@ -166,8 +166,8 @@ namespace AutoMachineBLL
                 {
                     HOperatorSet.DistancePl((visionTool8.outRow + visionTool8.outRow2) / 2, (visionTool8.outColumn + visionTool8.outColumn2) / 2, visionTool.outRow, visionTool.outColumn, visionTool.outRow2, visionTool.outColumn2, out hv_measureDistance[2]);
                     HOperatorSet.DistancePl((visionTool9.outRow + visionTool9.outRow2) / 2, (visionTool9.outColumn + visionTool9.outColumn2) / 2, visionTool1.outRow, visionTool1.outColumn, visionTool1.outRow2, visionTool1.outColumn2, out hv_measureDistance1[2]);
-                    hv_measureDistance[2] = (HTuple)Math.Round(hv_measureDistance[2].D * mPixSize + mPos_ccd[2], 4);
-                    hv_measureDistance1[2] = (HTuple)Math.Round(hv_measureDistance1[2].D * mPixSize + mPos_ccd[10], 4);
+                    hv_measureDistance[2] = Math.Round(hv_measureDistance[2].D * mPixSize + mPos_ccd[2], 4);
+                    hv_measureDistance1[2] = Math.Round(hv_measureDistance1[2].D * mPixSize + mPos_ccd[10], 4);
                     val_ccd[2] = true;
                     if (Math.Round(Math.Abs(hv_measureDistance[2].D - hv_measureDistance1[2].D), 3) > magerr[2])
                     {
@@ -198,8 +198,8 @@ namespace AutoMachineBLL
                 {
                     HOperatorSet.DistancePl((visionTool10.outRow + visionTool10.outRow2) / 2, (visionTool10.outColumn + visionTool10.outColumn2) / 2, visionTool.outRow, visionTool.outColumn, visionTool.outRow2, visionTool.outColumn2, out hv_measureDistance[3]);
                     HOperatorSet.DistancePl((visionTool11.outRow + visionTool11.outRow2) / 2, (visionTool11.outColumn + visionTool11.outColumn2) / 2, visionTool1.outRow, visionTool1.outColumn, visionTool1.outRow2, visionTool1.outColumn2, out hv_measureDistance1[3]);
-                    hv_measureDistance[3] = (HTuple)Math.Round(hv_measureDistance[3].D * mPixSize + mPos_ccd[3], 4);
-                    hv_measureDistance1[3] = (HTuple)Math.Round(hv_measureDistance1[3].D * mPixSize + mPos_ccd[11], 4);
+                    hv_measureDistance[3] = Math.Round(hv_measureDistance[3].D * mPixSize + mPos_ccd[3], 4);
+                    hv_measureDistance1[3] = Math.Round(hv_measureDistance1[3].D * mPixSize + mPos_ccd[11], 4);
                     val_ccd[3] = true;
                     if (Math.Round(Math.Abs(hv_measureDistance[3].D - hv_measureDistance1[3].D), 3) > magerr[3])
                     {
@@ -230,8 +230,8 @@ namespace AutoMachineBLL
                 {
                     HOperatorSet.DistancePl((visionTool12.outRow + visionTool12.outRow2) / 2, (visionTool12.outColumn + visionTool12.outColumn2) / 2, visionTool.outRow, visionTool.outColumn, visionTool.outRow2, visionTool.outColumn2, out hv_measureDistance[4]);
                     HOperatorSet.DistancePl((visionTool13.outRow + visionTool13.outRow2) / 2, (visionTool13.outColumn + visionTool13.outColumn2) / 2, visionTool1.outRow, visionTool1.outColumn, visionTool1.outRow2, visionTool1.outColumn2, out hv_measureDistance1[4]);
-                    hv_measureDistance[4] = (HTuple)Math.Round(hv_measureDistance[4].D * mPixSize + mPos_ccd[4], 4);
-                    hv_measureDistance1[4] = (HTuple)Math.Round(hv_measureDistance1[4].D * mPixSize + mPos_ccd[12], 4);
+                    hv_measureDistance[4] = Math.Round(hv_measureDistance[4].D * mPixSize + mPos_ccd[4], 4);
+                    hv_measureDistance1[4] = Math.Round(hv_measureDistance1[4].D * mPixSize + mPos_ccd[12], 4);
                     val_ccd[4] = true;
                     if (Math.Round(Math.Abs(hv_measureDistance[4].D - hv_measureDistance1[4].D), 3) > magerr[4])
                     {
@@ -262,8 +262,8 @@ namespace AutoMachineBLL
                 {
                     HOperatorSet.DistancePl((visionTool14.outRow + visionTool14.outRow2) / 2, (visionTool14.outColumn + visionTool14.outColumn2) / 2, visionTool.outRow, visionTool.outColumn, visionTool.outRow2, visionTool.outColumn2, out hv_measureDistance[5]);
                     HOperatorSet.DistancePl((visionTool15.outRow + visionTool15.outRow2) / 2, (visionTool15.outColumn + visionTool15.outColumn2) / 2, visionTool1.outRow, visionTool1.outColumn, visionTool1.outRow2, visionTool1.outColumn2, out hv_measureDistance1[5]);
-                    hv_measureDistance[5] = (HTuple)Math.Round(hv_measureDistance[5].D * mPixSize + mPos_ccd[5], 4);
-                    hv_measureDistance1[5] = (HTuple)Math.Round(hv_measureDistance1[5].D * mPixSize + mPos_ccd[13], 4);
+                    hv_measureDistance[5] = Math.Round(hv_measureDistance[5].D * mPixSize + mPos_ccd[5], 4);
+                    hv_measureDistance1[5] = Math.Round(hv_measureDistance1[5].D * mPixSize + mPos_ccd[13], 4);
                     val_ccd[5] = true;
                     if (Math.Round(Math.Abs(hv_measureDistance[5].D - hv_measureDistance1[5].D), 3) > magerr[5])
                     {
@@ -294,8 +294,8 @@ namespace AutoMachineBLL
                 {
                     HOperatorSet.DistancePl((visionTool16.outRow + visionTool16.outRow2) / 2, (visionTool16.outColumn + visionTool16.outColumn2) / 2, visionTool2.outRow, visionTool2.outColumn, visionTool2.outRow2, visionTool2.outColumn2, out hv_measureDistance_7[0]);
                     HOperatorSet.DistancePl((visionTool17.outRow + visionTool17.outRow2) / 2, (visionTool17.outColumn + visionTool17.outColumn2) / 2, visionTool3.outRow, visionTool3.outColumn, visionTool3.outRow2, visionTool3.outColumn2, out hv_measureDistance1_7[0]);
-                    hv_measureDistance_7[0] = (HTuple)Math.Round(hv_measureDistance_7[0].D * mPixSize + mPos_ccd[6], 4);
-                    hv_measureDistance1_7[0] = (HTuple)Math.Round(hv_measureDistance1_7[0].D * mPixSize + mPos_ccd[14], 4);
+                    hv_measureDistance_7[0] = Math.Round(hv_measureDistance_7[0].D * mPixSize + mPos_ccd[6], 4);
+                    hv_measureDistance1_7[0] = Math.Round(hv_measureDistance1_7[0].D * mPixSize + mPos_ccd[14], 4);
                     strValue[6] = Math.Round(Math.Abs(hv_measureDistance_7[0].D - hv_measureDistance1_7[0].D), 3).ToString();
                     MeasureData[6] = Math.Round(hv_measureDistance_7[0].D - hv_measureDistance1_7[0].D, 3).ToString();
                     val_ccd[6] = true;
@@ -326,8 +326,8 @@ namespace AutoMachineBLL
                 {
                     HOperatorSet.DistancePl((visionTool18.outRow + visionTool18.outRow2) / 2, (visionTool18.outColumn + visionTool18.outColumn2) / 2, visionTool2.outRow, visionTool2.outColumn, visionTool2.outRow2, visionTool2.outColumn2, out hv_measureDistance_7[1]);
                     HOperatorSet.DistancePl((visionTool19.outRow + visionTool19.outRow2) / 2, (visionTool19.outColumn + visionTool19.outColumn2) / 2, visionTool3.outRow, visionTool3.outColumn, visionTool3.outRow2, visionTool3.outColumn2, out hv_measureDistance1_7[1]);
-                    hv_measureDistance_7[1] = (HTuple)Math.Round(hv_measureDistance_7[1].D * mPixSize + mPos_ccd[7], 4);
-                    hv_measureDistance1_7[1] = (HTuple)Math.Round(hv_measureDistance1_7[1].D * mPixSize + mPos_ccd[15], 4);
+                    hv_measureDistance_7[1] = Math.Round(hv_measureDistance_7[1].D * mPixSize + mPos_ccd[7], 4);
+                    hv_measureDistance1_7[1] = Math.Round(hv_measureDistance1_7[1].D * mPixSize + mPos_ccd[15], 4);
                     strValue[7] = Math.Round(Math.Abs(hv_measureDistance_7[1].D - hv_measureDistance1_7[1].D), 3).ToString();
                     MeasureData[7] = Math.Round(hv_measureDistance_7[1].D - hv_measureDistance1_7[1].D, 3).ToString();
                     val_ccd[7] = true;
@@ -425,7 +425,7 @@ namespace AutoMachineBLL
             try
             {
                 string strPath2 = GetSavePath.GetImagePath(filePath, result);
-                HOperatorSet.DumpWindow((HTuple)((HWindowControl)job.hwim).HalconID, (HTuple)"jpg", (HTuple)(strPath2 + "2"));
+                HOperatorSet.DumpWindow(job.hwim.HalconID, "jpg", strPath2 + "2");
             }
             catch
             {
