@@ -23,7 +23,7 @@ namespace AutoMachineBLL
         {
             CurrentInfo.Trigger = 1;
             double PixelAccuracy = ConfigManager.Instance.ConfigSave.PixelAccuracy;
-            bool isNg = true;
+            bool isOk = true;
             bool[] b = new bool[] { true, true, true }; //A/C, B/D, E/F
             double AC = 0, BD = 0, EF = 0, distanceAB = 0, distanceCD = 0, distanceEF = 0, AA1 = 0, BB1 = 0, CC1 = 0, DD1 = 0, EE1 = 0, FF1 = 0;
 
@@ -62,13 +62,13 @@ namespace AutoMachineBLL
                 AC = Math.Abs(AC);
                 if (AC > 0.12)
                 {
-                    isNg = false;
+                    isOk = false;
                     b[0] = false;
                 }
             }
             catch
             {
-                isNg = false;
+                isOk = false;
                 b[0] = false;
             }
 
@@ -88,13 +88,13 @@ namespace AutoMachineBLL
                 BD = Math.Abs(BD);
                 if (BD > 0.12)
                 {
-                    isNg = false;
+                    isOk = false;
                     b[1] = false;
                 }
             }
             catch
             {
-                isNg = false;
+                isOk = false;
                 b[1] = false;
             }
 
@@ -116,13 +116,13 @@ namespace AutoMachineBLL
                 EF = Math.Abs(EF);
                 if (EF > 0.12)
                 {
-                    isNg = false;
+                    isOk = false;
                     b[2] = false;
                 }
             }
             catch
             {
-                isNg = false;
+                isOk = false;
                 b[2] = false;
             }
 
@@ -145,7 +145,7 @@ namespace AutoMachineBLL
                     ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单节总数++;
                     ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数++;
                     BadStatisticsData badstatisticsdataTotal = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, "Total");
-                    if (!isNg)
+                    if (!isOk)
                     {
                         badstatisticsdataTotal.单班NG数++;
                         badstatisticsdataTotal.单节NG数++;
@@ -179,7 +179,7 @@ namespace AutoMachineBLL
             try
             {
                 string[] headers = { "OK/NG", "FIXTURENO", "CAVENO", "CODE", "EVENTNO", "COILNO", "TIME", "AA1-CC1", "BB1-DD1", "EE1-FF1", "A", "B", "C", "D", "E", "F" };
-                string[] values = { isNg ? "OK" : "NG", RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "工装号").Value, CurrentInfo.Trigger.ToString(),
+                string[] values = { isOk ? "OK" : "NG", RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "工装号").Value, CurrentInfo.Trigger.ToString(),
                                     RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "序列号"+CurrentInfo.Trigger.ToString()).Value,"N",
                                     RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "绕线机号").Value,   DateTime.Now.ToString(),
                                     AC.ToString(), BD.ToString(), EF.ToString(), AA1.ToString(), BB1.ToString(), CC1.ToString(), DD1.ToString(), EE1.ToString(), FF1.ToString()};
@@ -200,7 +200,7 @@ namespace AutoMachineBLL
                         System.IO.Directory.CreateDirectory(filename);
                     }
                 }
-                string file = GetSavePath.GetImagePath(filename, isNg);
+                string file = GetSavePath.GetImagePath(filename, isOk);
                 HOperatorSet.DumpWindow(visionJob.hwim.HalconID, "jpg", file);
             }
             catch
@@ -208,7 +208,7 @@ namespace AutoMachineBLL
 
             }
             DelShowMeasureData?.Invoke(AC, BD, EF);
-            return isNg ? (int)ErrorCode.Success : (int)ErrorCode.NG;
+            return isOk ? (int)ErrorCode.Success : (int)ErrorCode.NG;
         }
     }
 }
