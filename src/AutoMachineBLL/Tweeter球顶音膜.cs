@@ -257,16 +257,16 @@ namespace AutoMachineBLL
                     getA.outColumn.TupleConcat(getB.outColumn));
                 HOperatorSet.GenContourPolygonXld(out HObject vision2, getC.outRow.TupleConcat(getD.outRow),
                     getC.outColumn.TupleConcat(getD.outColumn));
-                HOperatorSet.AreaCenterPointsXld(vision1, out HTuple crow, out HTuple ccol, out HTuple area);
-                HOperatorSet.AreaCenterPointsXld(vision2, out HTuple crow1, out HTuple ccol1, out HTuple area1);
-                HOperatorSet.GenContourPolygonXld(out contourM, ccol.TupleConcat(ccol1), area.TupleConcat(area1));
+                HOperatorSet.AreaCenterPointsXld(vision1, out HTuple area, out HTuple row, out HTuple col);
+                HOperatorSet.AreaCenterPointsXld(vision2, out HTuple area1, out HTuple row1, out HTuple col1);
+                HOperatorSet.GenContourPolygonXld(out contourM, row.TupleConcat(row1), col.TupleConcat(col1));
                 HOperatorSet.GenContourPolygonXld(out HObject vision3, getA.outRow.TupleConcat(getC.outRow),
                     getA.outColumn.TupleConcat(getC.outColumn));
                 HOperatorSet.GenContourPolygonXld(out HObject vision4, getB.outRow.TupleConcat(getD.outRow),
                     getB.outColumn.TupleConcat(getD.outColumn));
-                HOperatorSet.AreaCenterPointsXld(vision3, out HTuple crow2, out HTuple ccol2, out HTuple area2);
-                HOperatorSet.AreaCenterPointsXld(vision4, out HTuple crow3, out HTuple ccol3, out HTuple area3);
-                HOperatorSet.GenContourPolygonXld(out contourS, ccol2.TupleConcat(ccol3), area2.TupleConcat(area3));
+                HOperatorSet.AreaCenterPointsXld(vision3, out HTuple area2, out HTuple row2, out HTuple col2);
+                HOperatorSet.AreaCenterPointsXld(vision4, out HTuple area3, out HTuple row3, out HTuple col3);
+                HOperatorSet.GenContourPolygonXld(out contourS, row2.TupleConcat(row3), col2.TupleConcat(col3));
 
                 job3.hwim.DispObj(contourM, Color.Yellow);
                 job3.hwim.DispObj(contourS, Color.Yellow);
@@ -564,10 +564,10 @@ namespace AutoMachineBLL
         }
         public HTuple DistanceLL(HObject line1, HObject line2, HTuple mat2d, bool xy)
         {
-            HOperatorSet.AreaCenterPointsXld(line1, out HTuple E2, out HTuple F2, out HTuple G2);
-            HOperatorSet.AreaCenterPointsXld(line2, out HTuple X2, out HTuple Y2, out HTuple C2);
-            HOperatorSet.AffineTransPoint2d(mat2d, F2, G2, out HTuple row11, out HTuple col11);
-            HOperatorSet.AffineTransPoint2d(mat2d, Y2, C2, out HTuple row22, out HTuple col22);
+            HOperatorSet.AreaCenterPointsXld(line1, out HTuple area1, out HTuple row1, out HTuple col1);
+            HOperatorSet.AreaCenterPointsXld(line2, out HTuple area2, out HTuple row2, out HTuple col2);
+            HOperatorSet.AffineTransPoint2d(mat2d, row1, col1, out HTuple row11, out HTuple col11);
+            HOperatorSet.AffineTransPoint2d(mat2d, row2, col2, out HTuple row22, out HTuple col22);
             HOperatorSet.TupleAbs(row11 - row22, out HTuple xDis);
             HOperatorSet.TupleAbs(col11 - col22, out HTuple yDis);
             return xy ? xDis : yDis;
