@@ -24,7 +24,7 @@ namespace AutoMachineBLL
             VisionTool VisyesnoJob = job.GetVisionToolByName("有无");
             if (VisyesnoJob.IsSuccess == false)
             {
-                return 10;
+                return (int)ErrorCode.未收到产品;
             }
             try
             {
@@ -144,7 +144,7 @@ namespace AutoMachineBLL
             {
             }
             #endregion
-            return Ok_NG ? 0 : 1;
+            return Ok_NG ? (int)ErrorCode.Success : (int)ErrorCode.NG;
         }
     }
 }

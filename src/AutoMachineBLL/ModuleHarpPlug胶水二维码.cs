@@ -28,7 +28,7 @@ namespace AutoMachineBLL
             VisionTool VisyesnoJob = job.GetVisionToolByName("有无");
             if (VisyesnoJob.IsSuccess == false)
             {
-                return 10;
+                return (int)ErrorCode.未收到产品;
             }
              VisionTool ImpordTool = job.GetVisionToolByName("转换")
                 , Vistool = job.GetVisionToolByName("二维码")
@@ -273,7 +273,7 @@ namespace AutoMachineBLL
             }
             #endregion
 
-            return (Ok_NG[0] && Ok_NG[1] && Ok_NG[2]) ? 0 : 1;
+            return (Ok_NG[0] && Ok_NG[1] && Ok_NG[2]) ? (int)ErrorCode.Success : (int)ErrorCode.NG;
         }
     }
 }

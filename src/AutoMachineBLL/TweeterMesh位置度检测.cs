@@ -27,7 +27,7 @@ namespace AutoMachineBLL
                 VisionTool VisyesnoJob = job.GetVisionToolByName("有无");
                 if (VisyesnoJob.IsSuccess == false)
                 {
-                    return 10;
+                    return (int)ErrorCode.未收到产品;
                 }
 
                 #region 执行工具
@@ -147,17 +147,17 @@ namespace AutoMachineBLL
 
                 if (JobSuccess)
                 {
-                    return 0;
+                    return (int)ErrorCode.Success;
                 }
                 else
                 {
-                    return 1;
+                    return (int)ErrorCode.NG;
                 }
             }
             catch (Exception ex)
             {
                 System.Console.WriteLine(ex.ToString());
-                return 1;
+                return (int)ErrorCode.NG;
             }
            
         }

@@ -81,7 +81,7 @@ namespace AutoMachineBLL
                 VisionTool visionToolC11 = ConfigVision.GetVisionToolByName(visionJob, "有无");
                 if (!visionToolC11.IsSuccess)
                 {
-                    return 10;
+                    return (int)ErrorCode.未收到产品;
                 }
             }
             catch (Exception ex)
@@ -98,7 +98,7 @@ namespace AutoMachineBLL
             }
             else
             {
-                return 1;
+                return (int)ErrorCode.NG;
             }
 
             VisionTool visionToolC6 = ConfigVision.GetVisionToolByName(visionJob, "左下到右上");
@@ -329,7 +329,7 @@ namespace AutoMachineBLL
             catch
             { }
 
-            return isAllOk ? 0 : 1;
+            return isAllOk ? (int)ErrorCode.Success : (int)ErrorCode.NG;
         }
 
 

@@ -44,7 +44,7 @@ namespace AutoMachineBLL
             VisionTool Havejg = ConfigVision.GetVisionToolByName(job, "有无");
             if (!Havejg.IsSuccess)
             {
-                return 10;
+                return (int)ErrorCode.未收到产品;
             }
             VisionTool A = ConfigVision.GetVisionToolByName(job, "A");
             VisionTool B = ConfigVision.GetVisionToolByName(job, "B");
@@ -444,7 +444,7 @@ namespace AutoMachineBLL
 
             }
 
-            return res ? 0 : 1;
+            return res ? (int)ErrorCode.Success : (int)ErrorCode.NG;
 
         }
 

@@ -39,7 +39,7 @@ namespace AutoMachineBLL
             VisionJob job4 = ConfigVision.GetVisionJobByName("Tweteer音圈弯线检测");
             VisionHandle.Instance.JobExe(job4);
             VisionTool Area = ConfigVision.GetVisionToolByName(job4, "有无");
-            if (!Area.IsSuccess) return 10;
+            if (!Area.IsSuccess) return (int)ErrorCode.未收到产品;
             VisionTool A = ConfigVision.GetVisionToolByName(job4, "A");
             VisionTool B = ConfigVision.GetVisionToolByName(job4, "B");
             VisionTool C = ConfigVision.GetVisionToolByName(job4, "C");
@@ -428,7 +428,7 @@ namespace AutoMachineBLL
             {
             }
             #endregion
-            return IsOk ? 0 : 1;
+            return IsOk ? (int)ErrorCode.Success : (int)ErrorCode.NG;
         }
     }
 }
