@@ -203,7 +203,7 @@ namespace AutoMachineBLL
                                     AutoMachineDAL.LogHelper.WriteAlarmLog(ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别 + "单节水位超出");
                                     if (AutoMachineDAL.ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive)
                                     {
-                                        IOBoardHandle.Instance.SetOutPut(1, true);
+                                        IOBoardHandle.Instance.SetOutPut(Out.PLC报警, true);
                                     }
                                 }
                             }

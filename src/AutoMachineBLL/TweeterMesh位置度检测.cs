@@ -113,7 +113,7 @@ namespace AutoMachineBLL
                             AutoMachineDAL.LogHelper.WriteAlarmLog("area单节水位超出");
                             if (AutoMachineDAL.ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive)
                             {
-                                IOBoardHandle.Instance.SetOutPut(1, true);
+                                IOBoardHandle.Instance.SetOutPut(Out.PLC报警, true);
                             }
                         }
                     }

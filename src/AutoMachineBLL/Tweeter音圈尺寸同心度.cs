@@ -287,7 +287,7 @@ namespace AutoMachineBLL
                                 LogHelper.WriteAlarmLog(ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别  + "单节水位超出" );
                                 if (ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive)
                                 {
-                                    IOBoardHandle.Instance.SetOutPut(1, true);
+                                    IOBoardHandle.Instance.SetOutPut(Out.PLC报警, true);
                                 }
                             }
                         }
