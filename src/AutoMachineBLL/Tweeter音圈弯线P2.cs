@@ -60,8 +60,8 @@ namespace AutoMachineBLL
                 {
                     double t = 0;
                     HOperatorSet.DistancePl((A.outRow + A.outRow2) / 2, (A.outColumn + A.outColumn2) / 2, D.outRow, D.outColumn, D.outRow2, D.outColumn2, out HTuple m);
-                    t = (double)m;
-                    AD_length = (double)(t * Pixel + Standard[0]);
+                    t = m;
+                    AD_length = t * Pixel + Standard[0];
                     AD_length = Math.Abs(AD_length);
                     AD_length = Math.Round(AD_length, 3);
                     if (AD_length > 2.806 || AD_length < 2.706)
@@ -91,7 +91,7 @@ namespace AutoMachineBLL
                 if (B.IsSuccess && E.IsSuccess)
                 {
                     HOperatorSet.DistancePl((B.outRow + B.outRow2) / 2, (B.outColumn + B.outColumn2) / 2, E.outRow, E.outColumn, E.outRow2, E.outColumn2, out HTuple m);
-                    BE_length = (double)(m * Pixel + Standard[1]);
+                    BE_length = m * Pixel + Standard[1];
                     BE_length = Math.Abs(BE_length);
                     BE_length = Math.Round(BE_length, 3);
                     if (BE_length > 2.806 || BE_length < 2.706)
@@ -121,7 +121,7 @@ namespace AutoMachineBLL
                 if (C.IsSuccess && F.IsSuccess)
                 {
                     HOperatorSet.DistancePl((C.outRow + C.outRow2) / 2, (C.outColumn + C.outColumn2) / 2, F.outRow, F.outColumn, F.outRow2, F.outColumn2, out HTuple m);
-                    CF_length = (double)(m * Pixel + Standard[2]);
+                    CF_length = m * Pixel + Standard[2];
                     CF_length = Math.Abs(CF_length);
                     CF_length = Math.Round(CF_length, 3);
                     if (CF_length > 2.806 || CF_length < 2.706)
@@ -151,7 +151,7 @@ namespace AutoMachineBLL
                 if (G.IsSuccess && H.IsSuccess)
                 {
                     HOperatorSet.DistancePl((G.outRow + G.outRow2) / 2, (G.outColumn + G.outColumn2) / 2, H.outRow, H.outColumn, H.outRow2, H.outColumn2, out HTuple m);
-                    GH_length = (double)(m * Pixel + Standard[3]);
+                    GH_length = m * Pixel + Standard[3];
                     GH_length = Math.Abs(GH_length);
                     GH_length = Math.Round(GH_length, 3);
                     if (GH_length > 20.81 || GH_length < 20.71)
@@ -177,13 +177,13 @@ namespace AutoMachineBLL
             #region WLT
             try
             {
-                HOperatorSet.GenRegionLine(out WLTLine, loopCenter.outRow, loopCenter.outColumn, loopCenter.outRow - 3000 * Math.Sin((double)wlt.outAngle), loopCenter.outColumn + 3000 * Math.Cos((double)wlt.outAngle));
+                HOperatorSet.GenRegionLine(out WLTLine, loopCenter.outRow, loopCenter.outColumn, loopCenter.outRow - 3000 * Math.Sin(wlt.outAngle), loopCenter.outColumn + 3000 * Math.Cos(wlt.outAngle));
                 job4.hwim.DispObj(WLTLine, Color.Yellow);
                 WLTLine.Dispose();
-                HOperatorSet.GenRegionLine(out WLTLine, loopCenter.outRow, loopCenter.outColumn, loopCenter.outRow + 3000 * Math.Sin((double)wlt.outAngle), loopCenter.outColumn - 3000 * Math.Cos((double)wlt.outAngle));
+                HOperatorSet.GenRegionLine(out WLTLine, loopCenter.outRow, loopCenter.outColumn, loopCenter.outRow + 3000 * Math.Sin(wlt.outAngle), loopCenter.outColumn - 3000 * Math.Cos(wlt.outAngle));
                 job4.hwim.DispObj(WLTLine, Color.Yellow);
                 WLTLine.Dispose();
-                HOperatorSet.GenRegionLine(out WLTLine, loopCenter.outRow - 3000 * Math.Sin((double)wlt.outAngle), loopCenter.outColumn + 3000 * Math.Cos((double)wlt.outAngle), loopCenter.outRow + 3000 * Math.Sin((double)wlt.outAngle), loopCenter.outColumn - 3000 * Math.Cos((double)wlt.outAngle));
+                HOperatorSet.GenRegionLine(out WLTLine, loopCenter.outRow - 3000 * Math.Sin(wlt.outAngle), loopCenter.outColumn + 3000 * Math.Cos(wlt.outAngle), loopCenter.outRow + 3000 * Math.Sin(wlt.outAngle), loopCenter.outColumn - 3000 * Math.Cos(wlt.outAngle));
                 job4.hwim.DispObj(WLTLine, Color.Yellow);
             }
             catch
@@ -297,8 +297,8 @@ namespace AutoMachineBLL
                 HOperatorSet.AffineTransRegion(m_MFRegion, out m_MFRegion, HomMat, "nearest_neighbor");
                 HOperatorSet.DilationCircle(m_MFRegion, out HObject ho_roadLine_DilationCircle, 3);
                 HOperatorSet.ReduceDomain(enhance.outImage, ho_roadLine_DilationCircle, out HObject enhanceResult);
-                HOperatorSet.Threshold(enhanceResult, out HObject MFRegion2, (HTuple)230, 255);
-                HOperatorSet.OpeningCircle(MFRegion2, out MFRegion2, (HTuple)3);
+                HOperatorSet.Threshold(enhanceResult, out HObject MFRegion2, 230, 255);
+                HOperatorSet.OpeningCircle(MFRegion2, out MFRegion2, 3);
                 HOperatorSet.Difference(MFRegion2, m_BFRegion, out HObject ImageResult);
                 HOperatorSet.AreaCenter(ImageResult, out HTuple Area_Count_w, out HTuple m_BFRegionRow, out HTuple m_BFRegionCol);
                 HOperatorSet.AreaCenter(MFRegion2, out HTuple Area_Count_h, out HTuple m_MFRegionRow, out HTuple m_MFRegionCol);
