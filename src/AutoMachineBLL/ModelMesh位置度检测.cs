@@ -20,7 +20,7 @@ namespace AutoMachineBLL
             double dataArea = 0;
             //执行流程
             VisionJob job = AutoMachineDAL.ConfigManager.Instance.ConfigSave.LeftRight ? ConfigVision.GetVisionJobByName("ModuleMesh位置度检测") : ConfigVision.GetVisionJobByName("ModuleMesh位置度检测");
-            bool JobExe = VisionHandle.Instance.JobExe(job);    //执行拍照
+            VisionHandle.Instance.JobExe(job);    //执行拍照
             VisionTool VisyesnoJob = job.GetVisionToolByName("有无");
             if (VisyesnoJob.IsSuccess == false)
             {

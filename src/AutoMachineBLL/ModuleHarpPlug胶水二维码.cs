@@ -24,7 +24,7 @@ namespace AutoMachineBLL
             HTuple Outquejiao = -1;
             double Outyijiao = 0.0;
             VisionJob job = AutoMachineDAL.ConfigManager.Instance.ConfigSave.LeftRight ? ConfigVision.GetVisionJobByName("MoudelHarpPlug胶水二维码2") : ConfigVision.GetVisionJobByName("MoudelHarpPlug胶水二维码");
-            bool JobExe = VisionHandle.Instance.JobExe(job);    //执行拍照
+            VisionHandle.Instance.JobExe(job);    //执行拍照
             VisionTool VisyesnoJob = job.GetVisionToolByName("有无");
             if (VisyesnoJob.IsSuccess == false)
             {

@@ -31,7 +31,7 @@ namespace AutoMachineBLL
             double C1 = 0;
             double D = 0;
             VisionJob InspectionJob = ConfigManager.Instance.ConfigSave.LeftRight  ? ConfigVision.GetVisionJobByName("手动线Fpc位置度检测1") : ConfigVision.GetVisionJobByName("手动线Fpc位置度检测1");
-            var index = VisionHandle.Instance.JobExe(InspectionJob);
+            VisionHandle.Instance.JobExe(InspectionJob);
             VisionTool ToolFind = ConfigVision.GetVisionToolByName(InspectionJob, "有无");
             if (!ToolFind.IsSuccess)
             {

@@ -21,7 +21,7 @@ namespace AutoMachineBLL
                 SerialHandal.Instance.SerialSend(SerialDataHandal.GetSerialByName(ConfigManager.Instance.ConfigSerial, "光源控制器"), LightControllerHelper.SetLightPrame2(4, 255));
                 System.Threading.Thread.Sleep(100);
                 VisionJob job = ConfigVision.GetVisionJobByName("TweeterMesh位置度检测");
-                bool JobExe = VisionHandle.Instance.JobExe(job);    //执行拍照
+                VisionHandle.Instance.JobExe(job);    //执行拍照
                 SerialHandal.Instance.SerialSend(SerialDataHandal.GetSerialByName(ConfigManager.Instance.ConfigSerial, "光源控制器"), LightControllerHelper.SetLightPrame2(4, 0));
                 bool JobSuccess = true;
                 VisionTool VisyesnoJob = job.GetVisionToolByName("有无");

@@ -76,7 +76,7 @@ namespace AutoMachineBLL
                         break;
                     }
                 }
-                bool isSuccess1 = VisionHandle.Instance.JobExe(visionJob1);
+                VisionHandle.Instance.JobExe(visionJob1);
 
                 VisionTool visionToolC11 = ConfigVision.GetVisionToolByName(visionJob, "有无");
                 if (!visionToolC11.IsSuccess)

@@ -40,7 +40,7 @@ namespace AutoMachineBLL
             VisionJob job3 = ConfigVision.GetVisionJobByName("Tweteer音圈弯线检测2");
             VisionHandle.Instance.JobExe(job3);
             VisionJob job = ConfigVision.GetVisionJobByName("Tweteer音圈弯线检测");
-            bool r1 = VisionHandle.Instance.JobExe(job);
+            VisionHandle.Instance.JobExe(job);
             VisionTool Havejg = ConfigVision.GetVisionToolByName(job, "有无");
             if (!Havejg.IsSuccess)
             {
