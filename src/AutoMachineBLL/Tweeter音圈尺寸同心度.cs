@@ -30,7 +30,7 @@ namespace AutoMachineBLL
         public  int Tweeter音圈尺寸同心度检测()
         {
             ConfigManager.Instance.ConfigOffset =ConfigOffset.Load();
-            Dictionary<string, double> adta = ConfigManager.Instance.ConfigOffset.Dic;
+            Dictionary<string, double> offsets = ConfigManager.Instance.ConfigOffset.Dic;
             string FilePath = GetSavePath.GetImageFile();
 
             if (FilePath != "")
@@ -129,8 +129,8 @@ namespace AutoMachineBLL
                     dist1 = DistanceLL(visionToolC8.outLine, visionToolC20.outLine, Homat2D, true);
                     dist3 = DistanceLL(visionToolC10.outLine, visionToolC22.outLine, Homat2D, true);
 
-                    AA1 = Math.Round(dist1.D * AcFa, 3) + adta["AA11"];
-                    CC1=Math.Round(dist3.D * AcFa, 3) + adta["CC11"];
+                    AA1 = Math.Round(dist1.D * AcFa, 3) + offsets["AA11"];
+                    CC1=Math.Round(dist3.D * AcFa, 3) + offsets["CC11"];
 
                     AC = (dist1 - dist3) * AcFa;
                     AC = Math.Abs(AC);
@@ -164,8 +164,8 @@ namespace AutoMachineBLL
                     dist1 = DistanceLL(visionToolC9.outLine, visionToolC21.outLine, Homat2D, true);
                     dist3 = DistanceLL(visionToolC12.outLine, visionToolC23.outLine, Homat2D, true);
 
-                    BB1 = Math.Round(dist1.D * AcFa, 3) + adta["BB11"];
-                    DD1 = Math.Round(dist3.D * AcFa, 3) + adta["DD11"];
+                    BB1 = Math.Round(dist1.D * AcFa, 3) + offsets["BB11"];
+                    DD1 = Math.Round(dist3.D * AcFa, 3) + offsets["DD11"];
 
                     BD = (dist1 - dist3) * AcFa;
                     BD = Math.Abs(BD);
@@ -198,8 +198,8 @@ namespace AutoMachineBLL
                     dist1 = DistanceLL(visionToolC13.outLine, visionToolC24.outLine, Homat2D, false);
                     dist3 = DistanceLL(visionToolC14.outLine, visionToolC25.outLine, Homat2D, false);
 
-                    EE1 = Math.Round(dist1.D * AcFa, 3) + adta["EE11"];
-                    FF1 = Math.Round(dist3.D * AcFa, 3) + adta["FF11"];
+                    EE1 = Math.Round(dist1.D * AcFa, 3) + offsets["EE11"];
+                    FF1 = Math.Round(dist3.D * AcFa, 3) + offsets["FF11"];
 
                     EF = (dist1 - dist3) * AcFa;
                     EF = Math.Abs(EF);
