@@ -31,7 +31,7 @@ namespace AutoMachineBLL
                 }
 
                 #region 执行工具
-                VisionTool Visupwn = job.GetVisionToolByName("上OKNG")
+                VisionTool Visup = job.GetVisionToolByName("上OKNG")
                     , Visdown = job.GetVisionToolByName("下OKNG")
                     , Visleft = job.GetVisionToolByName("左OKNG")
                     , Visright = job.GetVisionToolByName("右OKNG")
@@ -39,7 +39,7 @@ namespace AutoMachineBLL
                     , Visdownbin = job.GetVisionToolByName("下二值化")
                     , Visleftbin = job.GetVisionToolByName("左二值化")
                     , Visrightbin = job.GetVisionToolByName("右二值化");
-                if (Visupwn.IsSuccess == false || Visdown.IsSuccess == false || Visleft.IsSuccess == false || Visright.IsSuccess == false)
+                if (Visup.IsSuccess == false || Visdown.IsSuccess == false || Visleft.IsSuccess == false || Visright.IsSuccess == false)
                 {
                     JobSuccess = false;
 
@@ -122,8 +122,8 @@ namespace AutoMachineBLL
                 #endregion
 
                 #region 判断是否保存图片
-                string SavelmagePath;  //保存图片绝对路径
-                SavelmagePath = SaveImagePath + @"\" + JobSuccess.ToString() + "_" + Boad + "_" + CaveNO + "_" + Code + "_" + LineNO + "_" + StationNO
+                string SaveImageFilePath;  //保存图片绝对路径
+                SaveImageFilePath = SaveImagePath + @"\" + JobSuccess.ToString() + "_" + Boad + "_" + CaveNO + "_" + Code + "_" + LineNO + "_" + StationNO
                 + "_" + Year + Month + Day + Hour + Minute + Second + ".jpg";
                 if (SaveImagePath != "")
                 {
@@ -134,7 +134,7 @@ namespace AutoMachineBLL
                 }
                 if (SaveImagePath != "")
                 {
-                    HOperatorSet.DumpWindow(job.hwim.HalconID, "jpg", SavelmagePath);
+                    HOperatorSet.DumpWindow(job.hwim.HalconID, "jpg", SaveImageFilePath);
                 }
                 #endregion
 
