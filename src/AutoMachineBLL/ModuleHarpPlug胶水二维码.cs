@@ -125,9 +125,9 @@ namespace AutoMachineBLL
 
                     HObject ho_Overflow;
                     HOperatorSet.Difference(ho_Region2, ho_RegionDifference1, out ho_Overflow);
-                    HTuple  hv_Area215, hv_X216;
-                    HOperatorSet.AreaCenter(ho_Overflow, out  Outquejiao, out  hv_Area215,
-                        out  hv_X216);
+                    HTuple  hv_OverflowRow, hv_OverflowColumn;
+                    HOperatorSet.AreaCenter(ho_Overflow, out  Outquejiao, out  hv_OverflowRow,
+                        out  hv_OverflowColumn);
                     job.hwim.DispObj(ho_RegionDifference1, Color.Orange);
                     job.hwim.DispObj(ho_Overflow, Color.Red);
                     if (Outquejiao > 500)
