@@ -38,8 +38,8 @@ namespace AutoMachineBLL
                 return (int)ErrorCode.未收到产品;
             }          
             VisionTool outA = ConfigVision.GetVisionToolByName(InspectionJob, "AA1");
-            VisionTool outRow = ConfigVision.GetVisionToolByName(InspectionJob, "BB1");
-            VisionTool outCol = ConfigVision.GetVisionToolByName(InspectionJob, "CC1");
+            VisionTool outB = ConfigVision.GetVisionToolByName(InspectionJob, "BB1");
+            VisionTool outC = ConfigVision.GetVisionToolByName(InspectionJob, "CC1");
             VisionTool ToolA = ConfigVision.GetVisionToolByName(InspectionJob, "A");
             VisionTool ToolB = ConfigVision.GetVisionToolByName(InspectionJob, "B");
             VisionTool ToolC = ConfigVision.GetVisionToolByName(InspectionJob, "C");
@@ -62,9 +62,9 @@ namespace AutoMachineBLL
                 IsResultFinalInspection = false;
                 IsResultInspection[0] = false;
             }
-            if (outRow.IsSuccess)
+            if (outB.IsSuccess)
             {
-                B1 = outRow.outSize.D * PixelAccuracy;
+                B1 = outB.outSize.D * PixelAccuracy;
                 if (B1 > 0.4)
                 {
                     IsResultFinalInspection = false;
@@ -77,9 +77,9 @@ namespace AutoMachineBLL
                 IsResultFinalInspection = false;
                 IsResultInspection[1] = false;
             }
-            if (outCol.IsSuccess)
+            if (outC.IsSuccess)
             {
-                C1 = outCol.outSize.D * PixelAccuracy;
+                C1 = outC.outSize.D * PixelAccuracy;
                 if (C1 > 0.4)
                 {
                     IsResultFinalInspection = false;
