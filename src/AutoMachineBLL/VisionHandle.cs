@@ -186,7 +186,7 @@ namespace AutoMachineBLL
                 if (saveModel.ContinuousNG[0] >= 3)
                 {
                     LogHelper.WriteAlarmLog("连续3pcs不良");
-                    if (ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive) IOBoardHandle.Instance.SetOutPut(1,true); 
+                    if (ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive) IOBoardHandle.Instance.SetOutPut(Out.PLC报警,true); 
                     //报警IO
                 }
                 saveModel.NgNumber[0]++;
@@ -207,10 +207,10 @@ namespace AutoMachineBLL
             if (saveModel.Yield[0] < saveModel.WarningYield)
             {
                 LogHelper.WriteAlarmLog("总良率报警,当前良率：" + saveModel.Yield[0]);
-                if (ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive) IOBoardHandle.Instance.SetOutPut(1, true);
+                if (ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive) IOBoardHandle.Instance.SetOutPut(Out.PLC报警, true);
                 //报警IO
             }
-            else if (saveModel.ContinuousNG[0] < 3) { IOBoardHandle.Instance.SetOutPut(1,false); }
+            else if (saveModel.ContinuousNG[0] < 3) { IOBoardHandle.Instance.SetOutPut(Out.PLC报警,false); }
 
             DelShowProductData?.Invoke(saveModel.AllNumber[0].ToString(),
                 saveModel.OkNumber[0].ToString(),
@@ -230,7 +230,7 @@ namespace AutoMachineBLL
                 if (saveModel.ContinuousNG[CurrentInfo.Trigger] >= 2)
                 {
                     LogHelper.WriteAlarmLog("第" + CurrentInfo.Trigger + "穴连续不良");
-                    if (ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive) IOBoardHandle.Instance.SetOutPut(1, true);
+                    if (ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive) IOBoardHandle.Instance.SetOutPut(Out.PLC报警, true);
                     //报警
                 }
                 saveModel.NgNumber[CurrentInfo.Trigger]++;
