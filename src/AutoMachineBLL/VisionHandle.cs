@@ -162,7 +162,7 @@ namespace AutoMachineBLL
         public void UpdateProductionData(int s)
         {
             var b = true;
-            if (s == 10) return;
+            if (s == (int)ErrorCode.未收到产品) return;
             if (s == 1)
             {
                 b = false;
@@ -345,14 +345,14 @@ namespace AutoMachineBLL
                     DelUpdateUI?.Invoke(result, time);
                     switch (result)
                     {
-                        case 0:
+                        case (int)ErrorCode.Success:
                             IOBoardHandle.Instance.SetOutPut2(5);
                             break;
 
-                        case 1:
+                        case (int)ErrorCode.NG:
                             break;
 
-                        case 10:
+                        case (int)ErrorCode.未收到产品:
                             IOBoardHandle.Instance.SetOutPut2(3);
                             break;
                     }
