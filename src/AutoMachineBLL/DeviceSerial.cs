@@ -38,7 +38,7 @@ namespace AutoMachineBLL
                     SerialPort serial = new SerialPort();
                     {
                         serial.PortName = item.ComePort;
-                        serial.BaudRate = (int)item.BaudRate;
+                        serial.BaudRate = item.BaudRate;
                         serial.StopBits = (StopBits)int.Parse(item.StopBits);
                         serial.Parity = (Parity)Enum.Parse(typeof(Parity), item.Parity);
                         serial.DataBits = item.DataBits;
