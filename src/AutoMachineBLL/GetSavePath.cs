@@ -74,8 +74,7 @@ namespace AutoMachineBLL
             string RFIDWIndingName = RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "绕线机号").Value;
             string RFIDLineName = RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "线号").Value;
             string RFIDStationName = RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "站号").Value;
-            string PathFile = File + @"\"+ (Bool ? "OK" : "NG")+"_"+ RFIDFixtureName + "_" + RFIDCarveName + "_" + RFIDSequenceName + "_" + RFIDWIndingName + "_" + RFIDLineName + "_" + RFIDStationName + "_" + YearSaveImage + Month + Day + Hour + minute + sec + ".jpg";
-            return PathFile;
+            return File + @"\"+ (Bool ? "OK" : "NG")+"_"+ RFIDFixtureName + "_" + RFIDCarveName + "_" + RFIDSequenceName + "_" + RFIDWIndingName + "_" + RFIDLineName + "_" + RFIDStationName + "_" + YearSaveImage + Month + Day + Hour + minute + sec + ".jpg";
         }
     }
 }
