@@ -53,7 +53,7 @@ namespace AutoMachine
         {
             base.OnLoad(e);
             TextBox log = UiModel.Instance.TxtBox1;
-            VisionHandle.Instance.DelUpdateUI = (s, time) => ShowText(lblResult, (s == 0 ? "OK" : s == 10 ? "无产品" : "NG") + "  " + time);
+            VisionHandle.Instance.DelUpdateUI = (s, time) => ShowText(lblResult, (s == (int)ErrorCode.Success ? "OK" : s == (int)ErrorCode.未收到产品 ? "无产品" : "NG") + "  " + time);
             VisionHandle.Instance.DelShowProductData = (all, ok, ng, yield) => ShowText(lblProduct, "总数:" + all + "  OK:" + ok + "  NG:" + ng + "  良率:" + yield);
             VisionHandle.Instance.ShowVisionLog = str => LogHelper.WriteVisionLog(log, str);
             SerialHandal.Instance.Evt_SerialReceive += str => LogHelper.WriteVisionLog(log, str);
