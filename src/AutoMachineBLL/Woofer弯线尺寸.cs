@@ -39,7 +39,7 @@ namespace AutoMachineBLL
             VisionTool visionTool01 = ConfigVision.GetVisionToolByName(visionJob, "有无");
             if (!visionTool01.IsSuccess)
             {
-                return 10;
+                return (int)ErrorCode.未收到产品;
             }
 
             VisionTool visionTool02 = ConfigVision.GetVisionToolByName(visionJob, "B");
@@ -312,7 +312,7 @@ namespace AutoMachineBLL
                             {
                                 LogHelper.WriteAlarmLog(ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别 + "单节水位超出");
                                 if (ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive)
-                                    IOBoardHandle.Instance.SetOutPut(1, true);
+                                    IOBoardHandle.Instance.SetOutPut(Out.PLC报警, true);
                             }
                         }
                     }
@@ -371,7 +371,7 @@ namespace AutoMachineBLL
 
             }
 
-            return m_flag ? 0 : 1;
+            return m_flag ? (int)ErrorCode.Success : (int)ErrorCode.NG;
         }
     }
 }

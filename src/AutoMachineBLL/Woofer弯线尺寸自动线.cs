@@ -57,7 +57,7 @@ namespace AutoMachineBLL
             {
                 Thread.Sleep(30);
                 ServerHandal.Instance.ServerSend("RFID", "NA");
-                return 10;
+                return (int)ErrorCode.未收到产品;
             }
             HOperatorSet.CountSeconds(out CountSecond1);
             #region B-E
@@ -754,7 +754,7 @@ namespace AutoMachineBLL
                                 LogHelper.WriteAlarmLog(ConfigManager.Instance.ConfigSave.BadStatistics[AutoMachineModel.CurrentInfo.Trigger].BadStatistic[i].缺点别 + "单节水位超出");
                                 if (ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive)
                                 {
-                                    IOBoardHandle.Instance.SetOutPut(1, true);
+                                    IOBoardHandle.Instance.SetOutPut(Out.PLC报警, true);
                                 }
                             }
                         }
@@ -877,7 +877,7 @@ namespace AutoMachineBLL
             #endregion
             #endregion
             #endregion
-            return Bool ? 0 : 1;
+            return Bool ? (int)ErrorCode.Success : (int)ErrorCode.NG;
         }
 
         public HTuple DistanceLL(HObject line1, HObject line2, HTuple mat2d, bool xy)

@@ -104,7 +104,7 @@ namespace AutoMachineBLL
 
 
 
-            if (!j2) return 10;//测量失败，返回10
+            if (!j2) return (int)ErrorCode.未收到产品;//测量失败，返回10
 
             //变换
             VisionTool v1_连线 = ConfigVision.GetVisionToolByName(v1, "连线");
@@ -132,7 +132,7 @@ namespace AutoMachineBLL
             VisionTool v3_F1 = ConfigVision.GetVisionToolByName(v3, "F1");
 
 
-            if (!v1_中心点.IsSuccess || !v1_连线.IsSuccess) return 1; //计算旋转中心点的参数失败判为NG
+            if (!v1_中心点.IsSuccess || !v1_连线.IsSuccess) return (int)ErrorCode.NG; //计算旋转中心点的参数失败判为NG
 
 
 
@@ -463,7 +463,7 @@ namespace AutoMachineBLL
                                 LogHelper.WriteAlarmLog(ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别 + "单节水位超出");
                                 if (ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive)
                                 {
-                                    IOBoardHandle.Instance.SetOutPut(1, true);
+                                    IOBoardHandle.Instance.SetOutPut(Out.PLC报警, true);
                                 }
                             }
                         }
@@ -496,7 +496,7 @@ namespace AutoMachineBLL
 
             DelShowMeasureData.Invoke(AC, BD, EF, AC2, BD2, EF2);
 
-            return ok ? 0 : 1;
+            return ok ? (int)ErrorCode.Success : (int)ErrorCode.NG;
 
 
         }

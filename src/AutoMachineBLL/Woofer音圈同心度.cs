@@ -79,7 +79,7 @@ namespace AutoMachineBLL
             var youwu = AutoMachineDAL.ConfigVision.GetVisionToolByName(jobCheck, "有无");
             if (!youwu.IsSuccess)
             {
-                return 10;
+                return (int)AutoMachineModel.ErrorCode.未收到产品;
             }
 
             var visionToolUp = AutoMachineDAL.ConfigVision.GetVisionToolByName(jobCheck, "上基准边");
@@ -365,7 +365,7 @@ namespace AutoMachineBLL
                                     AutoMachineDAL.LogHelper.WriteAlarmLog(AutoMachineDAL.ConfigManager.Instance.ConfigSave.BadStatistics[AutoMachineModel.CurrentInfo.Trigger].BadStatistic[i].缺点别 + "单节水位超出");
                                     if (AutoMachineDAL.ConfigManager.Instance.ConfigSave.SaveModel.AlarmActive)
                                         {
-                                            IOBoardHandle.Instance.SetOutPut(1, true);
+                                            IOBoardHandle.Instance.SetOutPut(AutoMachineModel.Out.PLC报警, true);
                                         }
                                     }
                                 }
@@ -385,7 +385,7 @@ namespace AutoMachineBLL
 
             #endregion
 
-            return result ? 0 : 1;
+            return result ? (int)AutoMachineModel.ErrorCode.Success : (int)AutoMachineModel.ErrorCode.NG;
         }
 
         public HTuple DistanceLL(HObject line1, HObject line2, HTuple mat2d, bool xy)
