@@ -83,7 +83,7 @@ namespace AutoMachineBLL
 
             bool j1 = VisionHandle.Instance.JobExe(v1);//执行JOB
             string path1 = GetSavePath.GetImagePath(pa, j1);
-            HOperatorSet.DumpWindow(((HWindowControl)v1.hwim).HalconID, "jpg", path1 + "1");
+            HOperatorSet.DumpWindow(v1.hwim.HalconID, "jpg", path1 + "1");
 
 
 
@@ -93,7 +93,7 @@ namespace AutoMachineBLL
 
             bool j2 = VisionHandle.Instance.JobExe(v2);//执行JOB
             string path2 = GetSavePath.GetImagePath(pa, j2);
-            HOperatorSet.DumpWindow(((HWindowControl)v2.hwim).HalconID, "jpg", path2 + "2");
+            HOperatorSet.DumpWindow(v2.hwim.HalconID, "jpg", path2 + "2");
 
             //音膜球顶边缘同心度（CCD2)...采图并识别
             VisionJob v3 = ConfigVision.GetVisionJobByName("woofer球顶音膜边缘同心度");
@@ -148,11 +148,11 @@ namespace AutoMachineBLL
                     HTuple distanceC = DistanceLL(v2_C.outLine, v2_C1.outLine, MatRotateCenter, true);
 
                     //缺陷像素  distanceA1、distance2
-                    double AA2 = ((double)distanceA);
-                    double CC2 = ((double)distanceC);
+                    double AA2 = distanceA;
+                    double CC2 = distanceC;
 
                     //缺陷计算 × 分辨率
-                    AC = (double)((distanceA - distanceC) * PixelAccuracy);
+                    AC = (distanceA - distanceC) * PixelAccuracy;
                     AC = Math.Abs(AC);
                     AC = Math.Round(AC, 3);
 
@@ -207,11 +207,11 @@ namespace AutoMachineBLL
                     HTuple distanceD = DistanceLL(v2_D.outLine, v2_D1.outLine, MatRotateCenter, true);
 
                     //缺陷像素  distanceA1、distance2
-                    double BB2 = ((double)distanceB);
-                    double DD2 = ((double)distanceD);
+                    double BB2 = distanceB;
+                    double DD2 = distanceD;
 
                     //缺陷计算 × 分辨率
-                    BD = (double)((distanceB - distanceD) * PixelAccuracy);
+                    BD = (distanceB - distanceD) * PixelAccuracy;
                     BD = Math.Abs(BD);
                     BD = Math.Round(BD, 3);
 
@@ -262,11 +262,11 @@ namespace AutoMachineBLL
                     HTuple distanceF = DistanceLL(v2_F.outLine, v2_F1.outLine, MatRotateCenter, false);
 
                     //缺陷像素  distanceA1、distance2
-                    double EE2 = ((double)distanceE);
-                    double FF2 = ((double)distanceF);
+                    double EE2 = distanceE;
+                    double FF2 = distanceF;
 
                     //缺陷计算 × 分辨率
-                    EF = (double)((distanceE - distanceF) * PixelAccuracy);
+                    EF = (distanceE - distanceF) * PixelAccuracy;
                     EF = Math.Abs(EF);
                     EF = Math.Round(EF, 3);
 
@@ -318,11 +318,11 @@ namespace AutoMachineBLL
                     HTuple distanceC = DistanceLL(v2_C.outLine, v3_C1.outLine, MatRotateCenter, true);
 
                     //缺陷像素  distanceA1、distance2
-                    double AA2 = ((double)distanceA);
-                    double CC2 = ((double)distanceC);
+                    double AA2 = distanceA;
+                    double CC2 = distanceC;
 
                     //缺陷计算 × 分辨率
-                    AC2 = (double)((distanceA - distanceC) * PixelAccuracy);
+                    AC2 = (distanceA - distanceC) * PixelAccuracy;
                     AC2 = Math.Abs(AC2);
                     AC2 = Math.Round(AC2, 3);
 
@@ -360,11 +360,11 @@ namespace AutoMachineBLL
                     HTuple distanceD = DistanceLL(v2_D.outLine, v3_D1.outLine, MatRotateCenter, true);
 
                     //缺陷像素  distanceA1、distance2
-                    double BB2 = ((double)distanceB);
-                    double DD2 = ((double)distanceD);
+                    double BB2 = distanceB;
+                    double DD2 = distanceD;
 
                     //缺陷计算 × 分辨率
-                    BD2 = (double)((distanceB - distanceD) * PixelAccuracy);
+                    BD2 = (distanceB - distanceD) * PixelAccuracy;
                     BD2 = Math.Abs(BD2);
                     BD2 = Math.Round(BD2, 3);
 
@@ -402,11 +402,11 @@ namespace AutoMachineBLL
                     HTuple distanceF = DistanceLL(v2_F.outLine, v3_F1.outLine, MatRotateCenter, false);
 
                     //缺陷像素  distanceA1、distance2
-                    double EE2 = ((double)distanceE);
-                    double FF2 = ((double)distanceF);
+                    double EE2 = distanceE;
+                    double FF2 = distanceF;
 
                     //缺陷计算 × 分辨率
-                    EF2 = (double)((distanceE - distanceF) * PixelAccuracy);
+                    EF2 = (distanceE - distanceF) * PixelAccuracy;
                     EF2 = Math.Abs(EF2);
                     EF2 = Math.Round(EF2, 3);
 
@@ -438,7 +438,7 @@ namespace AutoMachineBLL
 
 
             string path3 = GetSavePath.GetImagePath(pa, ok);
-            HOperatorSet.DumpWindow(((HWindowControl)v3.hwim).HalconID, "jpg", path3 + "3");
+            HOperatorSet.DumpWindow(v3.hwim.HalconID, "jpg", path3 + "3");
 
             try
             {

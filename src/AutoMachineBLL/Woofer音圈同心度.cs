@@ -108,7 +108,7 @@ namespace AutoMachineBLL
 
                     m_cA = m_cA * temPixE18 + Offset[0];
                     m_cD = m_cD * temPixE18 + Offset[3];
-                    AD差值 = AD同心度 = (double)(m_cA - m_cD);
+                    AD差值 = AD同心度 = m_cA - m_cD;
                     AD同心度 = Math.Abs(AD同心度);
                     AD同心度 = Math.Round(AD同心度, 3);
                     if (AD同心度 > 0.1)
@@ -140,7 +140,7 @@ namespace AutoMachineBLL
                         visionToolDown.outRow, visionToolDown.outColumn, visionToolDown.outRow2, visionToolDown.outColumn2, out m_cE);
                     m_cB = m_cB * temPixE18 + Offset[1];
                     m_cE = m_cE * temPixE18 + Offset[4];
-                    BE差值 = BE同心度 = (double)(m_cB - m_cE);
+                    BE差值 = BE同心度 = m_cB - m_cE;
                     BE同心度 = Math.Abs(BE同心度);
                     BE同心度 = Math.Round(BE同心度, 3);
                     if (BE同心度 > 0.1)
@@ -173,7 +173,7 @@ namespace AutoMachineBLL
                     m_cC = m_cC * temPixE18 + Offset[2];
                     m_cF = m_cF * temPixE18 + Offset[5];
 
-                    CF差值 = CF同心度 = (double)(m_cC - m_cF);
+                    CF差值 = CF同心度 = m_cC - m_cF;
                     CF同心度 = Math.Abs(CF同心度);
                     CF同心度 = Math.Round(CF同心度, 3);
                     if (CF同心度 > 0.1)
@@ -206,7 +206,7 @@ namespace AutoMachineBLL
                         visionToolRight.outRow, visionToolRight.outColumn, visionToolRight.outRow2, visionToolRight.outColumn2, out m_cK);
                     m_cH = m_cH * temPixE18 + Offset[6];
                     m_cK = m_cK * temPixE18 + Offset[7];
-                    HK差值 = HK同心度 = (double)(m_cH - m_cK);
+                    HK差值 = HK同心度 = m_cH - m_cK;
                     HK同心度 = Math.Abs(HK同心度);
                     HK同心度 = Math.Round(HK同心度, 3);
                     if (HK同心度 > 0.1)
