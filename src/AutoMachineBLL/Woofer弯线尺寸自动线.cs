@@ -423,10 +423,10 @@ namespace AutoMachineBLL
                 #region  对ready
                 HTuple A1, A2, Aarea;
                 HOperatorSet.AreaCenter(Ass, out Aarea, out A1, out A2);
-                HTuple HomMat2D;
-                HOperatorSet.OrientationRegion(Ass, out HomMat2D);
+                HTuple Phi;
+                HOperatorSet.OrientationRegion(Ass, out Phi);
                 HTuple hv_HomMat2D1;
-                HOperatorSet.VectorAngleToRigid(A1, A2, HomMat2D, A1, A2, 0, out hv_HomMat2D1);
+                HOperatorSet.VectorAngleToRigid(A1, A2, Phi, A1, A2, 0, out hv_HomMat2D1);
                 HOperatorSet.AffineTransRegion(Ass, out Ass, hv_HomMat2D1, "nearest_neighbor");
                 #endregion
                 HObject Eas;
@@ -436,7 +436,7 @@ namespace AutoMachineBLL
                 #region 回对
                 HTuple HomMat3D;
                 HOperatorSet.VectorAngleToRigid(A1, A2, 0,
-                                         A1, A2, HomMat2D, out HomMat3D);
+                                         A1, A2, Phi, out HomMat3D);
                 HOperatorSet.AffineTransRegion(Ass, out Ass, HomMat3D, "nearest_neighbor");
 
                 HOperatorSet.AffineTransRegion(Eas, out Eas, HomMat3D, "nearest_neighbor");
@@ -456,9 +456,9 @@ namespace AutoMachineBLL
                 #region  对ready
                 HTuple B1, B2, Barea;
                 HOperatorSet.AreaCenter(Ass2, out Barea, out B1, out B2);
-                HOperatorSet.OrientationRegion(Ass2, out HomMat2D);
+                HOperatorSet.OrientationRegion(Ass2, out Phi);
                 HTuple hv_HomMat2Db;
-                HOperatorSet.VectorAngleToRigid(B1, B2, HomMat2D, B1, B2, 0, out hv_HomMat2Db);
+                HOperatorSet.VectorAngleToRigid(B1, B2, Phi, B1, B2, 0, out hv_HomMat2Db);
                 HOperatorSet.AffineTransRegion(Ass2, out Ass2, hv_HomMat2Db, "nearest_neighbor");
                 #endregion
                 HObject Eass;
@@ -467,7 +467,7 @@ namespace AutoMachineBLL
 
                 #region 回对
                 HOperatorSet.VectorAngleToRigid(B1, B2, 0,
-                                        B1, B2, HomMat2D, out HomMat3D);
+                                        B1, B2, Phi, out HomMat3D);
                 HOperatorSet.AffineTransRegion(Ass2, out Ass2, HomMat3D, "nearest_neighbor");
 
                 HOperatorSet.AffineTransRegion(Eass, out Eass, HomMat3D, "nearest_neighbor");
