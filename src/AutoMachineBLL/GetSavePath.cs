@@ -16,7 +16,7 @@ namespace AutoMachineBLL
             string Hour = now.Hour.ToString("00");
             string PathSavaFile = "";
 
-            if (IOBoardHandle.Instance.InPut[4])
+            if (IOBoardHandle.Instance.InPut[In.安全光栅])
             {
                 if (ConfigManager.Instance.ConfigSave.DummySaveActive)
                 {
@@ -41,7 +41,7 @@ namespace AutoMachineBLL
             string Day = now.Day.ToString("00");
             string Hour = now.Hour.ToString("00");
             string PathSavaFile = "";
-            if (IOBoardHandle.Instance.InPut[4])
+            if (IOBoardHandle.Instance.InPut[In.安全光栅])
             {
                 if (ConfigManager.Instance.ConfigSave.DummySaveActive)
                 {

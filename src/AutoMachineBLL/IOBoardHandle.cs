@@ -124,7 +124,7 @@ namespace AutoMachineBLL
                         {
                             VisionHandle.VisionRunning = true;
                             SetOutPut(4, true);
-                            if (!InPut[4])
+                            if (!InPut[In.安全光栅])
                             {
                                 CurrentInfo.Trigger++;
                                 if (CurrentInfo.Trigger > ConfigManager.Instance.ConfigSave.StationNumber)
@@ -137,7 +137,7 @@ namespace AutoMachineBLL
                             {
                                 CurrentInfo.Trigger = 1;
                             }
-                            VisionHandle.Instance.Trigger(!InPut[4]);
+                            VisionHandle.Instance.Trigger(!InPut[In.安全光栅]);
                         }
                     }
                     break;

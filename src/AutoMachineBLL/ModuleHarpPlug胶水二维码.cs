@@ -180,7 +180,7 @@ namespace AutoMachineBLL
             try
                 {
 
-                    if (IOBoardHandle.Instance.InPut[4] == false)
+                    if (IOBoardHandle.Instance.InPut[In.安全光栅] == false)
                     {
                         ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单节总数 = ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单节总数 + 1;
                         ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数 = ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数 + 1;

@@ -63,7 +63,7 @@ namespace AutoMachineBLL
                 ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数 += 1;
                 if (!IsResultInspection[0])
                 {
-                    if (!IOBoardHandle.Instance.InPut[4])
+                    if (!IOBoardHandle.Instance.InPut[In.安全光栅])
                     {
                         //找到对应工位的对应类别
                         BadStatisticsData dataPlug = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[0].缺点别);

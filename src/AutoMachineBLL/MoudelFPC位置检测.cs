@@ -121,7 +121,7 @@ namespace AutoMachineBLL
             //仅在产品夹取之后统计数据生成表格
             try
             {
-                if (!IOBoardHandle.Instance.InPut[4])
+                if (!IOBoardHandle.Instance.InPut[In.安全光栅])
                 {
                     //不良率数据处理
                     ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单节总数 += 1;

@@ -80,7 +80,7 @@ namespace AutoMachineBLL
                 string LineNO = RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "线号").Value;
                 string StationNO = RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "站号").Value;
                 string SaveImagePath = "";  //保存图像文件夹路径
-                if (IOBoardHandle.Instance.InPut[4])
+                if (IOBoardHandle.Instance.InPut[In.安全光栅])
                 {
                     if (ConfigManager.Instance.ConfigSave.DummySaveActive)
                     {
@@ -98,7 +98,7 @@ namespace AutoMachineBLL
 
                 #region 缺陷统计
                 #region MD统计
-                if (IOBoardHandle.Instance.InPut[4] == false)
+                if (IOBoardHandle.Instance.InPut[In.安全光栅] == false)
                 {
                     ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单节总数 = ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单节总数 + 1;
                     ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数 = ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数 + 1;

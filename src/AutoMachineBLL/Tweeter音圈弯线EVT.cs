@@ -345,7 +345,7 @@ namespace AutoMachineBLL
             {
 
                 //听测机台NG计数
-                if (!IOBoardHandle.Instance.InPut[4])
+                if (!IOBoardHandle.Instance.InPut[In.安全光栅])
                 {
                     ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单节总数 += 1;
                     ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数 += 1;

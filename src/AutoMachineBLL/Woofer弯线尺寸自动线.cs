@@ -735,7 +735,7 @@ namespace AutoMachineBLL
             HOperatorSet.CountSeconds(out CountSecond1);
             try
             {
-                if (!IOBoardHandle.Instance.InPut[4])
+                if (!IOBoardHandle.Instance.InPut[In.安全光栅])
                 {
                     ConfigManager.Instance.ConfigSave.BadStatistics[AutoMachineModel.CurrentInfo.Trigger].单节总数 += 1;
                     ConfigManager.Instance.ConfigSave.BadStatistics[AutoMachineModel.CurrentInfo.Trigger].单班总数 += 1;

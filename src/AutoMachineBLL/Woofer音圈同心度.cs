@@ -344,7 +344,7 @@ namespace AutoMachineBLL
             SaveHandle.Instance.WriteCsv(strCsvConOnline, strCsvHeadOnline);
             try
             {
-                    if (!IOBoardHandle.Instance.InPut[4])
+                    if (!IOBoardHandle.Instance.InPut[AutoMachineModel.In.安全光栅])
                     {
                          AutoMachineDAL.ConfigManager.Instance.ConfigSave.BadStatistics[AutoMachineModel.CurrentInfo.Trigger].单节总数 += 1;
                          AutoMachineDAL.ConfigManager.Instance.ConfigSave.BadStatistics[AutoMachineModel.CurrentInfo.Trigger].单班总数 += 1;
