@@ -58,7 +58,7 @@ namespace AutoMachineBLL
             return PathSavaFile;
         }
 
-        public static string GetImagePath(string File,bool Bool)
+        public static string GetImagePath(string File,bool IsOk)
         {
             DateTime now = DateTime.Now;
             string YearSaveImage = now.Year.ToString("00");
@@ -74,7 +74,7 @@ namespace AutoMachineBLL
             string RFIDWIndingName = RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "绕线机号").Value;
             string RFIDLineName = RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "线号").Value;
             string RFIDStationName = RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "站号").Value;
-            return File + @"\"+ (Bool ? "OK" : "NG")+"_"+ RFIDFixtureName + "_" + RFIDCarveName + "_" + RFIDSequenceName + "_" + RFIDWIndingName + "_" + RFIDLineName + "_" + RFIDStationName + "_" + YearSaveImage + Month + Day + Hour + minute + sec + ".jpg";
+            return File + @"\"+ (IsOk ? "OK" : "NG")+"_"+ RFIDFixtureName + "_" + RFIDCarveName + "_" + RFIDSequenceName + "_" + RFIDWIndingName + "_" + RFIDLineName + "_" + RFIDStationName + "_" + YearSaveImage + Month + Day + Hour + minute + sec + ".jpg";
         }
     }
 }
