@@ -163,11 +163,11 @@ namespace AutoMachineBLL
         {
             var b = true;
             if (s == (int)ErrorCode.未收到产品) return;
-            if (s == 1)
+            if (s == (int)ErrorCode.NG)
             {
                 b = false;
             }
-            if (s == 0)
+            if (s == (int)ErrorCode.Success)
             {
                 b = true;
             }
