@@ -36,22 +36,22 @@ namespace AutoMachineBLL
             bool res = VisionHandle.Instance.JobExe(visionJob);
 
 
-            VisionTool visionTool01 = ConfigVision.GetVisionToolByName(visionJob, "有无");
-            if (!visionTool01.IsSuccess)
+            VisionTool visionTool有无 = ConfigVision.GetVisionToolByName(visionJob, "有无");
+            if (!visionTool有无.IsSuccess)
             {
                 return (int)ErrorCode.未收到产品;
             }
 
-            VisionTool visionTool02 = ConfigVision.GetVisionToolByName(visionJob, "B");
-            VisionTool visionTool03 = ConfigVision.GetVisionToolByName(visionJob, "E");
+            VisionTool visionToolB = ConfigVision.GetVisionToolByName(visionJob, "B");
+            VisionTool visionToolE = ConfigVision.GetVisionToolByName(visionJob, "E");
             try
             {
                 k++;
-                if (visionTool02.IsSuccess && visionTool03.IsSuccess)
+                if (visionToolB.IsSuccess && visionToolE.IsSuccess)
                 {
                     HTuple distance;
                     HTuple distanceMax;
-                    HOperatorSet.DistanceCc(visionTool02.outLine, visionTool03.outLine, "point_to_point", out distance, out distanceMax);
+                    HOperatorSet.DistanceCc(visionToolB.outLine, visionToolE.outLine, "point_to_point", out distance, out distanceMax);
 
                     BEMeasure = distance.D * pixel + -0.15;
                     BEMeasure = Math.Abs(BEMeasure);
@@ -79,16 +79,16 @@ namespace AutoMachineBLL
                 results[k] = false;
             }
 
-            VisionTool visionTool04 = ConfigVision.GetVisionToolByName(visionJob, "H");
-            VisionTool visionTool05 = ConfigVision.GetVisionToolByName(visionJob, "K");
+            VisionTool visionToolH = ConfigVision.GetVisionToolByName(visionJob, "H");
+            VisionTool visionToolK = ConfigVision.GetVisionToolByName(visionJob, "K");
             try
             {
                 k++;
-                if (visionTool04.IsSuccess && visionTool05.IsSuccess)
+                if (visionToolH.IsSuccess && visionToolK.IsSuccess)
                 {
                     HTuple distance;
                     HTuple distanceMax;
-                    HOperatorSet.DistanceCc(visionTool04.outLine, visionTool05.outLine, "point_to_point", out distance, out distanceMax);
+                    HOperatorSet.DistanceCc(visionToolH.outLine, visionToolK.outLine, "point_to_point", out distance, out distanceMax);
                     HKMeasure = distance.D * pixel + -0.25;
                     HKMeasure = Math.Abs(HKMeasure);
                     HKMeasure = Math.Round(HKMeasure, 3);
@@ -115,18 +115,18 @@ namespace AutoMachineBLL
                 results[k] = false;
             }
 
-            VisionTool visionTool06 = ConfigVision.GetVisionToolByName(visionJob, "中心点");
-            VisionTool visionTool07 = ConfigVision.GetVisionToolByName(visionJob, "中心线");
-            VisionTool visionTool08 = ConfigVision.GetVisionToolByName(visionJob, "旋转");
+            VisionTool visionTool中心点 = ConfigVision.GetVisionToolByName(visionJob, "中心点");
+            VisionTool visionTool中心线 = ConfigVision.GetVisionToolByName(visionJob, "中心线");
+            VisionTool visionTool旋转 = ConfigVision.GetVisionToolByName(visionJob, "旋转");
 
-            if (visionTool06.IsSuccess && visionTool07.IsSuccess)
+            if (visionTool中心点.IsSuccess && visionTool中心线.IsSuccess)
             {
                 HTuple phi;
                 HOperatorSet.TupleRad(90, out phi);
                 HTuple hv_HomMat2D;
-                HOperatorSet.VectorAngleToRigid(visionTool06.outRow, visionTool06.outColumn, 0, visionTool06.outRow, visionTool06.outColumn, phi, out hv_HomMat2D);
+                HOperatorSet.VectorAngleToRigid(visionTool中心点.outRow, visionTool中心点.outColumn, 0, visionTool中心点.outRow, visionTool中心点.outColumn, phi, out hv_HomMat2D);
                 HObject hv_ContoursAffinTrans;
-                HOperatorSet.AffineTransContourXld(visionTool07.outLine, out hv_ContoursAffinTrans, hv_HomMat2D);
+                HOperatorSet.AffineTransContourXld(visionTool中心线.outLine, out hv_ContoursAffinTrans, hv_HomMat2D);
 
                 visionJob.hwim.DispObj(hv_ContoursAffinTrans, Color.Blue);
 
@@ -144,7 +144,7 @@ namespace AutoMachineBLL
                             if ((i + 1) == 1 || (i + 1) == 4)
                                 HOperatorSet.DistancePc(hv_ContoursAffinTrans, visionTool.outCenterRow, visionTool.outCenterColumn, out distance, out HTuple strem);
                             else
-                                HOperatorSet.DistancePc(visionTool07.outLine, visionTool.outCenterRow, visionTool.outCenterColumn, out distance, out HTuple strem);
+                                HOperatorSet.DistancePc(visionTool中心线.outLine, visionTool.outCenterRow, visionTool.outCenterColumn, out distance, out HTuple strem);
 
                             PPdMeasure[i] = Math.Round(distance.D * pixel, 3) + pvrSize[i];
                             if ((i + 1) == 1 || (i + 1) == 4)
@@ -203,25 +203,25 @@ namespace AutoMachineBLL
             k++;
             try
             {
-                double rectL1Row1 = visionTool06.outColumn + 13.88 / pixel;
-                double rectL1Row2 = visionTool06.outColumn + 14.38 / pixel;
-                double rectL1Row3 = visionTool06.outColumn + 14.38 / pixel;
-                double rectL1Row4 = visionTool06.outColumn + 13.88 / pixel;
+                double rectL1Row1 = visionTool中心点.outColumn + 13.88 / pixel;
+                double rectL1Row2 = visionTool中心点.outColumn + 14.38 / pixel;
+                double rectL1Row3 = visionTool中心点.outColumn + 14.38 / pixel;
+                double rectL1Row4 = visionTool中心点.outColumn + 13.88 / pixel;
 
-                double rectL1Col1 = visionTool06.outRow - 7.37 / pixel;
-                double rectL1Col2 = visionTool06.outRow - 7.37 / pixel;
-                double rectL1Col3 = visionTool06.outRow - 6.67 / pixel;
-                double rectL1Col4 = visionTool06.outRow - 6.67 / pixel;
+                double rectL1Col1 = visionTool中心点.outRow - 7.37 / pixel;
+                double rectL1Col2 = visionTool中心点.outRow - 7.37 / pixel;
+                double rectL1Col3 = visionTool中心点.outRow - 6.67 / pixel;
+                double rectL1Col4 = visionTool中心点.outRow - 6.67 / pixel;
 
-                double rectL2Row1 = visionTool06.outColumn + 13.88 / pixel;
-                double rectL2Row2 = visionTool06.outColumn + 14.38 / pixel;
-                double rectL2Row3 = visionTool06.outColumn + 14.38 / pixel;
-                double rectL2Row4 = visionTool06.outColumn + 13.88 / pixel;
+                double rectL2Row1 = visionTool中心点.outColumn + 13.88 / pixel;
+                double rectL2Row2 = visionTool中心点.outColumn + 14.38 / pixel;
+                double rectL2Row3 = visionTool中心点.outColumn + 14.38 / pixel;
+                double rectL2Row4 = visionTool中心点.outColumn + 13.88 / pixel;
 
-                double rectL2Col1 = visionTool06.outRow - -6.55 / pixel;
-                double rectL2Col2 = visionTool06.outRow - -6.55 / pixel;
-                double rectL2Col3 = visionTool06.outRow - -7.25 / pixel;
-                double rectL2Col4 = visionTool06.outRow - -7.25 / pixel;
+                double rectL2Col1 = visionTool中心点.outRow - -6.55 / pixel;
+                double rectL2Col2 = visionTool中心点.outRow - -6.55 / pixel;
+                double rectL2Col3 = visionTool中心点.outRow - -7.25 / pixel;
+                double rectL2Col4 = visionTool中心点.outRow - -7.25 / pixel;
 
                 HOperatorSet.GenRegionLine(out HObject Rectangle1, (new HTuple(rectL1Col1)).TupleConcat(rectL1Col2).TupleConcat(rectL1Col3).TupleConcat(rectL1Col4), (new HTuple(rectL1Row1)).TupleConcat(rectL1Row2).TupleConcat(rectL1Row3).TupleConcat(rectL1Row4),
                     (new HTuple(rectL1Col2)).TupleConcat(rectL1Col3).TupleConcat(rectL1Col4).TupleConcat(rectL1Col1), (new HTuple(rectL1Row2)).TupleConcat(rectL1Row3).TupleConcat(rectL1Row4).TupleConcat(rectL1Row1));
@@ -231,7 +231,7 @@ namespace AutoMachineBLL
 
 
 
-                HOperatorSet.VectorAngleToRigid(visionTool06.outRow, visionTool06.outColumn, 0, visionTool06.outRow, visionTool06.outColumn, visionTool07.outAngle, out HTuple MovRPH);
+                HOperatorSet.VectorAngleToRigid(visionTool中心点.outRow, visionTool中心点.outColumn, 0, visionTool中心点.outRow, visionTool中心点.outColumn, visionTool中心线.outAngle, out HTuple MovRPH);
 
 
                 {
@@ -250,8 +250,8 @@ namespace AutoMachineBLL
                     HOperatorSet.AffineTransRegion(ObjectsConcat, out ObjectsConcat, MovRPH, "nearest_neighbor");
                     HOperatorSet.AffineTransRegion(RegionDilation5, out RegionDilation5, MovRPH, "nearest_neighbor");
 
-                    HOperatorSet.ReduceDomain(visionTool08.outImage, ObjectsConcat, out HObject ImageReduced9);
-                    HOperatorSet.ReduceDomain(visionTool08.outImage, RegionDilation5, out HObject ImageReduced10);
+                    HOperatorSet.ReduceDomain(visionTool旋转.outImage, ObjectsConcat, out HObject ImageReduced9);
+                    HOperatorSet.ReduceDomain(visionTool旋转.outImage, RegionDilation5, out HObject ImageReduced10);
 
                     visionJob.hwim.DispObj(ObjectsConcat, Color.Blue);
                     HOperatorSet.Threshold(ImageReduced9, out HObject Region10, 230, 255);
