@@ -74,34 +74,34 @@ namespace AutoMachineBLL
             {
                 return (int)ErrorCode.未收到产品;
             }
-            VisionTool visionTool = ConfigVision.GetVisionToolByName(job, "上基准边");
-            VisionTool visionTool1 = ConfigVision.GetVisionToolByName(job, "下基准边");
-            VisionTool visionTool2 = ConfigVision.GetVisionToolByName(job, "左基准边");
-            VisionTool visionTool3 = ConfigVision.GetVisionToolByName(job, "右基准边");
+            VisionTool visionTool上基准边 = ConfigVision.GetVisionToolByName(job, "上基准边");
+            VisionTool visionTool下基准边 = ConfigVision.GetVisionToolByName(job, "下基准边");
+            VisionTool visionTool左基准边 = ConfigVision.GetVisionToolByName(job, "左基准边");
+            VisionTool visionTool右基准边 = ConfigVision.GetVisionToolByName(job, "右基准边");
 
-            VisionTool visionTool4 = ConfigVision.GetVisionToolByName(job, "A");             //A 抓取点制品上
-            VisionTool visionTool5 = ConfigVision.GetVisionToolByName(job, "A1");             //A1 磁路内径
-            VisionTool visionTool6 = ConfigVision.GetVisionToolByName(job, "B");             //B 抓取点制品上
-            VisionTool visionTool7 = ConfigVision.GetVisionToolByName(job, "B1");             //B1 磁路内径
-            VisionTool visionTool8 = ConfigVision.GetVisionToolByName(job, "C");             //C 抓取点制品上
-            VisionTool visionTool9 = ConfigVision.GetVisionToolByName(job, "C1");             //C1 磁路内径
-            VisionTool visionTool10 = ConfigVision.GetVisionToolByName(job1, "D");             //D 抓取点制品下
-            VisionTool visionTool11 = ConfigVision.GetVisionToolByName(job1, "D1");             //D1 磁路内径
-            VisionTool visionTool12 = ConfigVision.GetVisionToolByName(job1, "E");             //E 抓取点制品下
-            VisionTool visionTool13 = ConfigVision.GetVisionToolByName(job1, "E1");             //E1 磁路内径
-            VisionTool visionTool14 = ConfigVision.GetVisionToolByName(job1, "F");             //F 抓取点制品下
-            VisionTool visionTool15 = ConfigVision.GetVisionToolByName(job1, "F1");             //F1 磁路内径
-            VisionTool visionTool16 = ConfigVision.GetVisionToolByName(job, "G");             //G 抓取点制品侧
-            VisionTool visionTool17 = ConfigVision.GetVisionToolByName(job, "G1");             //G1 磁路外径
-            VisionTool visionTool18 = ConfigVision.GetVisionToolByName(job1, "H");             //H 抓取点制品侧
-            VisionTool visionTool19 = ConfigVision.GetVisionToolByName(job1, "H1");             //H1 磁路外径
+            VisionTool visionToolA = ConfigVision.GetVisionToolByName(job, "A");             //A 抓取点制品上
+            VisionTool visionToolA1 = ConfigVision.GetVisionToolByName(job, "A1");             //A1 磁路内径
+            VisionTool visionToolB = ConfigVision.GetVisionToolByName(job, "B");             //B 抓取点制品上
+            VisionTool visionToolB1 = ConfigVision.GetVisionToolByName(job, "B1");             //B1 磁路内径
+            VisionTool visionToolC = ConfigVision.GetVisionToolByName(job, "C");             //C 抓取点制品上
+            VisionTool visionToolC1 = ConfigVision.GetVisionToolByName(job, "C1");             //C1 磁路内径
+            VisionTool visionToolD = ConfigVision.GetVisionToolByName(job1, "D");             //D 抓取点制品下
+            VisionTool visionToolD1 = ConfigVision.GetVisionToolByName(job1, "D1");             //D1 磁路内径
+            VisionTool visionToolE = ConfigVision.GetVisionToolByName(job1, "E");             //E 抓取点制品下
+            VisionTool visionToolE1 = ConfigVision.GetVisionToolByName(job1, "E1");             //E1 磁路内径
+            VisionTool visionToolF = ConfigVision.GetVisionToolByName(job1, "F");             //F 抓取点制品下
+            VisionTool visionToolF1 = ConfigVision.GetVisionToolByName(job1, "F1");             //F1 磁路内径
+            VisionTool visionToolG = ConfigVision.GetVisionToolByName(job, "G");             //G 抓取点制品侧
+            VisionTool visionToolG1 = ConfigVision.GetVisionToolByName(job, "G1");             //G1 磁路外径
+            VisionTool visionToolH = ConfigVision.GetVisionToolByName(job1, "H");             //H 抓取点制品侧
+            VisionTool visionToolH1 = ConfigVision.GetVisionToolByName(job1, "H1");             //H1 磁路外径
 
             try
             {
-                if (visionTool4.IsSuccess && visionTool5.IsSuccess && visionTool.IsSuccess && visionTool1.IsSuccess)
+                if (visionToolA.IsSuccess && visionToolA1.IsSuccess && visionTool上基准边.IsSuccess && visionTool下基准边.IsSuccess)
                 {
-                    HOperatorSet.DistancePl((visionTool4.outRow + visionTool4.outRow2) / 2, (visionTool4.outColumn + visionTool4.outColumn2) / 2, visionTool.outRow, visionTool.outColumn, visionTool.outRow2, visionTool.outColumn2, out hv_measureDistance[0]);
-                    HOperatorSet.DistancePl((visionTool5.outRow + visionTool5.outRow2) / 2, (visionTool5.outColumn + visionTool5.outColumn2) / 2, visionTool1.outRow, visionTool1.outColumn, visionTool1.outRow2, visionTool1.outColumn2, out hv_measureDistance1[0]);
+                    HOperatorSet.DistancePl((visionToolA.outRow + visionToolA.outRow2) / 2, (visionToolA.outColumn + visionToolA.outColumn2) / 2, visionTool上基准边.outRow, visionTool上基准边.outColumn, visionTool上基准边.outRow2, visionTool上基准边.outColumn2, out hv_measureDistance[0]);
+                    HOperatorSet.DistancePl((visionToolA1.outRow + visionToolA1.outRow2) / 2, (visionToolA1.outColumn + visionToolA1.outColumn2) / 2, visionTool下基准边.outRow, visionTool下基准边.outColumn, visionTool下基准边.outRow2, visionTool下基准边.outColumn2, out hv_measureDistance1[0]);
                     hv_measureDistance[0] = Math.Round(hv_measureDistance[0].D * mPixSize + mPos_ccd[0], 4);
                     hv_measureDistance1[0] = Math.Round(hv_measureDistance1[0].D * mPixSize + mPos_ccd[8], 4);
                     val_ccd[0] = true;
@@ -130,10 +130,10 @@ namespace AutoMachineBLL
 
             try
             {
-                if (visionTool6.IsSuccess && visionTool7.IsSuccess && visionTool.IsSuccess && visionTool1.IsSuccess)
+                if (visionToolB.IsSuccess && visionToolB1.IsSuccess && visionTool上基准边.IsSuccess && visionTool下基准边.IsSuccess)
                 {
-                    HOperatorSet.DistancePl((visionTool6.outRow + visionTool6.outRow2) / 2, (visionTool6.outColumn + visionTool6.outColumn2) / 2, visionTool.outRow, visionTool.outColumn, visionTool.outRow2, visionTool.outColumn2, out hv_measureDistance[1]);
-                    HOperatorSet.DistancePl((visionTool7.outRow + visionTool7.outRow2) / 2, (visionTool7.outColumn + visionTool7.outColumn2) / 2, visionTool1.outRow, visionTool1.outColumn, visionTool1.outRow2, visionTool1.outColumn2, out hv_measureDistance1[1]);
+                    HOperatorSet.DistancePl((visionToolB.outRow + visionToolB.outRow2) / 2, (visionToolB.outColumn + visionToolB.outColumn2) / 2, visionTool上基准边.outRow, visionTool上基准边.outColumn, visionTool上基准边.outRow2, visionTool上基准边.outColumn2, out hv_measureDistance[1]);
+                    HOperatorSet.DistancePl((visionToolB1.outRow + visionToolB1.outRow2) / 2, (visionToolB1.outColumn + visionToolB1.outColumn2) / 2, visionTool下基准边.outRow, visionTool下基准边.outColumn, visionTool下基准边.outRow2, visionTool下基准边.outColumn2, out hv_measureDistance1[1]);
                     hv_measureDistance[1] = Math.Round(hv_measureDistance[1].D * mPixSize + mPos_ccd[1], 4);
                     hv_measureDistance1[1] = Math.Round(hv_measureDistance1[1].D * mPixSize + mPos_ccd[9], 4);
                     val_ccd[1] = true;
@@ -162,10 +162,10 @@ namespace AutoMachineBLL
 
             try
             {
-                if (visionTool8.IsSuccess && visionTool9.IsSuccess && visionTool.IsSuccess && visionTool1.IsSuccess)
+                if (visionToolC.IsSuccess && visionToolC1.IsSuccess && visionTool上基准边.IsSuccess && visionTool下基准边.IsSuccess)
                 {
-                    HOperatorSet.DistancePl((visionTool8.outRow + visionTool8.outRow2) / 2, (visionTool8.outColumn + visionTool8.outColumn2) / 2, visionTool.outRow, visionTool.outColumn, visionTool.outRow2, visionTool.outColumn2, out hv_measureDistance[2]);
-                    HOperatorSet.DistancePl((visionTool9.outRow + visionTool9.outRow2) / 2, (visionTool9.outColumn + visionTool9.outColumn2) / 2, visionTool1.outRow, visionTool1.outColumn, visionTool1.outRow2, visionTool1.outColumn2, out hv_measureDistance1[2]);
+                    HOperatorSet.DistancePl((visionToolC.outRow + visionToolC.outRow2) / 2, (visionToolC.outColumn + visionToolC.outColumn2) / 2, visionTool上基准边.outRow, visionTool上基准边.outColumn, visionTool上基准边.outRow2, visionTool上基准边.outColumn2, out hv_measureDistance[2]);
+                    HOperatorSet.DistancePl((visionToolC1.outRow + visionToolC1.outRow2) / 2, (visionToolC1.outColumn + visionToolC1.outColumn2) / 2, visionTool下基准边.outRow, visionTool下基准边.outColumn, visionTool下基准边.outRow2, visionTool下基准边.outColumn2, out hv_measureDistance1[2]);
                     hv_measureDistance[2] = Math.Round(hv_measureDistance[2].D * mPixSize + mPos_ccd[2], 4);
                     hv_measureDistance1[2] = Math.Round(hv_measureDistance1[2].D * mPixSize + mPos_ccd[10], 4);
                     val_ccd[2] = true;
@@ -194,10 +194,10 @@ namespace AutoMachineBLL
 
             try
             {
-                if (visionTool10.IsSuccess && visionTool11.IsSuccess && visionTool.IsSuccess && visionTool1.IsSuccess)
+                if (visionToolD.IsSuccess && visionToolD1.IsSuccess && visionTool上基准边.IsSuccess && visionTool下基准边.IsSuccess)
                 {
-                    HOperatorSet.DistancePl((visionTool10.outRow + visionTool10.outRow2) / 2, (visionTool10.outColumn + visionTool10.outColumn2) / 2, visionTool.outRow, visionTool.outColumn, visionTool.outRow2, visionTool.outColumn2, out hv_measureDistance[3]);
-                    HOperatorSet.DistancePl((visionTool11.outRow + visionTool11.outRow2) / 2, (visionTool11.outColumn + visionTool11.outColumn2) / 2, visionTool1.outRow, visionTool1.outColumn, visionTool1.outRow2, visionTool1.outColumn2, out hv_measureDistance1[3]);
+                    HOperatorSet.DistancePl((visionToolD.outRow + visionToolD.outRow2) / 2, (visionToolD.outColumn + visionToolD.outColumn2) / 2, visionTool上基准边.outRow, visionTool上基准边.outColumn, visionTool上基准边.outRow2, visionTool上基准边.outColumn2, out hv_measureDistance[3]);
+                    HOperatorSet.DistancePl((visionToolD1.outRow + visionToolD1.outRow2) / 2, (visionToolD1.outColumn + visionToolD1.outColumn2) / 2, visionTool下基准边.outRow, visionTool下基准边.outColumn, visionTool下基准边.outRow2, visionTool下基准边.outColumn2, out hv_measureDistance1[3]);
                     hv_measureDistance[3] = Math.Round(hv_measureDistance[3].D * mPixSize + mPos_ccd[3], 4);
                     hv_measureDistance1[3] = Math.Round(hv_measureDistance1[3].D * mPixSize + mPos_ccd[11], 4);
                     val_ccd[3] = true;
@@ -226,10 +226,10 @@ namespace AutoMachineBLL
 
             try
             {
-                if (visionTool12.IsSuccess && visionTool13.IsSuccess && visionTool.IsSuccess && visionTool1.IsSuccess)
+                if (visionToolE.IsSuccess && visionToolE1.IsSuccess && visionTool上基准边.IsSuccess && visionTool下基准边.IsSuccess)
                 {
-                    HOperatorSet.DistancePl((visionTool12.outRow + visionTool12.outRow2) / 2, (visionTool12.outColumn + visionTool12.outColumn2) / 2, visionTool.outRow, visionTool.outColumn, visionTool.outRow2, visionTool.outColumn2, out hv_measureDistance[4]);
-                    HOperatorSet.DistancePl((visionTool13.outRow + visionTool13.outRow2) / 2, (visionTool13.outColumn + visionTool13.outColumn2) / 2, visionTool1.outRow, visionTool1.outColumn, visionTool1.outRow2, visionTool1.outColumn2, out hv_measureDistance1[4]);
+                    HOperatorSet.DistancePl((visionToolE.outRow + visionToolE.outRow2) / 2, (visionToolE.outColumn + visionToolE.outColumn2) / 2, visionTool上基准边.outRow, visionTool上基准边.outColumn, visionTool上基准边.outRow2, visionTool上基准边.outColumn2, out hv_measureDistance[4]);
+                    HOperatorSet.DistancePl((visionToolE1.outRow + visionToolE1.outRow2) / 2, (visionToolE1.outColumn + visionToolE1.outColumn2) / 2, visionTool下基准边.outRow, visionTool下基准边.outColumn, visionTool下基准边.outRow2, visionTool下基准边.outColumn2, out hv_measureDistance1[4]);
                     hv_measureDistance[4] = Math.Round(hv_measureDistance[4].D * mPixSize + mPos_ccd[4], 4);
                     hv_measureDistance1[4] = Math.Round(hv_measureDistance1[4].D * mPixSize + mPos_ccd[12], 4);
                     val_ccd[4] = true;
@@ -258,10 +258,10 @@ namespace AutoMachineBLL
 
             try
             {
-                if (visionTool14.IsSuccess && visionTool15.IsSuccess && visionTool.IsSuccess && visionTool1.IsSuccess)
+                if (visionToolF.IsSuccess && visionToolF1.IsSuccess && visionTool上基准边.IsSuccess && visionTool下基准边.IsSuccess)
                 {
-                    HOperatorSet.DistancePl((visionTool14.outRow + visionTool14.outRow2) / 2, (visionTool14.outColumn + visionTool14.outColumn2) / 2, visionTool.outRow, visionTool.outColumn, visionTool.outRow2, visionTool.outColumn2, out hv_measureDistance[5]);
-                    HOperatorSet.DistancePl((visionTool15.outRow + visionTool15.outRow2) / 2, (visionTool15.outColumn + visionTool15.outColumn2) / 2, visionTool1.outRow, visionTool1.outColumn, visionTool1.outRow2, visionTool1.outColumn2, out hv_measureDistance1[5]);
+                    HOperatorSet.DistancePl((visionToolF.outRow + visionToolF.outRow2) / 2, (visionToolF.outColumn + visionToolF.outColumn2) / 2, visionTool上基准边.outRow, visionTool上基准边.outColumn, visionTool上基准边.outRow2, visionTool上基准边.outColumn2, out hv_measureDistance[5]);
+                    HOperatorSet.DistancePl((visionToolF1.outRow + visionToolF1.outRow2) / 2, (visionToolF1.outColumn + visionToolF1.outColumn2) / 2, visionTool下基准边.outRow, visionTool下基准边.outColumn, visionTool下基准边.outRow2, visionTool下基准边.outColumn2, out hv_measureDistance1[5]);
                     hv_measureDistance[5] = Math.Round(hv_measureDistance[5].D * mPixSize + mPos_ccd[5], 4);
                     hv_measureDistance1[5] = Math.Round(hv_measureDistance1[5].D * mPixSize + mPos_ccd[13], 4);
                     val_ccd[5] = true;
@@ -290,10 +290,10 @@ namespace AutoMachineBLL
 
             try
             {
-                if (visionTool16.IsSuccess && visionTool17.IsSuccess && visionTool2.IsSuccess && visionTool3.IsSuccess)
+                if (visionToolG.IsSuccess && visionToolG1.IsSuccess && visionTool左基准边.IsSuccess && visionTool右基准边.IsSuccess)
                 {
-                    HOperatorSet.DistancePl((visionTool16.outRow + visionTool16.outRow2) / 2, (visionTool16.outColumn + visionTool16.outColumn2) / 2, visionTool2.outRow, visionTool2.outColumn, visionTool2.outRow2, visionTool2.outColumn2, out hv_measureDistance_7[0]);
-                    HOperatorSet.DistancePl((visionTool17.outRow + visionTool17.outRow2) / 2, (visionTool17.outColumn + visionTool17.outColumn2) / 2, visionTool3.outRow, visionTool3.outColumn, visionTool3.outRow2, visionTool3.outColumn2, out hv_measureDistance1_7[0]);
+                    HOperatorSet.DistancePl((visionToolG.outRow + visionToolG.outRow2) / 2, (visionToolG.outColumn + visionToolG.outColumn2) / 2, visionTool左基准边.outRow, visionTool左基准边.outColumn, visionTool左基准边.outRow2, visionTool左基准边.outColumn2, out hv_measureDistance_7[0]);
+                    HOperatorSet.DistancePl((visionToolG1.outRow + visionToolG1.outRow2) / 2, (visionToolG1.outColumn + visionToolG1.outColumn2) / 2, visionTool右基准边.outRow, visionTool右基准边.outColumn, visionTool右基准边.outRow2, visionTool右基准边.outColumn2, out hv_measureDistance1_7[0]);
                     hv_measureDistance_7[0] = Math.Round(hv_measureDistance_7[0].D * mPixSize + mPos_ccd[6], 4);
                     hv_measureDistance1_7[0] = Math.Round(hv_measureDistance1_7[0].D * mPixSize + mPos_ccd[14], 4);
                     strValue[6] = Math.Round(Math.Abs(hv_measureDistance_7[0].D - hv_measureDistance1_7[0].D), 3).ToString();
@@ -322,10 +322,10 @@ namespace AutoMachineBLL
 
             try
             {
-                if (visionTool18.IsSuccess && visionTool19.IsSuccess && visionTool2.IsSuccess && visionTool3.IsSuccess)
+                if (visionToolH.IsSuccess && visionToolH1.IsSuccess && visionTool左基准边.IsSuccess && visionTool右基准边.IsSuccess)
                 {
-                    HOperatorSet.DistancePl((visionTool18.outRow + visionTool18.outRow2) / 2, (visionTool18.outColumn + visionTool18.outColumn2) / 2, visionTool2.outRow, visionTool2.outColumn, visionTool2.outRow2, visionTool2.outColumn2, out hv_measureDistance_7[1]);
-                    HOperatorSet.DistancePl((visionTool19.outRow + visionTool19.outRow2) / 2, (visionTool19.outColumn + visionTool19.outColumn2) / 2, visionTool3.outRow, visionTool3.outColumn, visionTool3.outRow2, visionTool3.outColumn2, out hv_measureDistance1_7[1]);
+                    HOperatorSet.DistancePl((visionToolH.outRow + visionToolH.outRow2) / 2, (visionToolH.outColumn + visionToolH.outColumn2) / 2, visionTool左基准边.outRow, visionTool左基准边.outColumn, visionTool左基准边.outRow2, visionTool左基准边.outColumn2, out hv_measureDistance_7[1]);
+                    HOperatorSet.DistancePl((visionToolH1.outRow + visionToolH1.outRow2) / 2, (visionToolH1.outColumn + visionToolH1.outColumn2) / 2, visionTool右基准边.outRow, visionTool右基准边.outColumn, visionTool右基准边.outRow2, visionTool右基准边.outColumn2, out hv_measureDistance1_7[1]);
                     hv_measureDistance_7[1] = Math.Round(hv_measureDistance_7[1].D * mPixSize + mPos_ccd[7], 4);
                     hv_measureDistance1_7[1] = Math.Round(hv_measureDistance1_7[1].D * mPixSize + mPos_ccd[15], 4);
                     strValue[7] = Math.Round(Math.Abs(hv_measureDistance_7[1].D - hv_measureDistance1_7[1].D), 3).ToString();
@@ -354,7 +354,7 @@ namespace AutoMachineBLL
 
             try
             {
-                if (visionTool6.IsSuccess && visionTool12.IsSuccess)
+                if (visionToolB.IsSuccess && visionToolE.IsSuccess)
                 {
                     MeasureData[8] = Math.Round(hv_measureDistance[1].D - hv_measureDistance[4].D, 3).ToString();
                     val_ccd[8] = true;
@@ -379,7 +379,7 @@ namespace AutoMachineBLL
 
             try
             {
-                if (visionTool7.IsSuccess && visionTool13.IsSuccess)
+                if (visionToolB1.IsSuccess && visionToolE1.IsSuccess)
                 {
                     MeasureData[9] = Math.Round(hv_measureDistance1[1].D - hv_measureDistance1[4].D, 3).ToString();
                     val_ccd[9] = true;
@@ -402,25 +402,25 @@ namespace AutoMachineBLL
                 val_ccd[9] = false;
             }
 
-            job1.hwim.DispObj(visionTool4.outLine, System.Drawing.Color.LimeGreen);
-            job1.hwim.DispObj(visionTool6.outLine, System.Drawing.Color.LimeGreen);
-            job1.hwim.DispObj(visionTool8.outLine, System.Drawing.Color.LimeGreen);
-            job1.hwim.DispObj(visionTool16.outLine, System.Drawing.Color.LimeGreen);
+            job1.hwim.DispObj(visionToolA.outLine, System.Drawing.Color.LimeGreen);
+            job1.hwim.DispObj(visionToolB.outLine, System.Drawing.Color.LimeGreen);
+            job1.hwim.DispObj(visionToolC.outLine, System.Drawing.Color.LimeGreen);
+            job1.hwim.DispObj(visionToolG.outLine, System.Drawing.Color.LimeGreen);
 
-            job1.hwim.DispObj(visionTool5.outLine, System.Drawing.Color.LimeGreen);
-            job1.hwim.DispObj(visionTool7.outLine, System.Drawing.Color.LimeGreen);
-            job1.hwim.DispObj(visionTool9.outLine, System.Drawing.Color.LimeGreen);
-            job1.hwim.DispObj(visionTool17.outLine, System.Drawing.Color.LimeGreen);
+            job1.hwim.DispObj(visionToolA1.outLine, System.Drawing.Color.LimeGreen);
+            job1.hwim.DispObj(visionToolB1.outLine, System.Drawing.Color.LimeGreen);
+            job1.hwim.DispObj(visionToolC1.outLine, System.Drawing.Color.LimeGreen);
+            job1.hwim.DispObj(visionToolG1.outLine, System.Drawing.Color.LimeGreen);
 
-            job1.hwim.DispMessage("A", visionTool4.outCenterRow, visionTool4.outCenterColumn, 20, System.Drawing.Color.LimeGreen);
-            job1.hwim.DispMessage("B", visionTool6.outCenterRow, visionTool6.outCenterColumn, 20, System.Drawing.Color.LimeGreen);
-            job1.hwim.DispMessage("C", visionTool8.outCenterRow, visionTool8.outCenterColumn, 20, System.Drawing.Color.LimeGreen);
-            job1.hwim.DispMessage("G", visionTool16.outCenterRow, visionTool16.outCenterColumn, 20, System.Drawing.Color.LimeGreen);
+            job1.hwim.DispMessage("A", visionToolA.outCenterRow, visionToolA.outCenterColumn, 20, System.Drawing.Color.LimeGreen);
+            job1.hwim.DispMessage("B", visionToolB.outCenterRow, visionToolB.outCenterColumn, 20, System.Drawing.Color.LimeGreen);
+            job1.hwim.DispMessage("C", visionToolC.outCenterRow, visionToolC.outCenterColumn, 20, System.Drawing.Color.LimeGreen);
+            job1.hwim.DispMessage("G", visionToolG.outCenterRow, visionToolG.outCenterColumn, 20, System.Drawing.Color.LimeGreen);
 
-            job1.hwim.DispMessage("A1", visionTool5.outCenterRow, visionTool5.outCenterColumn, 20, System.Drawing.Color.LimeGreen);
-            job1.hwim.DispMessage("B1", visionTool7.outCenterRow, visionTool7.outCenterColumn, 20, System.Drawing.Color.LimeGreen);
-            job1.hwim.DispMessage("C1", visionTool9.outCenterRow, visionTool9.outCenterColumn, 20, System.Drawing.Color.LimeGreen);
-            job1.hwim.DispMessage("G1", visionTool17.outCenterRow, visionTool17.outCenterColumn, 20, System.Drawing.Color.LimeGreen);
+            job1.hwim.DispMessage("A1", visionToolA1.outCenterRow, visionToolA1.outCenterColumn, 20, System.Drawing.Color.LimeGreen);
+            job1.hwim.DispMessage("B1", visionToolB1.outCenterRow, visionToolB1.outCenterColumn, 20, System.Drawing.Color.LimeGreen);
+            job1.hwim.DispMessage("C1", visionToolC1.outCenterRow, visionToolC1.outCenterColumn, 20, System.Drawing.Color.LimeGreen);
+            job1.hwim.DispMessage("G1", visionToolG1.outCenterRow, visionToolG1.outCenterColumn, 20, System.Drawing.Color.LimeGreen);
 
             try
             {
