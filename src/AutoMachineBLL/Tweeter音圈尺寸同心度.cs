@@ -78,8 +78,8 @@ namespace AutoMachineBLL
                 }
                 VisionHandle.Instance.JobExe(visionJob1);
 
-                VisionTool visionToolC11 = ConfigVision.GetVisionToolByName(visionJob, "有无");
-                if (!visionToolC11.IsSuccess)
+                VisionTool visionTool有无 = ConfigVision.GetVisionToolByName(visionJob, "有无");
+                if (!visionTool有无.IsSuccess)
                 {
                     return (int)ErrorCode.未收到产品;
                 }
@@ -89,45 +89,45 @@ namespace AutoMachineBLL
                 LogHelper.WriteErrorLog(ex);
             }
 
-            VisionTool visionToolC4 = ConfigVision.GetVisionToolByName(visionJob, "中心点");
-            VisionTool visionToolC5 = ConfigVision.GetVisionToolByName(visionJob, "基准角度");
-            if (visionToolC4.IsSuccess && visionToolC5.IsSuccess)
+            VisionTool visionTool中心点 = ConfigVision.GetVisionToolByName(visionJob, "中心点");
+            VisionTool visionTool基准角度 = ConfigVision.GetVisionToolByName(visionJob, "基准角度");
+            if (visionTool中心点.IsSuccess && visionTool基准角度.IsSuccess)
             {
-                HOperatorSet.VectorAngleToRigid(visionToolC4.outRow, visionToolC4.outColumn,
-                 visionToolC5.outAngle, visionToolC4.outRow, visionToolC4.outColumn, 0, out Homat2D);
+                HOperatorSet.VectorAngleToRigid(visionTool中心点.outRow, visionTool中心点.outColumn,
+                 visionTool基准角度.outAngle, visionTool中心点.outRow, visionTool中心点.outColumn, 0, out Homat2D);
             }
             else
             {
                 return (int)ErrorCode.NG;
             }
 
-            VisionTool visionToolC6 = ConfigVision.GetVisionToolByName(visionJob, "左下到右上");
-            VisionTool visionToolC7 = ConfigVision.GetVisionToolByName(visionJob, "左上到右下");
-            VisionTool visionToolC8 = ConfigVision.GetVisionToolByName(visionJob, "A1");
-            VisionTool visionToolC9 = ConfigVision.GetVisionToolByName(visionJob, "B1");
-            VisionTool visionToolC10 = ConfigVision.GetVisionToolByName(visionJob, "C1");
-            VisionTool visionToolC12 = ConfigVision.GetVisionToolByName(visionJob, "D1");
-            VisionTool visionToolC13 = ConfigVision.GetVisionToolByName(visionJob, "E1");
-            VisionTool visionToolC14 = ConfigVision.GetVisionToolByName(visionJob, "F1");
+            VisionTool visionTool左下到右上 = ConfigVision.GetVisionToolByName(visionJob, "左下到右上");
+            VisionTool visionTool左上到右下 = ConfigVision.GetVisionToolByName(visionJob, "左上到右下");
+            VisionTool visionToolA1 = ConfigVision.GetVisionToolByName(visionJob, "A1");
+            VisionTool visionToolB1 = ConfigVision.GetVisionToolByName(visionJob, "B1");
+            VisionTool visionToolC1 = ConfigVision.GetVisionToolByName(visionJob, "C1");
+            VisionTool visionToolD1 = ConfigVision.GetVisionToolByName(visionJob, "D1");
+            VisionTool visionToolE1 = ConfigVision.GetVisionToolByName(visionJob, "E1");
+            VisionTool visionToolF1 = ConfigVision.GetVisionToolByName(visionJob, "F1");
 
-            VisionTool visionToolC20 = ConfigVision.GetVisionToolByName(visionJob1, "A1");
-            VisionTool visionToolC21 = ConfigVision.GetVisionToolByName(visionJob1, "B1");
-            VisionTool visionToolC22 = ConfigVision.GetVisionToolByName(visionJob1, "C1");
-            VisionTool visionToolC23 = ConfigVision.GetVisionToolByName(visionJob1, "D1");
-            VisionTool visionToolC24 = ConfigVision.GetVisionToolByName(visionJob1, "E1");
-            VisionTool visionToolC25 = ConfigVision.GetVisionToolByName(visionJob1, "F1");
+            VisionTool visionToolA1_2 = ConfigVision.GetVisionToolByName(visionJob1, "A1");
+            VisionTool visionToolB1_2 = ConfigVision.GetVisionToolByName(visionJob1, "B1");
+            VisionTool visionToolC1_2 = ConfigVision.GetVisionToolByName(visionJob1, "C1");
+            VisionTool visionToolD1_2 = ConfigVision.GetVisionToolByName(visionJob1, "D1");
+            VisionTool visionToolE1_2 = ConfigVision.GetVisionToolByName(visionJob1, "E1");
+            VisionTool visionToolF1_2 = ConfigVision.GetVisionToolByName(visionJob1, "F1");
 
 
             try
             {
-                if (visionToolC8.IsSuccess && visionToolC20.IsSuccess && visionToolC10.IsSuccess && visionToolC22.IsSuccess)
+                if (visionToolA1.IsSuccess && visionToolA1_2.IsSuccess && visionToolC1.IsSuccess && visionToolC1_2.IsSuccess)
                 {
 
-                    HOperatorSet.DistancePl((visionToolC8.outRow + visionToolC8.outRow2) / 2, (visionToolC8.outColumn + visionToolC8.outColumn2) / 2, visionToolC20.outRow, visionToolC20.outColumn, visionToolC20.outRow2, visionToolC20.outColumn2, out HTuple dist1);
-                    HOperatorSet.DistancePl((visionToolC10.outRow + visionToolC10.outRow2) / 2, (visionToolC10.outColumn + visionToolC10.outColumn2) / 2, visionToolC22.outRow, visionToolC22.outColumn, visionToolC22.outRow2, visionToolC22.outColumn2, out HTuple dist3);
+                    HOperatorSet.DistancePl((visionToolA1.outRow + visionToolA1.outRow2) / 2, (visionToolA1.outColumn + visionToolA1.outColumn2) / 2, visionToolA1_2.outRow, visionToolA1_2.outColumn, visionToolA1_2.outRow2, visionToolA1_2.outColumn2, out HTuple dist1);
+                    HOperatorSet.DistancePl((visionToolC1.outRow + visionToolC1.outRow2) / 2, (visionToolC1.outColumn + visionToolC1.outColumn2) / 2, visionToolC1_2.outRow, visionToolC1_2.outColumn, visionToolC1_2.outRow2, visionToolC1_2.outColumn2, out HTuple dist3);
 
-                    dist1 = DistanceLL(visionToolC8.outLine, visionToolC20.outLine, Homat2D, true);
-                    dist3 = DistanceLL(visionToolC10.outLine, visionToolC22.outLine, Homat2D, true);
+                    dist1 = DistanceLL(visionToolA1.outLine, visionToolA1_2.outLine, Homat2D, true);
+                    dist3 = DistanceLL(visionToolC1.outLine, visionToolC1_2.outLine, Homat2D, true);
 
                     AA1 = Math.Round(dist1.D * AcFa, 3) + offsets["AA11"];
                     CC1=Math.Round(dist3.D * AcFa, 3) + offsets["CC11"];
@@ -156,13 +156,13 @@ namespace AutoMachineBLL
 
             try
             {
-                if (visionToolC9.IsSuccess && visionToolC21.IsSuccess && visionToolC12.IsSuccess && visionToolC23.IsSuccess)
+                if (visionToolB1.IsSuccess && visionToolB1_2.IsSuccess && visionToolD1.IsSuccess && visionToolD1_2.IsSuccess)
                 {
-                    HOperatorSet.DistancePl((visionToolC9.outRow + visionToolC9.outRow2) / 2, (visionToolC9.outColumn + visionToolC9.outColumn2) / 2, visionToolC21.outRow, visionToolC21.outColumn, visionToolC21.outRow2, visionToolC21.outColumn2, out HTuple dist1);
-                    HOperatorSet.DistancePl((visionToolC12.outRow + visionToolC12.outRow2) / 2, (visionToolC12.outColumn + visionToolC12.outColumn2) / 2, visionToolC23.outRow, visionToolC23.outColumn, visionToolC23.outRow2, visionToolC23.outColumn2, out HTuple dist3);
+                    HOperatorSet.DistancePl((visionToolB1.outRow + visionToolB1.outRow2) / 2, (visionToolB1.outColumn + visionToolB1.outColumn2) / 2, visionToolB1_2.outRow, visionToolB1_2.outColumn, visionToolB1_2.outRow2, visionToolB1_2.outColumn2, out HTuple dist1);
+                    HOperatorSet.DistancePl((visionToolD1.outRow + visionToolD1.outRow2) / 2, (visionToolD1.outColumn + visionToolD1.outColumn2) / 2, visionToolD1_2.outRow, visionToolD1_2.outColumn, visionToolD1_2.outRow2, visionToolD1_2.outColumn2, out HTuple dist3);
 
-                    dist1 = DistanceLL(visionToolC9.outLine, visionToolC21.outLine, Homat2D, true);
-                    dist3 = DistanceLL(visionToolC12.outLine, visionToolC23.outLine, Homat2D, true);
+                    dist1 = DistanceLL(visionToolB1.outLine, visionToolB1_2.outLine, Homat2D, true);
+                    dist3 = DistanceLL(visionToolD1.outLine, visionToolD1_2.outLine, Homat2D, true);
 
                     BB1 = Math.Round(dist1.D * AcFa, 3) + offsets["BB11"];
                     DD1 = Math.Round(dist3.D * AcFa, 3) + offsets["DD11"];
@@ -190,13 +190,13 @@ namespace AutoMachineBLL
 
             try
             {
-                if (visionToolC13.IsSuccess && visionToolC24.IsSuccess && visionToolC14.IsSuccess && visionToolC25.IsSuccess)
+                if (visionToolE1.IsSuccess && visionToolE1_2.IsSuccess && visionToolF1.IsSuccess && visionToolF1_2.IsSuccess)
                 {
-                    HOperatorSet.DistancePl((visionToolC13.outRow + visionToolC13.outRow2) / 2, (visionToolC13.outColumn + visionToolC13.outColumn2) / 2, visionToolC24.outRow, visionToolC24.outColumn, visionToolC24.outRow2, visionToolC24.outColumn2, out HTuple dist1);
-                    HOperatorSet.DistancePl((visionToolC14.outRow + visionToolC14.outRow2) / 2, (visionToolC14.outColumn + visionToolC14.outColumn2) / 2, visionToolC25.outRow, visionToolC25.outColumn, visionToolC25.outRow2, visionToolC25.outColumn2, out HTuple dist3);
+                    HOperatorSet.DistancePl((visionToolE1.outRow + visionToolE1.outRow2) / 2, (visionToolE1.outColumn + visionToolE1.outColumn2) / 2, visionToolE1_2.outRow, visionToolE1_2.outColumn, visionToolE1_2.outRow2, visionToolE1_2.outColumn2, out HTuple dist1);
+                    HOperatorSet.DistancePl((visionToolF1.outRow + visionToolF1.outRow2) / 2, (visionToolF1.outColumn + visionToolF1.outColumn2) / 2, visionToolF1_2.outRow, visionToolF1_2.outColumn, visionToolF1_2.outRow2, visionToolF1_2.outColumn2, out HTuple dist3);
 
-                    dist1 = DistanceLL(visionToolC13.outLine, visionToolC24.outLine, Homat2D, false);
-                    dist3 = DistanceLL(visionToolC14.outLine, visionToolC25.outLine, Homat2D, false);
+                    dist1 = DistanceLL(visionToolE1.outLine, visionToolE1_2.outLine, Homat2D, false);
+                    dist3 = DistanceLL(visionToolF1.outLine, visionToolF1_2.outLine, Homat2D, false);
 
                     EE1 = Math.Round(dist1.D * AcFa, 3) + offsets["EE11"];
                     FF1 = Math.Round(dist3.D * AcFa, 3) + offsets["FF11"];
@@ -225,7 +225,7 @@ namespace AutoMachineBLL
             {
                 VisionTool[] stationsCs = new VisionTool[]
                 {
-                visionToolC8, visionToolC9, visionToolC10, visionToolC12 , visionToolC13 ,visionToolC14 };
+                visionToolA1, visionToolB1, visionToolC1, visionToolD1 , visionToolE1 ,visionToolF1 };
                 string[] strA = new string[] { "A", "B", "C", "D", "E", "F" };
 
                 for (int i = 0; i < stationsCs.Length; i++)
@@ -241,13 +241,13 @@ namespace AutoMachineBLL
                 visionJob1.hwim.DispMessage("BB1 - DD1:" + BD, 600, 2500, 20, res[1] ? Color.LimeGreen : Color.Red, false);
                 visionJob1.hwim.DispMessage("EE1 - FF1:" + EF, 700, 2500, 20, res[2] ? Color.LimeGreen : Color.Red, false);
 
-                visionJob1.hwim.DispObj(visionToolC6.outLine, Color.Blue);
+                visionJob1.hwim.DispObj(visionTool左下到右上.outLine, Color.Blue);
 
-                visionJob1.hwim.DispObj(visionToolC6.outLine, Color.Blue);
+                visionJob1.hwim.DispObj(visionTool左下到右上.outLine, Color.Blue);
 
-                visionJob1.hwim.DispObj(visionToolC6.outLine, Color.Blue);
+                visionJob1.hwim.DispObj(visionTool左下到右上.outLine, Color.Blue);
 
-                visionJob1.hwim.DispObj(visionToolC7.outLine, Color.Blue);
+                visionJob1.hwim.DispObj(visionTool左上到右下.outLine, Color.Blue);
 
 
                 string picPath = GetSavePath.GetImagePath(FilePath,isAllOk);
