@@ -36,7 +36,7 @@ namespace AutoMachineBLL
             #region 方法内参数
             //测距误差修正
             double disPixEquivalent = ConfigManager.Instance.ConfigSave.PixelAccuracy;
-            bool Bool = true;
+            bool isAllOk = true;
             bool[] m_res = new bool[10] { true, true, true, true, true, true, true, true, true, true };
             int number = -1;
             double BE = 0;
@@ -77,21 +77,21 @@ namespace AutoMachineBLL
                     BE = Math.Abs(BE); BE = Math.Round(BE, 3);
                     if (BE > 10.54 || BE < 10.46)
                     {
-                        Bool &= false;
+                        isAllOk &= false;
                         m_res[number] = false;
                     }
                     visionJob.hwim.DispMessage("BE:" + BE, 400, 2500, 20, m_res[number] ? Color.LimeGreen : Color.Red);
                 }
                 else
                 {
-                    Bool = false;
+                    isAllOk = false;
                     m_res[number] = false;
                     BE = 0;
                 }
             }
             catch
             {
-                Bool = false;
+                isAllOk = false;
                 m_res[number] = false;
                 BE = 0;
             }
@@ -112,21 +112,21 @@ namespace AutoMachineBLL
                     HK = Math.Abs(HK); HK = Math.Round(HK, 3);//测量HK值
                     if (HK > 25.343 || HK < 25.243)
                     {
-                        Bool &= false;
+                        isAllOk &= false;
                         m_res[number] = false;
                     }
                     visionJob.hwim.DispMessage("HK:" + HK, 1000, 2500, 20, m_res[number] ? Color.LimeGreen : Color.Red);
                 }
                 else
                 {
-                    Bool = false;
+                    isAllOk = false;
                     m_res[number] = false;
                     HK = 0;
                 }
             }
             catch
             {
-                Bool = false;
+                isAllOk = false;
                 m_res[number] = false;
                 HK = 0;
             }
@@ -168,7 +168,7 @@ namespace AutoMachineBLL
                         PPd[0] = Math.Round(P1distance.D * disPixEquivalent,3) + PPdd[0];
                         if (PPd[0] < 10.6 || PPd[0] > 10.9)
                         {
-                            Bool = false;
+                            isAllOk = false;
                             m_res[number] = false;
                         }
                         visionJob.hwim.DispMessage("P1:" + PPd[0], visionToolP1.outCenterRow, visionToolP1.outCenterColumn, m_res[number] ? Color.LimeGreen : Color.Red);
@@ -176,14 +176,14 @@ namespace AutoMachineBLL
                     }
                     else
                     {
-                        Bool = false;
+                        isAllOk = false;
                         m_res[number] = false;
                         PPd[0] = 0;
                     }
                 }
                 catch
                 {
-                    Bool = false;
+                    isAllOk = false;
                     m_res[number] = false;
                     PPd[0] = 0;
                 }
@@ -201,7 +201,7 @@ namespace AutoMachineBLL
                         PPd[1] = Math.Round(P2distance.D * disPixEquivalent, 3) + PPdd[1];
                         if (PPd[1] < 1.76 || PPd[1] > 2.06)
                         {
-                            Bool = false;
+                            isAllOk = false;
                             m_res[number] = false;
                         }
                         visionJob.hwim.DispMessage("P2:" + PPd[1], visionToolP2.outCenterRow, visionToolP2.outCenterColumn, m_res[number] ? Color.LimeGreen : Color.Red);
@@ -209,7 +209,7 @@ namespace AutoMachineBLL
                     }
                     else
                     {
-                        Bool = false;
+                        isAllOk = false;
                         m_res[number] = false;
                         PPd[1] = 0;
                     }
@@ -217,7 +217,7 @@ namespace AutoMachineBLL
                 }
                 catch
                 {
-                    Bool = false;
+                    isAllOk = false;
                     m_res[number] = false;
                     PPd[1] = 0;
                 }
@@ -236,7 +236,7 @@ namespace AutoMachineBLL
                         PPd[2] = Math.Round(P3distance.D * disPixEquivalent, 3) + PPdd[2];
                         if (PPd[2] < 1.70 || PPd[2] > 2.00)
                         {
-                            Bool = false;
+                            isAllOk = false;
                             m_res[number] = false;
                         }
                         visionJob.hwim.DispMessage("P3:" + PPd[2], visionToolP3.outCenterRow, visionToolP3.outCenterColumn, m_res[number] ? Color.LimeGreen : Color.Red);
@@ -244,7 +244,7 @@ namespace AutoMachineBLL
                     }
                     else
                     {
-                        Bool = false;
+                        isAllOk = false;
                         m_res[number] = false;
                         PPd[2] = 0;
                     }
@@ -252,7 +252,7 @@ namespace AutoMachineBLL
                 }
                 catch
                 {
-                    Bool = false;
+                    isAllOk = false;
                     m_res[number] = false;
                     PPd[2] = 0;
                 }
@@ -268,14 +268,14 @@ namespace AutoMachineBLL
                         PPd[3] = Math.Round(P4distance.D * disPixEquivalent, 3) + PPdd[3];
                         if (PPd[3] < 10.6 || PPd[3] > 10.9)
                         {
-                            Bool = false;
+                            isAllOk = false;
                             m_res[number] = false;
                         }
                         visionJob.hwim.DispMessage("P4:" + PPd[3], visionToolP4.outCenterRow, visionToolP4.outCenterColumn, m_res[number] ? Color.LimeGreen : Color.Red);
                     }
                     else
                     {
-                        Bool = false;
+                        isAllOk = false;
                         m_res[number] = false;
                         PPd[3] = 0;
                     }
@@ -284,7 +284,7 @@ namespace AutoMachineBLL
                 }
                 catch
                 {
-                    Bool = false;
+                    isAllOk = false;
                     m_res[number] = false;
                     PPd[3] = 0;
                 }
@@ -302,7 +302,7 @@ namespace AutoMachineBLL
                         PPd[4] = Math.Round(P5distance.D * disPixEquivalent, 3) + PPdd[4];
                         if (PPd[4] < 1.76 || PPd[4] > 2.06)
                         {
-                            Bool = false;
+                            isAllOk = false;
                             m_res[number] = false;
                         }
                         visionJob.hwim.DispMessage("P5:" + PPd[4], visionToolP5.outCenterRow, visionToolP5.outCenterColumn, m_res[number] ? Color.LimeGreen : Color.Red);
@@ -310,7 +310,7 @@ namespace AutoMachineBLL
                     }
                     else
                     {
-                        Bool = false;
+                        isAllOk = false;
                         m_res[number] = false;
                         PPd[4] = 0;
                     }
@@ -318,7 +318,7 @@ namespace AutoMachineBLL
                 }
                 catch
                 {
-                    Bool = false;
+                    isAllOk = false;
                     m_res[number] = false;
                     PPd[4] = 0;
                 }
@@ -336,7 +336,7 @@ namespace AutoMachineBLL
                         PPd[5] = Math.Round(P6distance.D * disPixEquivalent, 3) + PPdd[5];
                         if (PPd[5] < 1.70 || PPd[5] > 2.00)
                         {
-                            Bool = false;
+                            isAllOk = false;
                             m_res[number] = false;
                         }
                         visionJob.hwim.DispMessage("P6:" + PPd[5], visionToolP6.outCenterRow, visionToolP6.outCenterColumn, m_res[number] ? Color.LimeGreen : Color.Red);
@@ -344,14 +344,14 @@ namespace AutoMachineBLL
                     }
                     else
                     {
-                        Bool = false;
+                        isAllOk = false;
                         m_res[number] = false;
                         PPd[5] = 0;
                     }
                 }
                 catch
                 {
-                    Bool = false;
+                    isAllOk = false;
                     m_res[number] = false;
                     PPd[5] = 0;
                 }
@@ -359,7 +359,7 @@ namespace AutoMachineBLL
             }
             else
             {
-                Bool = false;
+                isAllOk = false;
                 m_res[2] = false;
                 m_res[3] = false;
                 m_res[4] = false;
@@ -434,12 +434,12 @@ namespace AutoMachineBLL
                 HOperatorSet.DilationRectangle1(Ass, out Ass, 1, 10);
 
                 #region 回对
-                HTuple HomMat3D;
+                HTuple HomMat2D;
                 HOperatorSet.VectorAngleToRigid(A1, A2, 0,
-                                         A1, A2, Phi, out HomMat3D);
-                HOperatorSet.AffineTransRegion(Ass, out Ass, HomMat3D, "nearest_neighbor");
+                                         A1, A2, Phi, out HomMat2D);
+                HOperatorSet.AffineTransRegion(Ass, out Ass, HomMat2D, "nearest_neighbor");
 
-                HOperatorSet.AffineTransRegion(Eas, out Eas, HomMat3D, "nearest_neighbor");
+                HOperatorSet.AffineTransRegion(Eas, out Eas, HomMat2D, "nearest_neighbor");
                 #endregion
 
                 #region 检测P1/P3
@@ -467,10 +467,10 @@ namespace AutoMachineBLL
 
                 #region 回对
                 HOperatorSet.VectorAngleToRigid(B1, B2, 0,
-                                        B1, B2, Phi, out HomMat3D);
-                HOperatorSet.AffineTransRegion(Ass2, out Ass2, HomMat3D, "nearest_neighbor");
+                                        B1, B2, Phi, out HomMat2D);
+                HOperatorSet.AffineTransRegion(Ass2, out Ass2, HomMat2D, "nearest_neighbor");
 
-                HOperatorSet.AffineTransRegion(Eass, out Eass, HomMat3D, "nearest_neighbor");
+                HOperatorSet.AffineTransRegion(Eass, out Eass, HomMat2D, "nearest_neighbor");
                 #endregion
                 HObject OutP6;
                 HOperatorSet.ReduceDomain(visionToolAcp.outImage, Ass2, out OutP6);
@@ -504,12 +504,12 @@ namespace AutoMachineBLL
 
                 if (P1d.D < P6d.D)
                 {
-                    Bool = false;
+                    isAllOk = false;
                     m_res[number] = false;
                 }
                 if (P1area.D < 1000 || P6area.D < 1000)
                 {
-                    Bool = false;
+                    isAllOk = false;
                     m_res[number] = false;
                 }
                 lineup.Dispose(); linedown.Dispose(); Ass.Dispose(); Ass2.Dispose();
@@ -519,7 +519,7 @@ namespace AutoMachineBLL
             }
             catch
             {
-                Bool = false;
+                isAllOk = false;
                 m_res[number] = false;
             }
             #endregion
@@ -610,42 +610,42 @@ namespace AutoMachineBLL
                 HOperatorSet.ConcatObj(ho_Line52, ho_LineAll, out ho_LineAll);
                 HOperatorSet.ConcatObj(ho_Line53, ho_LineAll, out ho_LineAll);
                 HOperatorSet.AffineTransRegion(ho_LineAll, out ho_LineAll, HomMat2D1, "nearest_neighbor");
-                HObject imageInv, ImageFill, griodd;
+                HObject RegionDilation, ImageReduced, brightRegion;
                 HOperatorSet.ConcatObj(ho_Edge1, ho_Edge2, out ho_Line1A);
                 HOperatorSet.Union1(ho_Line1A, out ho_Line1A);
                 HOperatorSet.FillUp(ho_Line1A, out ho_Line1A);
                 HOperatorSet.AffineTransRegion(ho_Line1A, out ho_Line1A, HomMat2D1, "nearest_neighbor");
-                HOperatorSet.DilationCircle(ho_Line1A, out imageInv, 3);
-                HOperatorSet.ReduceDomain(visionToolAcp.outImage, imageInv, out ImageFill);
-                HOperatorSet.Threshold(ImageFill, out griodd, 230, 255);
-                HOperatorSet.OpeningCircle(griodd, out griodd, 3);
+                HOperatorSet.DilationCircle(ho_Line1A, out RegionDilation, 3);
+                HOperatorSet.ReduceDomain(visionToolAcp.outImage, RegionDilation, out ImageReduced);
+                HOperatorSet.Threshold(ImageReduced, out brightRegion, 230, 255);
+                HOperatorSet.OpeningCircle(brightRegion, out brightRegion, 3);
                 #endregion
 
                 HObject ho_Remain;
-                HOperatorSet.Difference(griodd, ho_LineAll, out ho_Remain);
+                HOperatorSet.Difference(brightRegion, ho_LineAll, out ho_Remain);
                 HTuple remainArea, remainRow, remainColumn, brightArea, brightRow, brightColumn;
                 HOperatorSet.AreaCenter(ho_Remain, out remainArea, out remainRow, out remainColumn);
-                HOperatorSet.AreaCenter(griodd, out brightArea, out brightRow, out brightColumn);
+                HOperatorSet.AreaCenter(brightRegion, out brightArea, out brightRow, out brightColumn);
                 if (Math.Abs(remainArea.D - brightArea.D) > 50)
                 {
                     m_res[number] = false;
-                    Bool = false;
+                    isAllOk = false;
                 }
 
                 visionJob.hwim.DispObj(ho_LineAll, m_res[number] ? Color.Blue : Color.Red);
-                visionJob.hwim.DispObj(griodd, Color.LimeGreen);
+                visionJob.hwim.DispObj(brightRegion, Color.LimeGreen);
                 HObject defect;
-                HOperatorSet.Difference(griodd, ho_Line1A, out defect);
+                HOperatorSet.Difference(brightRegion, ho_Line1A, out defect);
                 visionJob.hwim.DispObj(defect, Color.Red);
 
                 Ass1.Dispose(); ho_Line111.Dispose(); ho_Line2.Dispose(); ho_Line3.Dispose();
                 ho_LineAll.Dispose(); ho_Edge1.Dispose(); ho_Edge2.Dispose(); ho_Line1A.Dispose();
-                ImageFill.Dispose(); griodd.Dispose(); ho_Remain.Dispose(); imageInv.Dispose();
+                ImageReduced.Dispose(); brightRegion.Dispose(); ho_Remain.Dispose(); RegionDilation.Dispose();
                 defect.Dispose(); ho_Line51.Dispose(); ho_Line52.Dispose(); ho_Line53.Dispose();
             }
             catch
             {
-                Bool = false;
+                isAllOk = false;
                 m_res[number] = false;
             }
             #endregion
@@ -670,7 +670,7 @@ namespace AutoMachineBLL
                 switch (CVN)
                 {
                     case 1:
-                        if (Bool)
+                        if (isAllOk)
                         {
                             AutoMachineDAL.ConfigManager.Instance.ConfigSave.SaveModel.OkNumber[6]++;
                         }
@@ -680,7 +680,7 @@ namespace AutoMachineBLL
                         }
                         DelShowColidNoYield(CVN, AutoMachineDAL.ConfigManager.Instance.ConfigSave.SaveModel.OkNumber[6], AutoMachineDAL.ConfigManager.Instance.ConfigSave.SaveModel.NgNumber[6]); break;
                     case 2:
-                        if (Bool)
+                        if (isAllOk)
                         {
                             AutoMachineDAL.ConfigManager.Instance.ConfigSave.SaveModel.OkNumber[7]++;
                         }
@@ -691,7 +691,7 @@ namespace AutoMachineBLL
                         DelShowColidNoYield(CVN, AutoMachineDAL.ConfigManager.Instance.ConfigSave.SaveModel.OkNumber[7], AutoMachineDAL.ConfigManager.Instance.ConfigSave.SaveModel.NgNumber[7]);
                         break;
                     case 3:
-                        if (Bool)
+                        if (isAllOk)
                         {
                             AutoMachineDAL.ConfigManager.Instance.ConfigSave.SaveModel.OkNumber[8]++;
                         }
@@ -702,7 +702,7 @@ namespace AutoMachineBLL
                         DelShowColidNoYield(CVN, AutoMachineDAL.ConfigManager.Instance.ConfigSave.SaveModel.OkNumber[8], AutoMachineDAL.ConfigManager.Instance.ConfigSave.SaveModel.NgNumber[8]);
                         break;
                     case 4:
-                        if (Bool)
+                        if (isAllOk)
                         {
                             AutoMachineDAL.ConfigManager.Instance.ConfigSave.SaveModel.OkNumber[9]++;
                         }
@@ -723,8 +723,8 @@ namespace AutoMachineBLL
                 ClassCoil.Instance.GetItemCount("P6", m_res[7], CVN);
                 ClassCoil.Instance.GetItemCount("Loop1", m_res[8], CVN);
                 ClassCoil.Instance.GetItemCount("Loop2", m_res[9], CVN);
-                ClassCoil.Instance.GetItemCount("AllCount", Bool, CVN);
-                ClassDOECount.Instance.GetItemCount("DOE", Bool);
+                ClassCoil.Instance.GetItemCount("AllCount", isAllOk, CVN);
+                ClassDOECount.Instance.GetItemCount("DOE", isAllOk);
             }
             catch (Exception ex)
             {
@@ -759,7 +759,7 @@ namespace AutoMachineBLL
                             }
                         }
                     }
-                    if (!Bool)
+                    if (!isAllOk)
                     {
                         sumData.单班NG数 += 1d;
                         sumData.单节NG数 += 1d;
@@ -798,7 +798,7 @@ namespace AutoMachineBLL
                     };
                 string[] strs =
                     {
-                        Bool?"OK":"NG",
+                        isAllOk?"OK":"NG",
                         RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "工装号").Value,
                         AutoMachineModel.CurrentInfo.Trigger.ToString(),
                         RFIDDataHandle.GetRfidByName(ConfigManager.Instance.ConfigRfid, "序列号"+ AutoMachineModel.CurrentInfo.Trigger.ToString()).Value,
@@ -838,7 +838,7 @@ namespace AutoMachineBLL
                             DirectoryInfo biaojiM = Directory.CreateDirectory(biaoji);
                         }
                     }
-                    string biaojiACC = GetSavePath.GetImagePath(biaoji, Bool);
+                    string biaojiACC = GetSavePath.GetImagePath(biaoji, isAllOk);
                     visionJob.hwim.resetWindowImage();
                     HOperatorSet.DumpWindow(visionJob.hwim.HalconID, "jpg", biaojiACC + "2");
                 }
@@ -865,7 +865,7 @@ namespace AutoMachineBLL
             HOperatorSet.CountSeconds(out CountSecond2);
             time = ((CountSecond2 - CountSecond1) * 1000).TupleString("0.2f") + "ms";
             #region server
-            if (Bool)
+            if (isAllOk)
             {
                 ServerHandal.Instance.ServerSend("RFID", "OK");
             }
@@ -877,7 +877,7 @@ namespace AutoMachineBLL
             #endregion
             #endregion
             #endregion
-            return Bool ? (int)ErrorCode.Success : (int)ErrorCode.NG;
+            return isAllOk ? (int)ErrorCode.Success : (int)ErrorCode.NG;
         }
 
         public HTuple DistanceLL(HObject line1, HObject line2, HTuple mat2d, bool xy)
