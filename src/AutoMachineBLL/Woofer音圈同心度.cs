@@ -49,7 +49,7 @@ namespace AutoMachineBLL
                 Offset = new double[10] { 0.035, 0.015, -0.005, -0.015, -0.01, 0, 0.02, 0, -0.04, -0.05 };
             }
             
-            int twait = -1;
+            int markIndex = -1;
             var jobCheck = AutoMachineDAL.ConfigVision.GetVisionJobByName("woofer音圈同心度");
             bool jobresu = VisionHandle.Instance.JobExe(jobCheck);
             try
@@ -98,7 +98,7 @@ namespace AutoMachineBLL
 
             try
             {
-                twait = twait + 1;
+                markIndex = markIndex + 1;
                 if (visionToolA.IsSuccess && visionToolD.IsSuccess && visionToolUp.IsSuccess && visionToolDown.IsSuccess)
                 {
                     HOperatorSet.DistancePl(0.5 * visionToolA.outRow + 0.5 * visionToolA.outRow2, 0.5 * visionToolA.outColumn + 0.5 * visionToolA.outColumn2, 
@@ -113,25 +113,25 @@ namespace AutoMachineBLL
                     AD同心度 = Math.Round(AD同心度, 3);
                     if (AD同心度 > 0.1)
                     {
-                        m_mark[twait] = false;
+                        m_mark[markIndex] = false;
                         result = false;
                     }
-                    jobCheck2.hwim.DispMessage("AD同心度:" + AD同心度, 300, 2500, 20, m_mark[twait] ? Color.LimeGreen : Color.Red, false);
+                    jobCheck2.hwim.DispMessage("AD同心度:" + AD同心度, 300, 2500, 20, m_mark[markIndex] ? Color.LimeGreen : Color.Red, false);
                 }
                 else
                 {
-                    m_mark[twait] = false;
+                    m_mark[markIndex] = false;
                     result = false;
                 }
             }
             catch (Exception ex)
             {
-                m_mark[twait] = false;
+                m_mark[markIndex] = false;
                 result = false;
             }
             try
             {
-                twait = twait + 1;
+                markIndex = markIndex + 1;
                 if (visionToolB.IsSuccess && visionToolE.IsSuccess && visionToolUp.IsSuccess && visionToolDown.IsSuccess)
                 {
                     HOperatorSet.DistancePl(0.5 * visionToolB.outRow + 0.5 * visionToolB.outRow2, 0.5 * visionToolB.outColumn + 0.5 * visionToolB.outColumn2, 
@@ -145,25 +145,25 @@ namespace AutoMachineBLL
                     BE同心度 = Math.Round(BE同心度, 3);
                     if (BE同心度 > 0.1)
                     {
-                        m_mark[twait] = false;
+                        m_mark[markIndex] = false;
                         result = false;
                     }
-                    jobCheck2.hwim.DispMessage("BE同心度:" + BE同心度, 500, 2500, 20, m_mark[twait] ? Color.LimeGreen : Color.Red, false);
+                    jobCheck2.hwim.DispMessage("BE同心度:" + BE同心度, 500, 2500, 20, m_mark[markIndex] ? Color.LimeGreen : Color.Red, false);
                 }
                 else
                 {
-                    m_mark[twait] = false;
+                    m_mark[markIndex] = false;
                     result = false;
                 }
             }
             catch (Exception ex)
             {
-                m_mark[twait] = false;
+                m_mark[markIndex] = false;
                 result = false;
             }
             try
             {
-                twait = twait + 1;
+                markIndex = markIndex + 1;
                 if (visionToolC.IsSuccess && visionToolF.IsSuccess && visionToolUp.IsSuccess && visionToolDown.IsSuccess)
                 {
                     HOperatorSet.DistancePl(0.5 * visionToolC.outRow + 0.5 * visionToolC.outRow2, 0.5 * visionToolC.outColumn + 0.5 * visionToolC.outColumn2,
@@ -178,26 +178,26 @@ namespace AutoMachineBLL
                     CF同心度 = Math.Round(CF同心度, 3);
                     if (CF同心度 > 0.1)
                     {
-                        m_mark[twait] = false;
+                        m_mark[markIndex] = false;
                         result = false;
                     }
-                    jobCheck2.hwim.DispMessage("CF同心度:" + CF同心度, 700, 2500, 20, m_mark[twait] ? Color.LimeGreen : Color.Red, false);
+                    jobCheck2.hwim.DispMessage("CF同心度:" + CF同心度, 700, 2500, 20, m_mark[markIndex] ? Color.LimeGreen : Color.Red, false);
                 }
                 else
                 {
-                    m_mark[twait] = false;
+                    m_mark[markIndex] = false;
                     result = false;
                 }
                
             }
             catch (Exception ex)
             {
-                m_mark[twait] = false;
+                m_mark[markIndex] = false;
                 result = false;
             }
             try
             {
-                twait = twait + 1;
+                markIndex = markIndex + 1;
                 if (visionToolH.IsSuccess && visionToolK.IsSuccess&& visionToolLeft.IsSuccess && visionToolRight.IsSuccess)
                 {
                     HOperatorSet.DistancePl(0.5 * visionToolH.outRow + 0.5 * visionToolH.outRow2, 0.5 * visionToolH.outColumn + 0.5 * visionToolH.outColumn2, 
@@ -211,25 +211,25 @@ namespace AutoMachineBLL
                     HK同心度 = Math.Round(HK同心度, 3);
                     if (HK同心度 > 0.1)
                     {
-                        m_mark[twait] = false;
+                        m_mark[markIndex] = false;
                         result = false;
                     }
-                    jobCheck2.hwim.DispMessage("HK同心度:" + HK同心度, 900, 2500, 20, m_mark[twait] ? Color.LimeGreen : Color.Red, false);
+                    jobCheck2.hwim.DispMessage("HK同心度:" + HK同心度, 900, 2500, 20, m_mark[markIndex] ? Color.LimeGreen : Color.Red, false);
                 }
                 else
                 {
-                    m_mark[twait] = false;
+                    m_mark[markIndex] = false;
                     result = false;
                 }
             }
             catch (Exception ex)
             {
-                m_mark[twait] = false;
+                m_mark[markIndex] = false;
                 result = false;
             }
             try
             {
-                twait = twait + 1;
+                markIndex = markIndex + 1;
                 if (visionToolE.IsSuccess&&visionToolUp.IsSuccess)
                 {
                     HTuple E_Up;
@@ -239,26 +239,26 @@ namespace AutoMachineBLL
                     BE距离 = BE_Up.D + Offset[8];
                     if (BE距离 > 10.55 || BE距离 < 10.45)
                     {
-                        m_mark[twait] = false;
+                        m_mark[markIndex] = false;
                         result = false;
                     }
-                    jobCheck2.hwim.DispMessage("BE距离:" + Math.Round(BE距离, 3), 500, 5500, 20, m_mark[twait] ? Color.LimeGreen : Color.Red, false);
+                    jobCheck2.hwim.DispMessage("BE距离:" + Math.Round(BE距离, 3), 500, 5500, 20, m_mark[markIndex] ? Color.LimeGreen : Color.Red, false);
                 }
                 else
                 {
-                    m_mark[twait] = false;
+                    m_mark[markIndex] = false;
                     result = false;
                 }
                 
             }
             catch(Exception ex)
             {
-                m_mark[twait] = false;
+                m_mark[markIndex] = false;
                 result = false;
             }
             try
             {
-                twait = twait + 1;
+                markIndex = markIndex + 1;
                 if (visionToolK.IsSuccess && visionToolLeft.IsSuccess)
                 {
                     HTuple K_Left;
@@ -268,20 +268,20 @@ namespace AutoMachineBLL
                     HK距离 = HK_Left.D + Offset[9];
                     if (HK距离 > 25.343 || HK距离 < 25.243)
                     {
-                        m_mark[twait] = false;
+                        m_mark[markIndex] = false;
                         result = false;
                     }
-                    jobCheck2.hwim.DispMessage("HK距离:" + Math.Round(HK距离, 3), 900, 5500, 20, m_mark[twait] ? Color.LimeGreen : Color.Red, false);
+                    jobCheck2.hwim.DispMessage("HK距离:" + Math.Round(HK距离, 3), 900, 5500, 20, m_mark[markIndex] ? Color.LimeGreen : Color.Red, false);
                 }
                 else
                 {
-                    m_mark[twait] = false;
+                    m_mark[markIndex] = false;
                     result = false;
                 }
             }
             catch (Exception ex)
             {
-                m_mark[twait] = false;
+                m_mark[markIndex] = false;
                 result = false;
             }
             try
