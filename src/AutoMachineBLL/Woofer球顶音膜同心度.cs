@@ -54,7 +54,7 @@ namespace AutoMachineBLL
             //判断OK/NG
             bool ok = true;
 
-            bool[] bad5 = new bool[] { true, true, true, true, true, true };
+            bool[] itemOk = new bool[] { true, true, true, true, true, true };
             int BadIndex = -1;
 
             double AC = 0;
@@ -159,7 +159,7 @@ namespace AutoMachineBLL
                     if (AC > 0.12)
                     {
                         ok = false;
-                        bad5[BadIndex] = false;
+                        itemOk[BadIndex] = false;
                     }
 
                     //图片
@@ -181,20 +181,20 @@ namespace AutoMachineBLL
                     //显示测量
                     v3.hwim.DispMessage("AA1:" + Math.Round(AA2 * PixelAccuracy, 3), 1526, 1211, 20, System.Drawing.Color.Green);
                     v3.hwim.DispMessage("CC1:" + Math.Round(CC2 * PixelAccuracy, 3), 3224, 1211, 20, System.Drawing.Color.Green);
-                    v3.hwim.DispMessage("AA1 - CC1:" + AC, 500, 1500, 20, bad5[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
+                    v3.hwim.DispMessage("AA1 - CC1:" + AC, 500, 1500, 20, itemOk[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
 
 
                 }
                 else
                 {
                     ok = false;
-                    bad5[BadIndex] = false;
+                    itemOk[BadIndex] = false;
                 }
             }
             catch
             {
                 ok = false;
-                bad5[BadIndex] = false;
+                itemOk[BadIndex] = false;
             }
 
 
@@ -218,7 +218,7 @@ namespace AutoMachineBLL
                     if (BD > 0.12)
                     {
                         ok = false;
-                        bad5[BadIndex] = false;
+                        itemOk[BadIndex] = false;
                     }
 
                     //图片
@@ -237,19 +237,19 @@ namespace AutoMachineBLL
                     //显示测量
                     v3.hwim.DispMessage("BB1:" + Math.Round(BB2 * PixelAccuracy, 3), 1589, 4501, 20, System.Drawing.Color.Green);
                     v3.hwim.DispMessage("DD1:" + Math.Round(DD2 * PixelAccuracy, 3), 3230, 4507, 20, System.Drawing.Color.Green);
-                    v3.hwim.DispMessage("BB1 - DD1:" + BD, 600, 1500, 20, bad5[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
+                    v3.hwim.DispMessage("BB1 - DD1:" + BD, 600, 1500, 20, itemOk[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
 
                 }
                 else
                 {
                     ok = false;
-                    bad5[BadIndex] = false;
+                    itemOk[BadIndex] = false;
                 }
             }
             catch
             {
                 ok = false;
-                bad5[BadIndex] = false;
+                itemOk[BadIndex] = false;
             }
 
 
@@ -273,7 +273,7 @@ namespace AutoMachineBLL
                     if (EF > 0.12)
                     {
                         ok = false;
-                        bad5[BadIndex] = false;
+                        itemOk[BadIndex] = false;
                     }
 
                     //图片
@@ -292,20 +292,20 @@ namespace AutoMachineBLL
                     //显示测量
                     v3.hwim.DispMessage("EE1:" + Math.Round(EE2 * PixelAccuracy, 3), 2397, 1386, 20, System.Drawing.Color.Green);
                     v3.hwim.DispMessage("FF1:" + Math.Round(FF2 * PixelAccuracy, 3), 2435, 4046, 20, System.Drawing.Color.Green);
-                    v3.hwim.DispMessage("EE1 - FF1:" + EF, 700, 1500, 20, bad5[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
+                    v3.hwim.DispMessage("EE1 - FF1:" + EF, 700, 1500, 20, itemOk[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
 
 
                 }
                 else
                 {
                     ok = false;
-                    bad5[BadIndex] = false;
+                    itemOk[BadIndex] = false;
                 }
             }
             catch
             {
                 ok = false;
-                bad5[BadIndex] = false;
+                itemOk[BadIndex] = false;
             }
 
 
@@ -329,26 +329,26 @@ namespace AutoMachineBLL
                     if (AC2 > 0.12)
                     {
                         ok = false;
-                        bad5[BadIndex] = false;
+                        itemOk[BadIndex] = false;
                     }
 
                     //显示测量
                     v3.hwim.DispMessage("AA2:" + Math.Round(AA2 * PixelAccuracy, 3), 1726, 1211, 20, System.Drawing.Color.Green);
                     v3.hwim.DispMessage("CC2:" + Math.Round(CC2 * PixelAccuracy, 3), 3424, 1211, 20, System.Drawing.Color.Green);
-                    v3.hwim.DispMessage("AA2 - CC2:" + AC2, 500, 3500, 20, bad5[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
+                    v3.hwim.DispMessage("AA2 - CC2:" + AC2, 500, 3500, 20, itemOk[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
 
 
                 }
                 else
                 {
                     ok = false;
-                    bad5[BadIndex] = false;
+                    itemOk[BadIndex] = false;
                 }
             }
             catch
             {
                 ok = false;
-                bad5[BadIndex] = false;
+                itemOk[BadIndex] = false;
             }
 
             try
@@ -371,25 +371,25 @@ namespace AutoMachineBLL
                     if (BD2 > 0.12)
                     {
                         ok = false;
-                        bad5[BadIndex] = false;
+                        itemOk[BadIndex] = false;
                     }
 
                     //显示测量
                     v3.hwim.DispMessage("BB2:" + Math.Round(BB2 * PixelAccuracy, 3), 1789, 4501, 20, System.Drawing.Color.Green);
                     v3.hwim.DispMessage("DD2:" + Math.Round(DD2 * PixelAccuracy, 3), 3430, 4507, 20, System.Drawing.Color.Green);
-                    v3.hwim.DispMessage("BB2 - DD2:" + BD2, 600, 3500, 20, bad5[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
+                    v3.hwim.DispMessage("BB2 - DD2:" + BD2, 600, 3500, 20, itemOk[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
 
                 }
                 else
                 {
                     ok = false;
-                    bad5[BadIndex] = false;
+                    itemOk[BadIndex] = false;
                 }
             }
             catch
             {
                 ok = false;
-                bad5[BadIndex] = false;
+                itemOk[BadIndex] = false;
             }
 
 
@@ -413,27 +413,27 @@ namespace AutoMachineBLL
                     if (EF2 > 0.12)
                     {
                         ok = false;
-                        bad5[BadIndex] = false;
+                        itemOk[BadIndex] = false;
                     }
 
 
                     //显示测量
                     v3.hwim.DispMessage("EE2:" + Math.Round(EE2 * PixelAccuracy, 3), 2597, 1386, 20, System.Drawing.Color.Green);
                     v3.hwim.DispMessage("FF2:" + Math.Round(FF2 * PixelAccuracy, 3), 2635, 4046, 20, System.Drawing.Color.Green);
-                    v3.hwim.DispMessage("EE2 - FF2:" + EF2, 700, 3500, 20, bad5[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
+                    v3.hwim.DispMessage("EE2 - FF2:" + EF2, 700, 3500, 20, itemOk[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
 
 
                 }
                 else
                 {
                     ok = false;
-                    bad5[BadIndex] = false;
+                    itemOk[BadIndex] = false;
                 }
             }
             catch
             {
                 ok = false;
-                bad5[BadIndex] = false;
+                itemOk[BadIndex] = false;
             }
 
 
@@ -448,11 +448,11 @@ namespace AutoMachineBLL
                     ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数 = ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].单班总数 + 1;
 
                     var BadTotal = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, "Total");
-                    for (int i = 0; i < bad5.Length; i++)
+                    for (int i = 0; i < itemOk.Length; i++)
                     {
                         var Bad = ConfigSave.GetBadStatisticsDataByName(CurrentInfo.Trigger, ConfigManager.Instance.ConfigSave.BadStatistics[CurrentInfo.Trigger].BadStatistic[i].缺点别);
 
-                        if (bad5[i] == false)
+                        if (itemOk[i] == false)
                         {
                             Bad.单班NG数 = Bad.单班NG数 + 1;
                             Bad.单节NG数 = Bad.单节NG数 + 1;
