@@ -148,8 +148,8 @@ namespace AutoMachineBLL
                     HTuple distanceC = DistanceLL(v2_C.outLine, v2_C1.outLine, MatRotateCenter, true);
 
                     //缺陷像素  distanceA1、distance2
-                    double AA2 = distanceA;
-                    double CC2 = distanceC;
+                    double AA1 = distanceA;
+                    double CC1 = distanceC;
 
                     //缺陷计算 × 分辨率
                     AC = (distanceA - distanceC) * PixelAccuracy;
@@ -179,8 +179,8 @@ namespace AutoMachineBLL
 
 
                     //显示测量
-                    v3.hwim.DispMessage("AA1:" + Math.Round(AA2 * PixelAccuracy, 3), 1526, 1211, 20, System.Drawing.Color.Green);
-                    v3.hwim.DispMessage("CC1:" + Math.Round(CC2 * PixelAccuracy, 3), 3224, 1211, 20, System.Drawing.Color.Green);
+                    v3.hwim.DispMessage("AA1:" + Math.Round(AA1 * PixelAccuracy, 3), 1526, 1211, 20, System.Drawing.Color.Green);
+                    v3.hwim.DispMessage("CC1:" + Math.Round(CC1 * PixelAccuracy, 3), 3224, 1211, 20, System.Drawing.Color.Green);
                     v3.hwim.DispMessage("AA1 - CC1:" + AC, 500, 1500, 20, itemOk[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
 
 
@@ -207,8 +207,8 @@ namespace AutoMachineBLL
                     HTuple distanceD = DistanceLL(v2_D.outLine, v2_D1.outLine, MatRotateCenter, true);
 
                     //缺陷像素  distanceA1、distance2
-                    double BB2 = distanceB;
-                    double DD2 = distanceD;
+                    double BB1 = distanceB;
+                    double DD1 = distanceD;
 
                     //缺陷计算 × 分辨率
                     BD = (distanceB - distanceD) * PixelAccuracy;
@@ -235,8 +235,8 @@ namespace AutoMachineBLL
                     v3.hwim.DispMessage("D1", v2_D1.outCenterRow, v2_D1.outCenterColumn, 20, System.Drawing.Color.Orange);
 
                     //显示测量
-                    v3.hwim.DispMessage("BB1:" + Math.Round(BB2 * PixelAccuracy, 3), 1589, 4501, 20, System.Drawing.Color.Green);
-                    v3.hwim.DispMessage("DD1:" + Math.Round(DD2 * PixelAccuracy, 3), 3230, 4507, 20, System.Drawing.Color.Green);
+                    v3.hwim.DispMessage("BB1:" + Math.Round(BB1 * PixelAccuracy, 3), 1589, 4501, 20, System.Drawing.Color.Green);
+                    v3.hwim.DispMessage("DD1:" + Math.Round(DD1 * PixelAccuracy, 3), 3230, 4507, 20, System.Drawing.Color.Green);
                     v3.hwim.DispMessage("BB1 - DD1:" + BD, 600, 1500, 20, itemOk[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
 
                 }
@@ -262,8 +262,8 @@ namespace AutoMachineBLL
                     HTuple distanceF = DistanceLL(v2_F.outLine, v2_F1.outLine, MatRotateCenter, false);
 
                     //缺陷像素  distanceA1、distance2
-                    double EE2 = distanceE;
-                    double FF2 = distanceF;
+                    double EE1 = distanceE;
+                    double FF1 = distanceF;
 
                     //缺陷计算 × 分辨率
                     EF = (distanceE - distanceF) * PixelAccuracy;
@@ -290,8 +290,8 @@ namespace AutoMachineBLL
                     v3.hwim.DispMessage("F1", v2_F1.outCenterRow, v2_F1.outCenterColumn, 20, System.Drawing.Color.Orange);
 
                     //显示测量
-                    v3.hwim.DispMessage("EE1:" + Math.Round(EE2 * PixelAccuracy, 3), 2397, 1386, 20, System.Drawing.Color.Green);
-                    v3.hwim.DispMessage("FF1:" + Math.Round(FF2 * PixelAccuracy, 3), 2435, 4046, 20, System.Drawing.Color.Green);
+                    v3.hwim.DispMessage("EE1:" + Math.Round(EE1 * PixelAccuracy, 3), 2397, 1386, 20, System.Drawing.Color.Green);
+                    v3.hwim.DispMessage("FF1:" + Math.Round(FF1 * PixelAccuracy, 3), 2435, 4046, 20, System.Drawing.Color.Green);
                     v3.hwim.DispMessage("EE1 - FF1:" + EF, 700, 1500, 20, itemOk[BadIndex] ? System.Drawing.Color.Green : System.Drawing.Color.Red);
 
 
