@@ -10,8 +10,8 @@ namespace AutoMachineBLL
         private ModulePlug位置度检测() { }
 
         private static ModulePlug位置度检测 instance = new ModulePlug位置度检测();
-        public delegate void DelModelMeshShow(string Size);
-        public DelModelMeshShow DelShowMeasureData;
+        public delegate void DelModulePlugShow(string Size);
+        public DelModulePlugShow DelShowMeasureData;
         public static ModulePlug位置度检测 Instance
         {
             get

@@ -10,8 +10,8 @@ namespace AutoMachineBLL
         private MoudelFPC位置检测() { }
 
         private static MoudelFPC位置检测 instance = new MoudelFPC位置检测();
-        public delegate void DelModelMeshShow(double aa1, double bb1, double cc1, double bd, bool[] m_res);
-        public DelModelMeshShow DelShowMeasureData;
+        public delegate void DelMoudelFPCShow(double aa1, double bb1, double cc1, double bd, bool[] m_res);
+        public DelMoudelFPCShow DelShowMeasureData;
         public static MoudelFPC位置检测 Instance
         {
             get

@@ -12,8 +12,8 @@ namespace AutoMachineBLL
 {
     public class Tweeter音膜小盖同心度
     {
-        public delegate void DelModelMeshShow(string AC, string BD, string EF, string GH, bool[] m_res);
-        public DelModelMeshShow DelShowMeasureData;
+        public delegate void DelTweeter音膜小盖同心度Show(string AC, string BD, string EF, string GH, bool[] m_res);
+        public DelTweeter音膜小盖同心度Show DelShowMeasureData;
         public static Tweeter音膜小盖同心度 Instance { get; } = new Tweeter音膜小盖同心度();
         private Tweeter音膜小盖同心度()
         {
