@@ -84,7 +84,7 @@ namespace AutoMachineBLL
             }
             catch { }
             VisionJob job3 = ConfigVision.GetVisionJobByName("球顶音膜外边轮廓度");
-            bool isok3 = VisionHandle.Instance.JobExe(job3);
+            VisionHandle.Instance.JobExe(job3);
             VisionTool getzjA1 = ConfigVision.GetVisionToolByName(job1, "A1");
             VisionTool getzjB1 = ConfigVision.GetVisionToolByName(job1, "B1");
             VisionTool getzjC1 = ConfigVision.GetVisionToolByName(job1, "C1");

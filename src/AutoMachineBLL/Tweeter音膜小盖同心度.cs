@@ -36,7 +36,7 @@ namespace AutoMachineBLL
             double pixChangeToMm_C = 0, pixChangeToMm_F = 0, pixChangeToMm_G = 0, pixChangeToMm_H = 0;
 
             VisionJob m_VisionJob = ConfigVision.GetVisionJobByName("Tweeter音膜小盖同心度");
-            bool IsOK = VisionHandle.Instance.JobExe(m_VisionJob);
+            VisionHandle.Instance.JobExe(m_VisionJob);
 
             VisionTool TmpVv有无 = ConfigVision.GetVisionToolByName(m_VisionJob, "有无");
             if (!TmpVv有无.IsSuccess) { return (int)ErrorCode.未收到产品; }

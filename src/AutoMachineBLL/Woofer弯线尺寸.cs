@@ -33,7 +33,7 @@ namespace AutoMachineBLL
 
             VisionJob visionJob = ConfigVision.GetVisionJobByName("woofer弯线尺寸");
 
-            bool res = VisionHandle.Instance.JobExe(visionJob);
+            VisionHandle.Instance.JobExe(visionJob);
 
 
             VisionTool visionTool有无 = ConfigVision.GetVisionToolByName(visionJob, "有无");

@@ -49,7 +49,7 @@ namespace AutoMachineBLL
             #region 
             HOperatorSet.CountSeconds(out CountSecond1);
             VisionJob visionJob = ConfigVision.GetVisionJobByName("woofer弯线尺寸");
-            bool jobSuccess = VisionHandle.Instance.JobExe(visionJob);
+            VisionHandle.Instance.JobExe(visionJob);
             HOperatorSet.CountSeconds(out CountSecond2);
             time = ((CountSecond2 - CountSecond1) * 1000).TupleString("0.2f") + "ms";
             VisionTool visionToolRF = ConfigVision.GetVisionToolByName(visionJob, "有无");

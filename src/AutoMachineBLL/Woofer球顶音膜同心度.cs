@@ -98,7 +98,7 @@ namespace AutoMachineBLL
             //音膜球顶边缘同心度（CCD2)...采图并识别
             VisionJob v3 = ConfigVision.GetVisionJobByName("woofer球顶音膜边缘同心度");
 
-            bool j3 = VisionHandle.Instance.JobExe(v3);//执行JOB
+            VisionHandle.Instance.JobExe(v3);//执行JOB
 
 
 

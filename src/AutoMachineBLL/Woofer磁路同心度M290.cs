@@ -67,7 +67,7 @@ namespace AutoMachineBLL
             }
 
             VisionJob job1 = ConfigVision.GetVisionJobByName("Woofer磁路同心度2");
-            bool success1 = VisionHandle.Instance.JobExe(job1);
+            VisionHandle.Instance.JobExe(job1);
 
             VisionTool visionTool_Value = ConfigVision.GetVisionToolByName(job, "有无");
             if (!visionTool_Value.IsSuccess)

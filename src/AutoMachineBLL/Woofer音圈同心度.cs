@@ -73,7 +73,7 @@ namespace AutoMachineBLL
                 }
             }
             var jobCheck2 = AutoMachineDAL.ConfigVision.GetVisionJobByName("woofer音圈同心度2");
-            bool jobresu2 = VisionHandle.Instance.JobExe(jobCheck2);
+            VisionHandle.Instance.JobExe(jobCheck2);
 
 
             var youwu = AutoMachineDAL.ConfigVision.GetVisionToolByName(jobCheck, "有无");
